@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using CurvedSpheres;
+using static WindowsGame1.CurvedSpheres;
 using WindowsGame1;
 
 namespace WindowsGame1

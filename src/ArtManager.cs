@@ -1323,5 +1323,308 @@ namespace WindowsGame1
             def.mProceduralList.Add(obj);
         }
 
+        #region types
+
+        public enum ModelName
+        {
+            None, Custom, ArrowBlock, Asteroid, Asteroid2, Asteroid3, Barrel, BarrelExploder, BarrelProtector, Barrel_BreakLeft,
+            Barrel_BreakRight, BlockadeBlock, BlockadeMiniBlock, BlueKey, BlueKeyLock, Boss1, Boulder1, Bumper1, Bumper1Light,
+            Character, CharacterAnimEarWiggle, CharacterAnimFlat, CharacterAnimIdleEarRotation, CharacterAnimJump,
+            CharacterAnimSlippery, CharacterRed, CritterAnimModelA, CritterAnimModelB, CritterAnimModelC, CritterFace,
+            CritterGrabber, CritterSensor, CritterStand, CrumbleBlock, DirectionBlock, EnemyBarrelMover, EnemyBlockerHead,
+            EnemyBlockerStation, EnemyFlyerBody, EnemyFlyerRing, EnemyFollower, EnemyFollowerFur, EnemyMagnetBase,
+            EnemyMagnetBody, EnemyMagnetHead, EnemyParasite2Body, EnemyParasiteBody, EnemyParasiteWheel, EnemyRollerHead,
+            EnemyRollerWheel, EnemySyphon, EnemyTurretFireballBody, EnemyTurretFireballMouth, EnemyTurretFlameBase,
+            FlipFloorBlock, FloorPlateA, FloorPlateB, FlowerBlueModel, FlowerRedModel, FlowerYellowModel, GreenKey,
+            GreenKeyLock, Gun1, IceSphere, IceWallBlock, LargeCrumbleBlock, LargeOrbInner, LargeOrbMid, LargeOrbOuter,
+            MPBlockNone, MPBlockOne, MediumOrbInner, MediumOrbMid, MediumOrbOuter, MoonSphere, MoveBlock, PillarBlock,
+            PlatformBlockLarge, PlatformBlockLarge2, PlatformBlockLarge3, PlatformBlockMedium, PlatformBlockMedium2,
+            PlatformBlockMedium3, PlatformBlockSmall, PortalMachine, QuestionBlock, RedKey, RedKeyLock, RockWallBlock,
+            SmallOrbInner, SmallOrbMid, SmallOrbOuter, SpaceBox, Spike1, SunSphere, TreeModel,
+        }
+
+        public enum LightType
+        {
+            Generic = 0,
+            WorldGeneric,
+            WorldProcedural,
+            Door,
+            Flower,
+            WaterSky,
+            WaterSpace,
+        }
+
+        public enum ModelDrawType
+        {
+            NormalMap,
+            NormalMapReflection,
+            Skinned,
+            Procedural,
+        }
+
+        public enum RenderPass
+        {
+            RENDERPASS_NORMAL,
+            RENDERPASS_SHADOW,
+            RENDERPASS_SHADOWMAP,
+        }
+
+        public class LightingDefinition
+        {
+            public LightType mLightType;
+            public Vector3 mLightDirection;
+            public Vector3 mDirectionalColor;
+            public Vector3 mAmbientColor;
+            public Vector3 mSpecularColor;
+            public float mSpecularShininess;
+            public float mSpecularPower = 16.0f;
+
+            public LightingDefinition(Vector3 lightDirection, Vector3 directionalColor, Vector3 ambientColor, Vector3 specularColor, float specularShininess)
+            {
+                mLightType = LightType.Generic;
+                mLightDirection = lightDirection;
+                mDirectionalColor = directionalColor;
+                mAmbientColor = ambientColor;
+                mSpecularColor = specularColor;
+                mSpecularShininess = specularShininess;
+            }
+        }
+
+        public class ModelDefinitions
+        {
+            public string mModelPath;
+            public string mFailModelName;
+            public string[] mModelNames;
+            public bool[] mModelFlipped;
+            public string[] mModelRenames;
+
+            public ModelName mModelEnum;
+            public string mModelName;
+            public string mModelNameBlend;
+            public Model mModel;
+            public GameModel.CustomModel mCustomModel;
+            public VertexBuffer[] mBlendedVertexList;
+            public IndexBuffer[] mBlendedIndexList;
+            public LightingDefinition mLightDef;
+            public ModelDrawType mModelDrawType;
+            public float mScale = 1.0f;
+            public bool mGlow;
+            public bool mCullingEnabled = true;
+            public bool mVisibilityCheck;
+            public List<CustomGenerateObject> mProceduralList = new List<CustomGenerateObject>();
+
+            public ModelDefinitions(string modelPath, string failModelName, string[] modelNames, bool[] flipped, string[] renamed)
+            {
+                mModelPath = modelPath;
+                mFailModelName = failModelName;
+                mModelNames = modelNames;
+                mModelFlipped = flipped;
+                mModelRenames = renamed;
+            }
+
+            public ModelDefinitions(ModelName modelEnum, string modelName, ModelDrawType drawType, LightType lightType)
+            {
+                mModelEnum = modelEnum;
+                mModelName = modelName;
+                mModelDrawType = drawType;
+                mLightDef = GetLightingDef(lightType);
+                mVisibilityCheck = (drawType != ModelDrawType.Skinned);
+            }
+        }
+
+        public class ModelOrganizer
+        {
+            public Model mModel;
+            public string mModelLoadName;
+        }
+
+        public class LevelDefinitions
+        {
+            public string[] mNames;
+
+            public LevelDefinitions(string[] names)
+            {
+                mNames = names;
+            }
+        }
+
+        public class MoveDefinitions
+        {
+            public string[] mNames;
+
+            public MoveDefinitions(string[] names)
+            {
+                mNames = names;
+            }
+        }
+
+        public class DoorDefinitions
+        {
+            public string[][] mNames;
+
+            public DoorDefinitions(string[][] names)
+            {
+                mNames = names;
+            }
+        }
+
+        public class CustomGenerateObject
+        {
+            public VertexBuffer mVertBuffer;
+            public IndexBuffer mIndexBuffer;
+            public int mIndexDataSize;
+            public Effect mEffect;
+            public Texture2D mTexture;
+            public Texture2D mTexture2;
+            public LightingDefinition mLightDefinition;
+            public Vector3 mCenter;
+            public float mRadius;
+        }
+
+        public class DoorAreaInfo
+        {
+            public Vector3 from;
+            public Vector3 to;
+            public Vector3 avgPos;
+            public float lineLen;
+        }
+
+        public class LevelGenerate
+        {
+            public CustomGenerateObject mLowerWallGenerates;
+            public CustomGenerateObject mSideWallGenerates;
+            public CustomGenerateObject mCrystalGenerates;
+            public CustomGenerateObject mFloatWall;
+            public CustomGenerateObject mFloatTop;
+            public CustomGenerateObject mStepGeneratesWall;
+            public CustomGenerateObject mStepGeneratesTop;
+            public CustomGenerateObject mLavaData;
+            public CustomGenerateObject mOverLavaData;
+            public CustomGenerateObject[] mDoorGenerates = new CustomGenerateObject[10];
+            public List<DoorAreaInfo>[] mDoorAreaInfo = new List<DoorAreaInfo>[10];
+            public CustomGenerateObject[] mNeonWallGenerates = new CustomGenerateObject[5];
+            public CustomGenerateObject[] mNeonWall2Generates = new CustomGenerateObject[5];
+            public CustomGenerateObject[] mSlopeGenerates = new CustomGenerateObject[5];
+            public CustomGenerateObject[] mRotateWallGenerates = new CustomGenerateObject[0];
+            public CustomGenerateObject[] mRotateTopGenerates = new CustomGenerateObject[0];
+            public CustomGenerateObject[] mMoveWallGenerates = new CustomGenerateObject[0];
+            public CustomGenerateObject[] mMoveTopGenerates = new CustomGenerateObject[0];
+
+            public LevelGenerate()
+            {
+                for (int i = 0; i < mDoorAreaInfo.Length; i++)
+                {
+                    mDoorAreaInfo[i] = new List<DoorAreaInfo>();
+                }
+            }
+        }
+
+        public struct NormalMapTextureFormat : IVertexType
+        {
+            public Vector3 mPosition;
+            public Vector3 mNormal;
+            public Vector2 mTextCoord;
+            public Vector3 mTangent;
+            public Vector3 mBinormal;
+
+            public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                new VertexElement(24, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+                new VertexElement(32, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0),
+                new VertexElement(44, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0));
+
+            VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
+        }
+
+        public struct NormalMapColorTextureFormat : IVertexType
+        {
+            public Vector3 mPosition;
+            public Vector3 mNormal;
+            public Vector2 mTextCoord;
+            public Color mColor;
+            public Vector3 mTangent;
+            public Vector3 mBinormal;
+
+            public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                new VertexElement(24, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+                new VertexElement(32, VertexElementFormat.Color, VertexElementUsage.Color, 0),
+                new VertexElement(36, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0),
+                new VertexElement(48, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0));
+
+            VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
+        }
+
+        public struct NormalMapBlendTextureFormat : IVertexType
+        {
+            public Vector3 mPosition;
+            public Vector3 mNormal;
+            public Vector2 mTextCoord;
+            public Vector3 mTangent;
+            public Vector3 mBinormal;
+            public Vector3 mPosition2;
+            public Vector3 mNormal2;
+            public Vector2 mTextCoord2;
+            public Vector3 mTangent2;
+            public Vector3 mBinormal2;
+
+            public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                new VertexElement(24, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+                new VertexElement(32, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0),
+                new VertexElement(44, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0),
+                new VertexElement(56, VertexElementFormat.Vector3, VertexElementUsage.Position, 1),
+                new VertexElement(68, VertexElementFormat.Vector3, VertexElementUsage.Normal, 1),
+                new VertexElement(80, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 1),
+                new VertexElement(88, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 1),
+                new VertexElement(100, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 1));
+
+            VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
+        }
+
+        public struct ProceduralMapTextureFormat : IVertexType
+        {
+            public Vector3 mPosition;
+            public Vector4 mColor;
+            public Vector3 mNormal;
+            public Vector2 mTextCoord;
+
+            public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+                new VertexElement(28, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                new VertexElement(40, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0));
+
+            VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
+        }
+
+        public struct ProceduralMapDualTextureFormat : IVertexType
+        {
+            public Vector3 mPosition;
+            public Vector4 mColor;
+            public Vector3 mNormal;
+            public Vector2 mTextCoord;
+            public Vector2 mTextCoord2;
+
+            public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+                new VertexElement(28, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
+                new VertexElement(40, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+                new VertexElement(48, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 1));
+
+            VertexDeclaration IVertexType.VertexDeclaration { get { return VertexDeclaration; } }
+        }
+
+        public struct VertList
+        {
+            public Vector3 mPosition;
+            public Vector2 mTextCoord;
+        }
+
+        #endregion
     }
 }

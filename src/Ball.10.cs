@@ -310,7 +310,7 @@ namespace WindowsGame1
                 worldMatrix2 = worldMatrix * mRotationMatrix;
                 // A squished ball sits half a radius up rather than a full radius.
                 worldMatrix2 = worldMatrix2 * Matrix.CreateScale(displayRadius * mBoard.mScale) * Matrix.CreateTranslation(mBoard.mScale * mPlayerPosition * (1.0f + mBallRadius * 0.5f + mBallZ) + centerPos);
-                (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix2);
+                (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix2);
             }
             else
             {
@@ -398,14 +398,14 @@ namespace WindowsGame1
                         // The break shake shrinks as mPlayerBreakShake falls to 0.
                         worldMatrix2 = Matrix.CreateTranslation(new Vector3((float)Math.Sin(mPlayerBreakShake * 150) * 0.25f, (float)Math.Cos(mPlayerBreakShake * 75) * 0.15f, (float)Math.Sin(mPlayerBreakShake * 30) * 0.25f) * mPlayerBreakShake) * worldMatrix2;
                     }
-                    (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix2);
+                    (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix2);
 
                 }
                 else
                 {
                     worldMatrix2 = worldMatrix * mRotationMatrix;
                     worldMatrix2 = worldMatrix2 * Matrix.CreateScale(displayRadius * mBoard.mScale) * Matrix.CreateTranslation(mBoard.mScale * mPlayerPosition * (1.0f + ballAnchorZ) + centerPos);
-                    (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix2);
+                    (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix2);
                 }
             }
 
@@ -461,7 +461,7 @@ namespace WindowsGame1
                                 worldMatrix3 = Matrix.CreateScale(new Vector3(1.0f + squishyHorizontalOffset, 1.0f + squishyVerticalOffset, 1.0f - squishyHorizontalOffset)) * worldMatrix3;
                             }
                             worldMatrix2 = Matrix.CreateScale(1.0f * ((1.0f - mixValue) / squishiness + (1.0f - 1.0f / squishiness))) * worldMatrix2;
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix3);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix3);
                             if (mState == BallState.Squish_Wait)
                             {
                                 mBoard.mGame.mArtManager.DrawCharacter(ArtManager.ModelName.CharacterAnimFlat, false, false, mPlayerFlatAnim, alphaValue);
@@ -483,17 +483,17 @@ namespace WindowsGame1
                         // plays, and while the ball is squished.
                         if (mBallAnimation != BallAnimation.EarRotation && mState != BallState.Squish_Wait)
                         {
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(mRotationMatrix * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(mRotationMatrix * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawCharacter(mn, setOverbright, false, alphaValue);
                         }
                     }
                     else
                     {
                         worldMatrix2 = Matrix.CreateScale(1.25f, 1, 1) * worldMatrix2;
-                        (mBoard.mGame as Game1).mArtManager.SetWorld(mRotationMatrix * worldMatrix2);
+                        (mBoard.mGame as MainGame).mArtManager.SetWorld(mRotationMatrix * worldMatrix2);
                         mBoard.mGame.mArtManager.DrawCharacter(mn, setOverbright, false, alphaValue);
                     }
-                    (mBoard.mGame as Game1).mArtManager.SetAlpha(1.0f);
+                    (mBoard.mGame as MainGame).mArtManager.SetAlpha(1.0f);
                 }
                 else if (mEnemyFollower)
                 {
@@ -504,12 +504,12 @@ namespace WindowsGame1
                     Vector3 offsetPlayerPosition = Vector3.Cross(mFaceDirection, mPlayerPosition);
                     worldMatrix = Matrix.CreateWorld(new Vector3(0, 0, 0), offsetPlayerPosition, mPlayerPosition);
                     worldMatrix2 = worldMatrix * Matrix.CreateScale(displayRadius * mBoard.mScale * 0.8f * mBallAnimScaleUp) * Matrix.CreateTranslation(mBoard.mScale * mPlayerPosition * (1.0f + displayRadius2) + centerPos);
-                    (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix2);
+                    (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix2);
 
                     mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyRollerHead, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                     mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyBlockerHead, mPlayerPosition, 0, false, -1, true, mFloorPosition);
 
-                    (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationX(mRollOffset) * worldMatrix2);
+                    (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationX(mRollOffset) * worldMatrix2);
                     mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyRollerWheel, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                     if (mEnemyLights)
                     {
@@ -550,10 +550,10 @@ namespace WindowsGame1
                                 // The big-ball spawner is also turned by mRollAngle. Its wheel
                                 // rolls by mRollOffset on top of that.
                                 worldMatrix2 = Matrix.CreateRotationY(mRollAngle) * worldMatrix2;
-                                (mBoard.mGame as Game1).mArtManager.SetWorld(worldMatrix2);
+                                (mBoard.mGame as MainGame).mArtManager.SetWorld(worldMatrix2);
 
                                 mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyRollerHead, mPlayerPosition, 0, false, -1, true, mFloorPosition);
-                                (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationX(mRollOffset) * worldMatrix2);
+                                (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationX(mRollOffset) * worldMatrix2);
                                 mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyRollerWheel, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                                 if (mEnemyLights)
                                 {
@@ -570,11 +570,11 @@ namespace WindowsGame1
                             mBoard.mGame.mArtManager.SetColor(new Vector3(0.75f, 0.75f, 0.75f));
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.Asteroid2, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                             mBoard.mGame.mArtManager.SetColor(new Vector3(1,1,1));
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationZ(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationZ(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationX(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationX(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                             mBoard.mGame.mArtManager.SetColor(new Vector3(1, 1, 1));
                             break;
@@ -585,11 +585,11 @@ namespace WindowsGame1
                             mBoard.mGame.mArtManager.SetColor(new Vector3(1, 1, 1));
 
                             // flyer ring thingie
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationZ(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationZ(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
-                            (mBoard.mGame as Game1).mArtManager.SetWorld(Matrix.CreateRotationX(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
+                            (mBoard.mGame as MainGame).mArtManager.SetWorld(Matrix.CreateRotationX(1.57f) * Matrix.CreateScale(0.6f) * worldMatrix2);
                             mBoard.mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyFlyerRing, mPlayerPosition, 0, false, -1, true, mFloorPosition);
                             mBoard.mGame.mArtManager.SetColor(new Vector3(1, 1, 1));
                             break;

@@ -52,6 +52,7 @@ namespace WindowsGame1
             SuckedInAlready,
 
             Done,
+            FadeIn,
         };
         public BallState mState = BallState.Normal;
 

@@ -430,8 +430,8 @@ namespace WindowsGame1
                                                 case Pieces.CollisionType.Dialog:
                                                     // The dialog index depends on the dialog piece types
                                                     // being declared in a contiguous order starting at
-                                                    // DialogBox01.
-                                                    mBoard.StartPlayingDialog(info.mType - Pieces.PieceType.DialogBox01);
+                                                    // Dialog1.
+                                                    mBoard.StartPlayingDialog(info.mType - Pieces.PieceType.Dialog1);
                                                     break;
                                                 case Pieces.CollisionType.TriggerParticles:
                                                     {

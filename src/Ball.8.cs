@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using System.Windows;
-using System.Windows.Media;
 
 using System.IO.IsolatedStorage;
 
@@ -27,17 +25,6 @@ namespace WindowsGame1
 {
     public partial class Ball
     {
-        public enum BallEmotion
-        { 
-            None,
-            Surprised,
-            Scared,
-            Happy,
-            Sad,
-            Angry,
-            Sarcastic
-        }
-
         public void RestartPlayer()
         {
             mState = BallState.Restart;
@@ -608,62 +595,6 @@ namespace WindowsGame1
                     }
                 }
             }
-        }
-
-        public enum PlayerSpawnMode
-        { 
-            None,
-            InitialSpawn,
-            FollowPlayer,
-            ChargeEnemy,
-            AttachToDoor,
-            AttachToDoorInActive,
-            GunFire,
-            GunFireReturn,
-            FlyingAway,
-            GettingSuckedIn,
-            SuckedIn,
-            CritterHelpingActive,
-            CritterHelpingInactive,
-            ShovePanel
-        }
-
-        public class PlayerSpawn
-        {
-            public Vector3 mPos;
-            public Vector3 mRot;
-
-            /// <summary>
-            /// If the critter is tethered to a critter floor, this is the absolute text fixed point
-            /// which he is connected to.  This way the critter will fly to that point instead of around
-            /// the floor randomly.
-            /// </summary>
-            public Vector3 mDoorPosition;
-
-            public float mInterpolate;
-
-
-            public PlayerSpawnMode mSpawnMode;
-            public Vector3 mOriginalPos;
-            public float mFloat;
-            public int mPlayerNo;
-
-            public BallEmotion mBallEmotion;
-            public float mEmotionTimer;
-            public float mEmotionTimeLeft;
-
-            public float mFollowPlayerTimer;
-
-            public int mCritterID = -1;
-
-            public Vector3[] mPrevPos = new Vector3[kNumCritterPosHistory];
-            public float[] mPrevTime = new float[kNumCritterPosHistory];
-            public int mPrevIdx;
-
-            /// <summary>
-            /// should only be used in unlocker mode! associates a critter to a piece from the arbitraryObjectList
-            /// </summary>
-            public int mPieceID;
         }
 
         /// <summary>

@@ -358,7 +358,7 @@ namespace WindowsGame1
                 ps.mPrevIdx = (ps.mPrevIdx + 1) % kNumCritterPosHistory;
 
                 ps.mIsArrow = false;
-                if (ps.mBallEmotion == BallEmotion.Normal)
+                if (ps.mBallEmotion == BallEmotion.None)
                     ps.mEmotionTimer = 0;
                 else
                     UpdateEmotions(ref ps.mBallEmotion, time, ref ps.mEmotionTimer, ref ps.mEmotionTimeLeft);

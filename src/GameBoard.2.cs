@@ -21,7 +21,7 @@ namespace WindowsGame1
                     Pieces.LineCollision line = collisionList[j];
                     switch (line.pieceInfo.mCollisionType)
                     {
-                        case Pieces.PieceInfo.CollisionType.CT_NONE:
+                        case Pieces.CollisionType.None:
                             // we do not want to have to check "None" collision type.
                             break;
                         default:
@@ -56,7 +56,7 @@ namespace WindowsGame1
         {
             switch (line.pieceInfo.mCollisionType)
             {
-                case Pieces.PieceInfo.CollisionType.CT_NONE:
+                case Pieces.CollisionType.None:
                     // we do not want to have to check "None" collision type.
                     break;
                 default:

@@ -140,7 +140,7 @@ namespace WindowsGame1
             // of 0.01 gives a scale of 2. Inside the editor, the scale is forced to 1 and the
             // center to the origin.
             this.mScale = 0.02f / this.mLevelInfo.mBallRadius;
-            if (GameBoard.IsInEditor())
+            if (IsInEditor())
             {
                 this.mCenterPos = new Microsoft.Xna.Framework.Vector3(0f, 0f, 0f);
                 this.mScale = 1f;
@@ -249,7 +249,7 @@ namespace WindowsGame1
             {
             }
             game.mAudioManager.mAudioEngine.Update();
-            if (!GameBoard.IsInEditor())
+            if (!IsInEditor())
             {
                 // In the game, the mode-specific pieces are merged into the main list before
                 // setup. In the editor, the SP, MP and hard lists each get set up separately, and
@@ -319,7 +319,7 @@ namespace WindowsGame1
             this.mNumJewels = 0;
             // In the editor, spawn areas are not split out, so every piece remains in
             // mArbitraryObjects.
-            if (!GameBoard.IsInEditor())
+            if (!IsInEditor())
             {
                 for (int i = 0; i < 5; i++)
                 {
@@ -552,7 +552,7 @@ namespace WindowsGame1
             }
             // Checkpoints are restored before collisions are optimized and section hiders are
             // built.
-            if (!GameBoard.IsInEditor())
+            if (!IsInEditor())
             {
                 RestoreCheckpoint();
             }

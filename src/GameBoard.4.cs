@@ -88,18 +88,6 @@ namespace WindowsGame1
 			Large
 		};
 
-		public enum CameraZoomTypes
-		{
-			None,
-			OnPlayerStart,
-			OnFirstCritter,
-			OnObjectFar,
-			OnObject,
-			OnObjectCloseup,
-			OnExit,
-            OnFireworks
-		};
-
 		/// <summary>
 		/// NIS state for the in-level sequences; each sequence slot is marked once it has played so
 		/// it is not shown again.

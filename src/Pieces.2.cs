@@ -527,7 +527,7 @@ namespace WindowsGame1
 
                             // Sinks the block by up to 1.4 units as mCustomPieces[0] grows, while
                             // fading it. A value of 0.5 sinks it 0.7 and scales alpha by 0.65.
-                            float scale = mCustomPieces[0] * 1.4f;
+                            float scale = (float)mCustomPieces[0] * 1.4f;
 
                             matrix = Matrix.CreateTranslation(new Vector3(0, -scale, 0)) * matrix;
 
@@ -746,7 +746,7 @@ namespace WindowsGame1
                             return;
                         }
 
-                        float scale = mCustomPieces[0]*1.4f;
+                        float scale = (float)mCustomPieces[0]*1.4f;
 
                         alpha *= (2 - scale)/2;
 

@@ -685,9 +685,9 @@ namespace WindowsGame1
                        mGameBoard.mLevelNo, mGameBoard.mLevelInfo.mInverted);
                     ballSystem.PlaySoundPanned(AudioManager.SoundName.QuestionMarkBox);
                     // This maps Box1 to Box4 onto consecutive spawn trigger types starting at
-                    // Spawn_Trigger_Green. The PieceType enum must keep both groups contiguous and
+                    // Spawn_Trigger_Area1. The PieceType enum must keep both groups contiguous and
                     // in the same order.
-                    mGameBoard.ActivateObjectSpawn((PieceType)((int)PieceType.Spawn_Trigger_Green + (mPieceType - PieceType.Spawn_Trigger_Box1)));
+                    mGameBoard.ActivateObjectSpawn((PieceType)((int)PieceType.Spawn_Trigger_Area1 + (mPieceType - PieceType.Spawn_Trigger_Box1)));
                     break;
                 case PieceType.MPPlayerBlock:
                     break;

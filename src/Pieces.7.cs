@@ -372,20 +372,20 @@ namespace WindowsGame1
 			/// stays at 201; a new type goes into a reserved slot, not in front of them.
 			/// </summary>
 			FloorWall1,	//171
-            WReserved171,
-            WReserved172,
-            WReserved173,
-            WReserved174,
-            WReserved175,
-            WReserved176,
-            WReserved177,
-            WReserved178,
-            WReserved179,
-			WReserved180,
-            WReserved181,
-            WReserved182,
-            WReserved183,
-            WReserved184,
+            Wall1,
+            Wall2,
+            Wall3,
+            Wall4,
+            Wall5,
+            Wall6,
+            Wall7,
+            Wall8,
+            ColoredWall1,
+			ColoredWall2,
+            IngameTerrain1,
+            RotateableWall,
+            MoveWall1,
+            HeightArea1,
             WReserved185,
             WReserved186,
             WReserved187,
@@ -661,6 +661,20 @@ namespace WindowsGame1
 			AreaFillStart5,	//385
 
 			MovingBall,	//386
+			Floor_TriggerRotate,
+			Boss_SuckLighting,
+			Projectile_Friendly,
+			Water,
+			Item_Ice,
+			Item_Shield,
+			Item_Reverse,
+			Item_Teleport,
+			Item_Shrink,
+			Item_TimeSlow,
+			Item_TimeFast,
+			Item_Narrow,
+			Item_BreakStar,
+			OneShotPlatform,
 
 
 

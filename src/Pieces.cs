@@ -137,7 +137,7 @@ namespace WindowsGame1
                     case PieceType.PlatformSmall:
                     case PieceType.PlatformMedium:
                     case PieceType.PlatformLarge:
-                        if (mGameBoard.mLevelInfo.mSpecialWorld != LevelStatus.SpecialWorldType.None)
+                        if (mGameBoard.mLevelInfo.mSpecialWorld != LevelTunables.ProceduralWorldType.None)
                         {
                             mRayCastHeight = -0.015f;
                         }

@@ -85,4 +85,9 @@ namespace SceneEditor.Elements
         public List<AnimProgress> mObjectProgressStateList; //Animation frame state per object
         public AnimProgress mMainAnimProgress;
     }
+
+    public class Primitives
+    {
+        public string mPrimitiveName;
+    }
 }

@@ -1,0 +1,7 @@
+using System;
+namespace WindowsGame1
+{
+    public class Editor
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GameModel
+{
+    public class CustomModel
+    {
+    }
+}

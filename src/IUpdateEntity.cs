@@ -1,0 +1,8 @@
+
+namespace WindowsGame1
+{
+    interface IUpdateEntity
+    {
+        void Update(float dt);
+    }
+}

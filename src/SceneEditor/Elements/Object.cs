@@ -1,0 +1,7 @@
+using System;
+namespace SceneEditor.Elements
+{
+    public class Object
+    {
+    }
+}

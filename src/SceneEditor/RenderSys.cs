@@ -1,0 +1,7 @@
+using System;
+namespace SceneEditor
+{
+    public class RenderSys
+    {
+    }
+}

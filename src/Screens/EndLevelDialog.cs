@@ -1,0 +1,7 @@
+using System;
+namespace WindowsGame1.Screens
+{
+    public class EndLevelDialog : Dialog
+    {
+    }
+}

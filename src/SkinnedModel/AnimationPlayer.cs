@@ -1,0 +1,6 @@
+namespace SkinnedModel
+{
+    public class AnimationPlayer
+    {
+    }
+}
