@@ -9,5 +9,9 @@ namespace WindowsGame1
             AfterBoss1Fight,
         }
 
+        public void StartCutScene(CutSceneType type, MainGame game)
+        {
+            throw new NotImplementedException("Front end: title, save slots, cut scenes, world select");
+        }
     }
 }

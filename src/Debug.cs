@@ -883,7 +883,7 @@ namespace WindowsGame1
                             // matches no entry in mBankDef is never listed.
                             if (sound.mBank.mBankEnum == AudioManager.mBankDef[b].mBankEnum)
                             {
-                                if (sound.mPlayType == AudioManager.PlayType.SingleShot)
+                                if (sound.mPlayType == AudioManager.SoundPlayType.SingleShot)
                                 {
                                     // Tested before the sound row is added. Resting on a
                                     // single-shot row selects it as the single-shot entry.
@@ -960,7 +960,7 @@ namespace WindowsGame1
 
                                 // Playing instances of looping sounds are listed under their
                                 // sound. The instance row's index is Count before it is added.
-                                if (sound.mPlayType != AudioManager.PlayType.SingleShot)
+                                if (sound.mPlayType != AudioManager.SoundPlayType.SingleShot)
                                 {
                                     for (int i = 0; i < sound.mInstanceList.Count; i++)
                                     {
@@ -1705,7 +1705,7 @@ namespace WindowsGame1
                                     {
                                         // Any definition of this enum that is not single-shot
                                         // excludes it.
-                                        if (def.mPlayType != AudioManager.PlayType.SingleShot)
+                                        if (def.mPlayType != AudioManager.SoundPlayType.SingleShot)
                                         {
                                             use = false;
                                         }

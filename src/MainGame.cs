@@ -292,6 +292,18 @@ namespace WindowsGame1
 
         public Debug mDebug = new Debug();
 
+        /// <summary>
+        /// Debug page numbers, as held in Debug.mDebugMenuOn.
+        /// </summary>
+        public enum DebugMenus
+        {
+            Audio,
+            Graphics,
+            Gameplay,
+            AudioDuckers,
+            AudioSpeeds,
+        }
+
         public float[] mPlayerHurtEffect = new float[kMaxPlayers];
 
         public bool[] mPlayerFaceCaution = new bool[kMaxPlayers];
