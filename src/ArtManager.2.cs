@@ -368,5 +368,25 @@ namespace WindowsGame1
             normal = GetNormal(v4p, v1p, topPos);
             AddProceduralPoly(v4p, v1p, topPos, normal, new Vector2(0, 0.5f), new Vector2(0.5f, 0f), new Vector2(1, 0.5f), col, ref lastIdx, ref idx, ref verts, board);
         }
+
+        public LevelGenerate GenerateProceduralLevelData(CurvedSpheres curves, bool debugLines, GameBoard board)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        CurvedLine GetSplineInfo(CurvedLine line, ref Vector3 start, ref float length, ref List<Vector3> points, ref bool isM)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        void GetVectorPoints(List<Vector3> listA, List<Vector3> listB, float partialA, float partialB, out Vector3 pointA, out Vector3 pointB)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void GetBorderingSplineInfo(List<Vector3> points, out List<Vector3> top, out List<Vector3> bottom, float width, bool looping, bool unused)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
     }
 }

@@ -561,5 +561,60 @@ namespace WindowsGame1
                 }
             }
         }
+
+        public void DrawPieceObject(ModelName model, Vector3 pos, float blendValue, bool glow, int levelNo, bool castShadow, float height, bool flagA = false, bool flagB = false, AnimationPlayer anim = null)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawLevelObject(ModelName model, float blendValue, AnimationPlayer anim = null)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawCharacter(ModelName model, bool glow, bool renderFur, AnimationPlayer anim, float blendValue)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawCharacter(ModelName model, bool glow, bool renderFur, float blendValue)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawSkyObject(ModelName model, float blendValue)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawLevel(GraphicsDeviceManager graphics, int playerIndex, int levelNo, GameBoard board, bool editor)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void DrawProceduralModel(CustomGenerateObject obj, RenderPass passType, bool glow, bool renderFur)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        bool IsVisible(ModelDefinitions modelDef, Matrix worldViewProjection)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public AnimationPlayer SetupAnimation(ModelName model)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void StartAnimation(AnimationPlayer anim, string clipName, bool loop)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
+
+        public void UpdateAnimation(float time, AnimationPlayer anim)
+        {
+            throw new NotImplementedException("Art manager, models and animation");
+        }
     }
 }

@@ -57,6 +57,41 @@ namespace WindowsGame1
 			mRender = render;
 		}
 
+		public void SetMainGame(MainGame game)
+		{
+			mGame = game;
+		}
+
+		public void SetWorld(Matrix world)
+		{
+			mWorld = world;
+		}
+
+		public void SetAlpha(float alpha)
+		{
+			mAlpha = alpha;
+		}
+
+		public void SetColor(Vector3 color)
+		{
+			mColor = color;
+		}
+
+		public void SetCamPosition(Vector3 pos)
+		{
+			mCamPosition = pos;
+		}
+
+		public void SetSkyAlpha(int playerNo, float alpha)
+		{
+			mSkyAlpha[playerNo] = alpha;
+		}
+
+		public void Update(float time)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
 		private List<Vector3>[,] mSmallTriangleList = new List<Vector3>[25, 25];
 		private List<Vector2>[,] mSmallTriangleListUV = new List<Vector2>[25, 25];
 
@@ -110,6 +145,11 @@ namespace WindowsGame1
 					LightType.Door);
 				
 			}
+		}
+
+		void GenerateAreaMeshDoor(GameBoard board, ArtManager.DoorAreaInfo info, float openShape, float textureScale, float thickness, ref int lastIdx, ref List<int> idx, ref List<ArtManager.ProceduralMapDualTextureFormat> verts, float height)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
 		}
 
 
@@ -366,6 +406,26 @@ namespace WindowsGame1
 			}
 			else
 				def.mModel = LoadModelContent(def.mModelName);
+		}
+
+		public int LoadContent(GraphicsDevice device)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
+		public void LoadNextArtAsset(int index, int total)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
+		public void LoadPieceModels(GameBoard board)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
+		public void LoadLevel(int levelNo)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
 		}
 
 
@@ -668,6 +728,21 @@ namespace WindowsGame1
 
 			}
 			return null;
+		}
+
+		public Vector3 RayCastModel(Vector3 pos)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
+		public Vector3 RayCastModelHighest(Vector3 pos)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
+		}
+
+		public Vector2 RayCastModelUV(Vector3 pos)
+		{
+			throw new NotImplementedException("Art manager, models and animation");
 		}
 	}
 }
