@@ -80,6 +80,32 @@ namespace WindowsGame1
             }
 
         }
+
+        public void UpdateMovingWalls(float time)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public float GetRotateValue(int wallIdx, out Vector3 axis)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Vector3 GetWallValue(int wallIdx)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Matrix GetWallMatrixTransform(int wallIdx)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public bool IsWallVisible(int wallIdx)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
         /// <summary>
         /// Determines if a point is located within this level.
         /// </summary>

@@ -736,5 +736,50 @@ namespace WindowsGame1
             }
             return 0;
         }
+
+        public void Load()
+        {
+            throw new System.NotImplementedException("Levels: tunables, curves and level files");
+        }
+
+        private void ComposeSectionHiders()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetupMusic()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetupShufflePuzzle()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public bool IsShufflePuzzleComplete()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetCritterPoint(Microsoft.Xna.Framework.Vector3 pos)
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetNumCritters()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetTotalCritters()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetCrittersToBossUnlock()
+        {
+            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
     }
 }

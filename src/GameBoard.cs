@@ -191,6 +191,21 @@ namespace WindowsGame1
         int mNISID;
         bool mNISLastSequence;
         
+        public void StartPlayingNIS(Vector3 pos)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void StartPlayingDialog(int dialogNo)
+        {
+            throw new NotImplementedException("In-level dialogs: pause menu, tutorials, character dialogs");
+        }
+
+        public void TriggerTutorialDialog(Vector3 pos, int playerNo, Pieces.PieceType pieceType)
+        {
+            throw new NotImplementedException("In-level dialogs: pause menu, tutorials, character dialogs");
+        }
+
         #endregion
 
         #region Level Management
@@ -261,6 +276,21 @@ namespace WindowsGame1
 
         public Vector3 mBossCameraPosition;
         public float mBossCameraInterpolate;
+
+        public bool IsInEditor()
+        {
+            return mGame != null && mGame.mGameState == MainGame.GameState.Editor;
+        }
+
+        public bool IsInParallelWorld(int playerNo)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetPieceAlpha(float alpha)
+        {
+            mPieceAlpha = alpha;
+        }
 
         #endregion
 
@@ -413,6 +443,161 @@ namespace WindowsGame1
                     mCameraShake[i]+= (1-(playerpos-pos).Length()/distance)*speedScale;
                 }
             }
+        }
+
+        public void PhantomUpdate(float time)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void Update(float time)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void UpdatePlayerBalls(float time)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void Draw(int playerIndex, Render render)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void DrawPlayers(int playerNo, Render render)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Ball GetBallAtIndex(int ballIdx)
+        {
+            return mBallSystem.GetBallAtIndex(ballIdx);
+        }
+
+        public Ball GetFirstBall()
+        {
+            return mBallSystem.GetFirstBall();
+        }
+
+        public void SetBallEnableState(int ballIdx, bool enabled)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void PlayerLivesDecrease(int playerNo, int numHearts)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public bool IsAllPlayersFinished()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public bool IsPlayerWaitingForFinish()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetCheckpoint(Pieces checkpoint, int playerNo)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetMPCheckpoint(Pieces checkpoint, int playerNo, Vector3 playerRotation, float cameraRotation, float prevStatus)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void RestoreCheckpoint()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Vector3 GetCheckpointPosition(int slot)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Vector3 GetCheckpointRotation(int slot, out float cameraRotation)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void ActivateObjectSpawn(Pieces.PieceType trigger)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetEnviroEffect(int playerNo, Pieces.PieceType pieceType)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void ArrowIndicatorDisable(int playerNo)
+        {
+            mArrowHUDIndicator[playerNo] = false;
+        }
+
+        public void ArrowIndicatorEnable(int playerNo)
+        {
+            mArrowHUDIndicator[playerNo] = true;
+        }
+
+        public void TriggerFinishLine(Pieces.PieceType pieceType, int playerNo)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetTransition(int transitionType)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void ItemCollected(Pieces.PieceType pieceType)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetRedSwitch(Vector3 pos)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void SetGreenSwitch(Vector3 pos)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void CreateEndParticleEffects()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void DrawHUD(GraphicsDeviceManager graphics)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void DrawOverlayHUD(GraphicsDevice device, int playerNo, int pass)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void DrawOverlayTextures(GraphicsDevice device, int playerNo)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void UpdateHUDPreRender(GraphicsDevice device)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void DrawNumber(int playerNo, int value, Vector3 pos, float size, int minDigits, uint color)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
         }
 
         #region Camera
@@ -908,11 +1093,66 @@ namespace WindowsGame1
         #region Timing + Score
 
         private float mPreTransitionDirMove, mPreTransitionUpMove, mPreTransitionAcrossMove;
+
+        public void AddScore(Vector3 pos, int score, int playerNo, ScoreSize size)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public void IncrementCrystalCollected(CrystalTypes crystalType, int playerNo, Vector3 pos, int amount = 1)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetNumCrystalsCollected()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetNumCrystalsCollectedPlayer(int playerNo)
+        {
+            return mNumCrystalsCollectedPlayer[playerNo];
+        }
+
+        public int GetTotalCrystals()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public int GetCurrentMedalNo()
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
         #endregion
 
         #region Collision interface (Area Detection)
 
         Vector2 mCheckPointHUDPosition;
+
+        public Pieces FindClosestPiece(int playerNo, Pieces.PieceType from, Pieces.PieceType to)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Pieces FindClosestPiece(Vector3 pos, Pieces.PieceType from, Pieces.PieceType to)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public RenderPieces FindClosestRenderPiece(Vector3 pos, RenderPieces.RenderPieceType from, RenderPieces.RenderPieceType to)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public Pieces GetNearestRotationPoint(Vector3 pos, ref float speedScale)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
+
+        public float DistanceSqToClosest(Vector3 pos)
+        {
+            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+        }
 
         #endregion
     }
