@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -166,6 +167,26 @@ namespace WindowsGame1
             public float mNISDelayTimer;
 
             public float mShootAngle;
+        }
+
+        void InitializeBoss2()
+        {
+            throw new NotImplementedException("Bosses and rollers");
+        }
+
+        void UpdateBoss2(float time)
+        {
+            throw new NotImplementedException("Bosses and rollers");
+        }
+
+        void DrawEnemyBoss2(Matrix matrix)
+        {
+            throw new NotImplementedException("Bosses and rollers");
+        }
+
+        void InitBoss2FromCheckpoint(int checkpointNo)
+        {
+            throw new NotImplementedException("Bosses and rollers");
         }
 
 

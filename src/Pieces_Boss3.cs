@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -134,6 +135,46 @@ namespace WindowsGame1 {
 
 				Ending//13
 			};
+
+			void InitializeBoss3()
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void UpdateBoss3(float time)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void DrawEnemyBoss3(Matrix matrix)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void InitBoss3FromCheckpoint(int checkpointNo)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void InitializeBoss4()
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void UpdateBoss4(float time)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void DrawEnemyBoss4(Matrix matrix)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
+
+			void InitBoss4FromCheckpoint(int checkpointNo)
+			{
+				throw new NotImplementedException("Bosses and rollers");
+			}
 
 		
 	}

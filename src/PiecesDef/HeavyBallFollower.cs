@@ -178,18 +178,18 @@ namespace WindowsGame1.PiecesDef
 					// Maps forward speed to the sound's 0 to 100 parameter. Below 3 the speed is
 					// doubled; above it rises one to one from 6, so 2 gives 20 and 5 gives 40
 					// after the factor of five.
-					float speed = mBallInfo.mBall.mBallVY;
+					float rollSpeed = mBallInfo.mBall.mBallVY;
 
-					if (speed < 3.0f)
-						speed *= 2.0f;
+					if (rollSpeed < 3.0f)
+						rollSpeed *= 2.0f;
 					else
-						speed = (speed - 3.0f) + 3.0f + 3.0f;
+						rollSpeed = (rollSpeed - 3.0f) + 3.0f + 3.0f;
 
-					speed = (float)Math.Abs(speed * 5.0f);
+					rollSpeed = (float)Math.Abs(rollSpeed * 5.0f);
 
-					speed = (float)Math.Min(speed, 100);
-					mAudioSpeed = speed;
-					mGame.mAudioManager.SetLocal(mBallInfo.mRollingAudio, "Roller Speed", speed);
+					rollSpeed = (float)Math.Min(rollSpeed, 100);
+					mAudioSpeed = rollSpeed;
+					mGame.mAudioManager.SetLocal(mBallInfo.mRollingAudio, "Roller Speed", rollSpeed);
 				}
 
 				if (mBallInfo.mHitByFire || mBallInfo.mHitByProjectile)
