@@ -243,8 +243,8 @@ namespace WindowsGame1
 			}
 
 			// Load it...
-			string fileName = game.Content.RootDirectory + "\\leveldata\\gamelevel";
-			// Path is RootDirectory\leveldata\gamelevel<levelNo>.dat. A missing file throws here,
+			string fileName = game.Content.RootDirectory + "/leveldata/gamelevel";
+			// Path is RootDirectory/leveldata/gamelevel<levelNo>.dat. A missing file throws here,
 			// before any slot changes.
 			System.IO.FileStream stream = new System.IO.FileStream ( fileName + levelNo + ".dat", System.IO.FileMode.Open, System.IO.FileAccess.Read );
 			System.IO.BinaryReader binReader = new System.IO.BinaryReader ( stream );

@@ -37,7 +37,7 @@ namespace WindowsGame1.Screens
                     {
                         // Hands the address to the system shell, which opens it in the default
                         // browser. The game window stays open behind it.
-                        System.Diagnostics.Process.Start("http://indiedb.com/games/armillo-the-parallel-universe-mystery");
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://indiedb.com/games/armillo-the-parallel-universe-mystery") { UseShellExecute = true });
                     }
                     SetClosing();
                 }
