@@ -918,7 +918,8 @@ namespace WindowsGame1
         /// </summary>
         private static void LoadingThread()
         {
-            mLoadThread.SetApartmentState(System.Threading.ApartmentState.MTA);
+            if (OperatingSystem.IsWindows())
+                mLoadThread.SetApartmentState(System.Threading.ApartmentState.MTA);
             mLoadThread.Priority = ThreadPriority.Normal;
 
             while (true)
