@@ -1522,6 +1522,18 @@ namespace WindowsGame1
                 mStringList.Add("Watch Boss Cutscene1");
                 mSubStringList.Add(null);
 
+                if (enter)
+                {
+                    if (mDebugMenuItem == mStringList.Count)
+                    {
+                        // Opens the level highlighted in the world select. MainGame's Editor
+                        // transition builds the board.
+                        mGame.mLevelNo = mGame.mWorldSelect.mLevelNo;
+                        mGame.mGameState = MainGame.GameState.Editor;
+                    }
+                }
+                mStringList.Add("Level Editor");
+                mSubStringList.Add(null);
 
 
                 if (KeyCheck(upPressed))

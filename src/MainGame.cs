@@ -2895,6 +2895,14 @@ namespace WindowsGame1
 
             Profiler.StartMainSection(Profiler.MainGameSection.DebugUpdate);
 
+            mDebug.Update(timeElapsed);
+
+            if (graphics.IsFullScreen != mFullScreenEnabled)
+            {
+                graphics.IsFullScreen = mFullScreenEnabled;
+                graphics.ApplyChanges();
+            }
+
             if( mGameState == GameState.WorldSelect)
                 mProfile.Update(Guide.IsTrialMode,timeElapsed);
 
@@ -3482,7 +3490,7 @@ namespace WindowsGame1
                     float pushPowerMult = 2.0f;
 
                     // Timers only run while the first ball is not paused.
-                    if (mGameBoards[0].GetFirstBall().IsPaused() == false)
+                    if (mGameBoards[0].GetFirstBall().IsPaused() == false && !mDebugDisableTimer)
                     {
                         mTimeRemaining = Math.Max(mTimeRemaining - timeElapsed, 0.0f);
                         mTotalGameTime = Math.Max(mTotalGameTime - timeElapsed, 0.0f);
@@ -4173,7 +4181,10 @@ namespace WindowsGame1
 
             if (mGameState == GameState.Game)
             {
-                this.mGameBoards[0].DrawHUD(graphics);
+                if (!mDisableHUDDebug)
+                {
+                    this.mGameBoards[0].DrawHUD(graphics);
+                }
                 if (mTeleportTransition[0] && mTeleportTransitionMoon[0] == 1)
                 {
                     Vector3 origin = new Vector3(0.0f, 0.1f, 0.0f);
@@ -4670,18 +4681,27 @@ namespace WindowsGame1
                 if (mNumPlayers == 1)
                 {
                     mGameBoards[0].DrawOverlayTextures(GraphicsDevice, 0);
-                    mGameBoards[0].DrawOverlayHUD(GraphicsDevice, 0, 0);
+                    if (!mDisableHUDDebug)
+                    {
+                        mGameBoards[0].DrawOverlayHUD(GraphicsDevice, 0, 0);
+                    }
                 }
 
                 if (mNumPlayers == 2)
                 {
                     mRender.mPlayerIdx = 0;
                     mGameBoards[0].DrawOverlayTextures(GraphicsDevice, 0);
-                    mGameBoards[0].DrawOverlayHUD(GraphicsDevice, 0, 0);
+                    if (!mDisableHUDDebug)
+                    {
+                        mGameBoards[0].DrawOverlayHUD(GraphicsDevice, 0, 0);
+                    }
 
                     mRender.mPlayerIdx = 1;
                     mGameBoards[1].DrawOverlayTextures(GraphicsDevice, 1);
-                    mGameBoards[1].DrawOverlayHUD(GraphicsDevice, 1, 0);
+                    if (!mDisableHUDDebug)
+                    {
+                        mGameBoards[1].DrawOverlayHUD(GraphicsDevice, 1, 0);
+                    }
 
                     mRender.mPlayerIdx = -1;
                 }
@@ -4824,6 +4844,17 @@ namespace WindowsGame1
             effect.Parameters["WorldView"].SetValue(Matrix.Identity);
 
             mAudioManager.DebugPrints(this);
+
+            // Title-safe box for the editor debug view, in clip space.
+            if (mRenderSafeZone)
+            {
+                GraphicsDevice.DepthStencilState = mNoDepthState;
+                mRender.DrawLineRender(-0.9f, -0.9f, 0.9f, -0.9f, 0.0f, 0xFFFFFFFF);
+                mRender.DrawLineRender(0.9f, -0.9f, 0.9f, 0.9f, 0.0f, 0xFFFFFFFF);
+                mRender.DrawLineRender(0.9f, 0.9f, -0.9f, 0.9f, 0.0f, 0xFFFFFFFF);
+                mRender.DrawLineRender(-0.9f, 0.9f, -0.9f, -0.9f, 0.0f, 0xFFFFFFFF);
+                GraphicsDevice.DepthStencilState = mStencilState;
+            }
 
             mDebug.Draw(mRender);
 

@@ -104,6 +104,8 @@ namespace WindowsGame1
 
         public static void Initialize()
         {
+            mThread = new Thread(ProfilerThread);
+            mThread.Start();
         }
 
         public static void UnInitialize()
@@ -114,6 +116,15 @@ namespace WindowsGame1
 
         public static void DrawProfileScreen(MainGame game)
         {
+            // F6 toggles the overlay once per press. mHasPressed starts true, so a key held at
+            // start does not toggle it.
+            bool pressed = Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Microsoft.Xna.Framework.Input.Keys.F6);
+            if (pressed && !mHasPressed)
+            {
+                mProfilerEnabled = !mProfilerEnabled;
+            }
+            mHasPressed = pressed;
+
             // Nothing is drawn unless the profiler is enabled.
             if (!mProfilerEnabled)
             {
@@ -267,7 +278,8 @@ namespace WindowsGame1
         {
             // The apartment state and priority are set on mThread itself. Highest priority helps
             // the 1 ms sleeps wake close to schedule so the samples stay evenly spaced.
-            mThread.SetApartmentState(ApartmentState.MTA);
+            if (System.OperatingSystem.IsWindows())
+                mThread.SetApartmentState(ApartmentState.MTA);
             mThread.Priority = ThreadPriority.Highest;
             while (mContinueThread > 0)
             {

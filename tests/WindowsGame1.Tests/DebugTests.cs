@@ -1,0 +1,154 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace WindowsGame1.Tests
+{
+    /// <summary>
+    /// Drives the debug pages the way Debug.Update reads them: one frame per Update, with the keys held in that
+    /// frame fed to MonoGame's keyboard state.
+    /// </summary>
+    [Collection("Game")]
+    public class DebugTests
+    {
+        static readonly MethodInfo sSetKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static);
+
+        readonly MainGame mGame;
+
+        public DebugTests(GameFixture fixture)
+        {
+            mGame = fixture.mGame;
+        }
+
+        void Frame(params Keys[] keys)
+        {
+            sSetKeys.Invoke(null, new object[] { new List<Keys>(keys) });
+            mGame.mDebug.Update(1.0f / 60.0f);
+        }
+
+        void Tap(Keys key, int times = 1)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Frame(key);
+                Frame();
+            }
+        }
+
+        void Open(Keys page)
+        {
+            mGame.mDebug.mDebugMenuOn = -1;
+            Frame();
+            Tap(page);
+        }
+
+        [Fact]
+        public void AudioPageSetsTheMusicIntensityOverride()
+        {
+            Open(Keys.F1);
+            Assert.Equal((int)MainGame.DebugMenus.Audio, mGame.mDebug.mDebugMenuOn);
+
+            // Row 7 is "[+] Music Intensity"; once open, row 9 is "Intensity Override 0".
+            Tap(Keys.Down, 7);
+            Tap(Keys.Enter);
+            Tap(Keys.Down, 2);
+            Tap(Keys.Enter);
+
+            Assert.Equal(0, mGame.mMusicIntensityOverride);
+            mGame.mMusicIntensityOverride = -1;
+        }
+
+        [Fact]
+        public void GraphicsPageDisablesTheHud()
+        {
+            mGame.mDisableHUDDebug = false;
+            Open(Keys.F2);
+            Assert.Equal((int)MainGame.DebugMenus.Graphics, mGame.mDebug.mDebugMenuOn);
+
+            Tap(Keys.Down, 3);
+            Tap(Keys.Enter);
+
+            Assert.True(mGame.mDisableHUDDebug);
+            mGame.mDisableHUDDebug = false;
+        }
+
+        [Fact]
+        public void GameplayPageGimmeAllGivesTheKeys()
+        {
+            GameBoard board = mGame.mGameBoards[0];
+            board.mBlueKeyGet = board.mRedKeyGet = board.mGreenKeyGet = false;
+            Open(Keys.F3);
+            Assert.Equal((int)MainGame.DebugMenus.Gameplay, mGame.mDebug.mDebugMenuOn);
+
+            Tap(Keys.Enter);
+
+            Assert.True(board.mBlueKeyGet && board.mRedKeyGet && board.mGreenKeyGet);
+        }
+
+        [Fact]
+        public void GameplayPageLevelEditorRowEntersTheEditorOnTheSelectedLevel()
+        {
+            MainGame.GameState state = mGame.mGameState;
+            mGame.mWorldSelect.mLevelNo = 3;
+            Open(Keys.F3);
+
+            Tap(Keys.Down, 9);
+            Tap(Keys.Enter);
+
+            Assert.Equal(MainGame.GameState.Editor, mGame.mGameState);
+            Assert.Equal(3, mGame.mLevelNo);
+            mGame.mGameState = state;
+        }
+
+        [Fact]
+        public void DuckerPageStepsTheMediumGemTimeScalar()
+        {
+            float scalar = mGame.mAudioManager.mMediumGemTimeScalar;
+            Open(Keys.F4);
+            Assert.Equal((int)MainGame.DebugMenus.AudioDuckers, mGame.mDebug.mDebugMenuOn);
+
+            Tap(Keys.Down);
+            Tap(Keys.Right);
+
+            Assert.Equal(scalar + 0.05f, mGame.mAudioManager.mMediumGemTimeScalar, 4);
+            mGame.mAudioManager.mMediumGemTimeScalar = scalar;
+        }
+
+        [Fact]
+        public void SpeedPageListsTheRollersOfTheMainBoard()
+        {
+            mGame.mMainGameBoard = new GameBoard();
+            mGame.mMainGameBoard.mArbitraryObjects.Add(new PiecesDef.LargeRoller { mPieceType = Pieces.PieceType.BigBallSpawner, mAudioSpeed = 42 });
+            Open(Keys.F5);
+            Assert.Equal((int)MainGame.DebugMenus.AudioSpeeds, mGame.mDebug.mDebugMenuOn);
+
+            Tap(Keys.Enter);
+
+            List<string> rows = (List<string>)typeof(Debug).GetField("mStringList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mGame.mDebug);
+            Assert.Equal(new[] { "[-] Audio Speeds", "    Big Rollers  Speed: 42" }, rows);
+            mGame.mMainGameBoard = null;
+        }
+
+        [Fact]
+        public void AnyPageKeyClosesTheOpenPage()
+        {
+            Open(Keys.F2);
+            Tap(Keys.F5);
+
+            Assert.Equal(-1, mGame.mDebug.mDebugMenuOn);
+        }
+
+        [Fact]
+        public void ProfilerThreadSamplesTheCurrentSection()
+        {
+            Profiler.StartMainSection(Profiler.MainGameSection.Particles);
+            Thread.Sleep(100);
+            Profiler.EndMainSection();
+
+            Profiler.MainGameSection[] samples = (Profiler.MainGameSection[])typeof(Profiler).GetField("sMainGameSection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Contains(Profiler.MainGameSection.Particles, samples);
+        }
+    }
+}
