@@ -198,12 +198,76 @@ namespace WindowsGame1
 
         public void StartPlayingDialog(int dialogNo)
         {
-            throw new NotImplementedException("In-level dialogs: pause menu, tutorials, character dialogs");
+            // Each character dialog plays at most once per level; SetupBoard clears the flags and
+            // a checkpoint restores them.
+            if (mCharacterDialogPlayed[dialogNo])
+            {
+                return;
+            }
+            mCharacterDialogPlayed[dialogNo] = true;
+            mCharacterDialog = new InGameDialog(mGame);
+            mCharacterDialog.Setup();
         }
 
         public void TriggerTutorialDialog(Vector3 pos, int playerNo, Pieces.PieceType pieceType)
         {
-            throw new NotImplementedException("In-level dialogs: pause menu, tutorials, character dialogs");
+            int tutorialNum = -1;
+            switch (pieceType)
+            {
+                case Pieces.PieceType.TriggerTutorial:
+                    {
+                        // The line opens the picture tutorial of the nearest tutorial piece, once per
+                        // level; the ids are those of MainGame.OpenTutorial.
+                        Pieces tutorial = FindClosestPiece(pos, Pieces.PieceType.Tutorial1, Pieces.PieceType.Tutorial7);
+                        if (tutorial != null)
+                        {
+                            int tutorialID = 0;
+                            switch (tutorial.mPieceType)
+                            {
+                                case Pieces.PieceType.Tutorial2: tutorialID = 1; break;
+                                case Pieces.PieceType.Tutorial5: tutorialID = 2; break;
+                                case Pieces.PieceType.Tutorial6: tutorialID = 3; break;
+                            }
+                            if (!mTutorialShown[tutorialID])
+                            {
+                                mTutorialShown[tutorialID] = true;
+                                mGame.OpenTutorial(tutorial.mPieceType);
+                            }
+                        }
+                    }
+                    return;
+                // The card numbers are the ones the ball closes: 1 on a boost, 2 on firing, 3 on a
+                // jump.
+                case Pieces.PieceType.Tut_Boost_Ice_Imm:
+                case Pieces.PieceType.Tut_Boost_Ice_Wait:
+                    tutorialNum = 0;
+                    break;
+                case Pieces.PieceType.Tut_Boost_Imm:
+                case Pieces.PieceType.Tut_Boost_Wait:
+                    tutorialNum = 1;
+                    break;
+                case Pieces.PieceType.Tut_Shoot_Imm:
+                    tutorialNum = 2;
+                    break;
+                case Pieces.PieceType.Tut_Jump_Imm:
+                case Pieces.PieceType.Tut_Jump_Wait:
+                    tutorialNum = 3;
+                    break;
+                case Pieces.PieceType.Tutorial_Stop:
+                    mTutorialOn = false;
+                    break;
+            }
+            mGameInstruction[playerNo] = pieceType;
+            mGameInstructionPosition[playerNo] = pos;
+            // A card slides in once per level, and only when no other card is showing.
+            if (tutorialNum >= 0 && mTutorialDisplayPos == 0.0f && !mTutorialShown[tutorialNum])
+            {
+                mTutorialOn = true;
+                mTutorialShown[tutorialNum] = true;
+                mTutorialDisplayPos = 0.0f;
+                mTutorialDisplayMove = 0.0f;
+                mTutorialNum = tutorialNum;
+            }
         }
 
         #endregion
