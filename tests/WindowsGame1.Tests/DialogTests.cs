@@ -22,15 +22,21 @@ namespace WindowsGame1.Tests
         public DialogTests(GameFixture fixture)
         {
             mGame = fixture.mGame;
-            // Dialogs play FE sounds, which need the sound banks.
-            if (mGame.mAudioManager.mAudioEngine == null)
-            {
-                mGame.mAudioManager.LoadContent(mGame);
-            }
             // Player one claims the keyboard with Enter, as on the title screen.
             Hold(Keys.Enter);
             Input.WaitStartInput(0);
             Hold();
+        }
+
+        /// <summary>
+        /// Dialogs play FE sounds, which need the sound banks.
+        /// </summary>
+        private void LoadSounds()
+        {
+            if (mGame.mAudioManager.mAudioEngine == null)
+            {
+                mGame.mAudioManager.LoadContent(mGame);
+            }
         }
 
         private static void Hold(params Keys[] keys)
@@ -71,6 +77,7 @@ namespace WindowsGame1.Tests
 
         private PauseMenuDialog OpenPauseMenu()
         {
+            LoadSounds();
             mGame.mGameState = MainGame.GameState.Game;
             mGame.mPrevGameState = MainGame.GameState.Game;
             mGame.mPauseMenuDialog = new PauseMenuDialog(mGame);
@@ -107,6 +114,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void ATutorialTriggerOpensTheNearestTutorialOnceAndAClosesIt()
         {
+            LoadSounds();
             GameBoard board = new GameBoard();
             board.mGame = mGame;
             board.mArbitraryObjects.Add(new Pieces { mPieceType = Pieces.PieceType.Tutorial5, mPos = Vector3.UnitY });
@@ -149,6 +157,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void ACharacterDialogClosesOnStartAndIsNotPlayedTwice()
         {
+            LoadSounds();
             GameBoard board = new GameBoard();
             board.mGame = mGame;
 
