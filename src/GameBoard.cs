@@ -198,8 +198,7 @@ namespace WindowsGame1
 
         public void StartPlayingDialog(int dialogNo)
         {
-            // Each character dialog plays at most once per level; SetupBoard clears the flags and
-            // a checkpoint restores them.
+            // Each character dialog plays at most once per level; SetupBoard clears the flags.
             if (mCharacterDialogPlayed[dialogNo])
             {
                 return;
