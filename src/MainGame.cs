@@ -1600,7 +1600,7 @@ namespace WindowsGame1
 
         public void SaveProfile()
         {
-         
+            mProfile.SaveGame();
         }
 
 
@@ -1748,6 +1748,11 @@ namespace WindowsGame1
                     mParticleManager.ResetParticles();
 
                     mWorldSelect.Setup(this, mLevelNo, false, mGameFinished);
+                    if (Profile.mDemo && mGameFinished && mProfile.IsDemoCompleted())
+                    {
+                        mFinishedDialog = new Finished(this);
+                        mFinishedDialog.Setup();
+                    }
                     mGameState = GameState.WorldSelect;
                     // The state is switched to WorldSelect here and marked as handled, so the
                     // separate WorldSelect entry step does not run for this change.
