@@ -246,7 +246,9 @@ namespace WindowsGame1
                             {
                                 Profile.SlotData data = profile.GetData();
                                 mGame.mDifficultyLevel = data.mDifficulty;
-                                SelectSystem(data.mLastWorldPlayed, data.mLastLevelPlayed[data.mLastWorldPlayed]);
+                                // A slot saved by the full game may name a system the trial keeps locked.
+                                int system = profile.IsSystemLocked(data.mLastWorldPlayed) ? 0 : data.mLastWorldPlayed;
+                                SelectSystem(system, data.mLastLevelPlayed[system]);
                                 profile.SaveGame();
                                 SetState(State.PlanetSelect);
                                 if (data.mReadIntro == 0)
@@ -707,8 +709,7 @@ namespace WindowsGame1
             info.mPercGems = Math.Max(info.mPercGems, mGame.mStatGemCollectedP1);
             info.mMaxCombo = Math.Max(info.mMaxCombo, mGame.mComboMaxValue);
 
-            mGame.mCurrentMedal = mGame.mProfile.GetMedalType(levelNo);
-            if (mGame.mCurrentMedal > medal)
+            if (mGame.mProfile.GetMedalType(levelNo) > medal)
             {
                 PlaySound(AudioManager.SoundName.MedalAcquired);
             }

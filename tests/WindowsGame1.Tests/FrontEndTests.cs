@@ -23,6 +23,7 @@ namespace WindowsGame1.Tests
         readonly AudioManager.SoundDefinitions[] mSounds;
         readonly bool mDemo;
         readonly string mFolder;
+        readonly string mRootFolder;
 
         public FrontEndTests(GameFixture fixture)
         {
@@ -34,6 +35,7 @@ namespace WindowsGame1.Tests
             AudioManager.mSoundDef = new AudioManager.SoundDefinitions[0];
             mDemo = Profile.mDemo;
             mFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            mRootFolder = StorageDevice.sRootFolder;
             StorageDevice.sRootFolder = mFolder;
             mWorld.mStorageContainer = null;
             mGame.mProfile.Setup(mGame, Guide.IsTrialMode);
@@ -48,6 +50,8 @@ namespace WindowsGame1.Tests
             mGame.mGameState = MainGame.GameState.WorldSelect;
             mGame.mForceExit = false;
             mGame.mGameOver = false;
+            mWorld.mStorageContainer = null;
+            StorageDevice.sRootFolder = mRootFolder;
             if (Directory.Exists(mFolder))
             {
                 Directory.Delete(mFolder, true);
