@@ -205,6 +205,10 @@ namespace WindowsGame1
 
         Finished mFinishedDialog;
 
+        // The final boss stage, run in place of world select, and the dialog that closes it.
+        BossLogic.FinalBoss mFinalBoss;
+        Congratulations mCongratulationsDialog;
+
         public bool mAudioStopped;
 
         public bool mFullScreenEnabled;
@@ -1748,6 +1752,14 @@ namespace WindowsGame1
                     mParticleManager.ResetParticles();
 
                     mWorldSelect.Setup(this, mLevelNo, false, mGameFinished);
+                    // Completing the last level of the last system starts the final boss.
+                    if (mGameFinished && !Profile.mDemo && mProfile.GetSystemNo(mLevelNo) == mProfile.GetNumSystems() - 1 &&
+                        mProfile.IsLastLevelOfSystem(mLevelNo))
+                    {
+                        mFinalBoss = new BossLogic.FinalBoss();
+                        mFinalBoss.Initialize(mArtManager, this);
+                        mWorldSelect.mReturnState = mWorldSelect.mState;
+                    }
                     mGameState = GameState.WorldSelect;
                     // The state is switched to WorldSelect here and marked as handled, so the
                     // separate WorldSelect entry step does not run for this change.
@@ -2732,6 +2744,43 @@ namespace WindowsGame1
         }
 
         /// <summary>
+        /// Runs the final boss stage in place of world select. Destroying the eye scrolls the
+        /// "Game Over" banner (WorldSelect.State.FinalBossDefeated), then the Congratulations
+        /// dialog opens; closing it gives world select back in the state it was left in.
+        /// </summary>
+        void UpdateFinalBoss(float time)
+        {
+            if (mWorldSelect.mState != WorldSelect.State.FinalBossDefeated)
+            {
+                mFinalBoss.Update(time);
+                if (mFinalBoss.GetBossState() == 2)
+                {
+                    mWorldSelect.mState = WorldSelect.State.FinalBossDefeated;
+                    mGameOver = true;
+                    mTranslation = 0.0f;
+                }
+            }
+            else if (mCongratulationsDialog == null)
+            {
+                if (!mGameOver)
+                {
+                    mCongratulationsDialog = new Congratulations(this);
+                    mCongratulationsDialog.Setup(this);
+                }
+            }
+            else
+            {
+                mCongratulationsDialog.Update(time);
+                if (mCongratulationsDialog.IsFinished())
+                {
+                    mCongratulationsDialog = null;
+                    mFinalBoss = null;
+                    mWorldSelect.mState = mWorldSelect.mReturnState;
+                }
+            }
+        }
+
+        /// <summary>
         /// Updates the topmost open dialog and returns true when one consumed the frame, so that
         /// MainUpdate skips gameplay. The priority order is finished, tutorial, end level, then
         /// pause.
@@ -3394,7 +3443,10 @@ namespace WindowsGame1
             {
                 case GameState.WorldSelect:
                     Profiler.StartMainSection(Profiler.MainGameSection.WorldSelect);
-                    mWorldSelect.Update(timeElapsed, true);
+                    if (mFinalBoss != null)
+                        UpdateFinalBoss(timeElapsed);
+                    else
+                        mWorldSelect.Update(timeElapsed, true);
                     Profiler.EndMainSection();
                     for (int n = 0; n < 5; n++)
                         mShakeValues[n] = 0.0f;
@@ -4154,6 +4206,8 @@ namespace WindowsGame1
                 case GameState.WorldSelect:
                     Profiler.StartMainSection(Profiler.MainGameSection.DrawWorld);
                     this.mWorldSelect.Draw(mRender, mArtManager);
+                    if (mFinalBoss != null)
+                        mFinalBoss.Draw(CameraManager.GetCamera(0).CameraPosition, CameraManager.GetCamera(0).CameraTarget, CameraManager.GetCamera(0).CameraUp);
                     Profiler.EndMainSection();
                     break;
 
@@ -4340,6 +4394,12 @@ namespace WindowsGame1
             {
                 mFinishedDialog.Draw(mRender);
             }
+
+            if (mFinalBoss != null)
+                mFinalBoss.DrawHUD();
+
+            if (mCongratulationsDialog != null)
+                mCongratulationsDialog.Draw(mRender);
             Profiler.EndMainSection();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -169,26 +170,738 @@ namespace WindowsGame1
             public float mShootAngle;
         }
 
+        /// <summary>
+        /// The boss introduction shared by every boss. Nothing happens until the Boss_TriggerNIS
+        /// line has started it; then every player's camera swings onto the boss over two seconds,
+        /// holds there for two seconds and swings back. The boss code is the only owner of
+        /// mBossNISTimer. Returns true once the introduction is over.
+        /// </summary>
+        protected bool UpdateBossNIS(float time, ref float holdTimer)
+        {
+            if (mGameBoard.mBossNISDone)
+                return true;
+
+            if (!mGameBoard.mBossNISActivated)
+                return false;
+
+            // The targets are world positions, like the camera captured by ActivateBossTrigger.
+            // The eye keeps half of each player's own camera offset, raised above the boss.
+            Vector3 bossPos = GetAbsolutePosition();
+            for (int i = 0; i < mGameBoard.mNumPlayers; i++)
+            {
+                mGameBoard.mBossNISLookAtTarget[i] = bossPos;
+                mGameBoard.mBossNISLookFromTarget[i] = bossPos + mPos * 0.3f * mGameBoard.mScale +
+                    (mGameBoard.mBossNISLookFromOrigin[i] - mGameBoard.mBossNISLookAtOrigin[i]) * 0.5f;
+                mGameBoard.mBossNISLookUpTarget[i] = mPos;
+            }
+
+            if (holdTimer < 2.0f)
+            {
+                mGameBoard.mBossNISTimer = Math.Min(1.0f, mGameBoard.mBossNISTimer + time * 0.5f);
+                if (mGameBoard.mBossNISTimer >= 1.0f)
+                    holdTimer += time;
+            }
+            else
+            {
+                mGameBoard.mBossNISTimer = Math.Max(0.0f, mGameBoard.mBossNISTimer - time * 0.5f);
+                if (mGameBoard.mBossNISTimer <= 0.0f)
+                {
+                    mGameBoard.mBossNISActivated = false;
+                    mGameBoard.mBossNISDone = true;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Keeps the boss camera (camera type 2) aimed towards the boss during the fight.
+        /// </summary>
+        protected void UpdateBossCamera(float time)
+        {
+            mGameBoard.mBossCameraEnabled = true;
+            mGameBoard.mBossCameraPosition = mPos;
+            mGameBoard.mBossCameraInterpolate = Math.Min(1.0f, mGameBoard.mBossCameraInterpolate + time);
+        }
+
+        /// <summary>
+        /// A fire hit: one life less on the boss and its life bar, and a flash. Returns true when
+        /// that was the last life.
+        /// </summary>
+        protected bool BossTakeHit(ref int attackLife, ref float flashTimer)
+        {
+            attackLife--;
+            mLifeBarValue = Math.Max(0, attackLife);
+            flashTimer = 1.0f;
+            PlaySound(AudioManager.SoundName.BossImpact);
+
+            return attackLife <= 0;
+        }
+
+        /// <summary>
+        /// The last phase of a beaten boss. The first call tells the board and drops the level's
+        /// exit at exitPos; the next one lights the exit and takes the boss out of play.
+        /// </summary>
+        protected void UpdateBossEnding(Vector3 exitPos)
+        {
+            if (!mGameBoard.mBossDefeated)
+            {
+                mGameBoard.mBossDefeated = true;
+                mGameBoard.mBossCameraEnabled = false;
+                mLifeBarTotal = 0;
+                DropPiece(PieceType.EndPoint, exitPos);
+                return;
+            }
+
+            if (mLineCollisions.Count > 0)
+            {
+                // The dropped exit is the last EndPoint in the list; it gets the same beacon as a
+                // loaded one.
+                for (int i = mGameBoard.mArbitraryObjects.Count - 1; i >= 0; i--)
+                {
+                    if (mGameBoard.mArbitraryObjects[i].mPieceType == PieceType.EndPoint)
+                    {
+                        mGameBoard.mArbitraryObjects[i].InitCustomPiece(i);
+                        break;
+                    }
+                }
+                mLineCollisions = sNewLineCollisions;
+            }
+        }
+
+        /// <summary>
+        /// Hurts the players on a ring of the given radius round the piece: the shock wave of a
+        /// landing.
+        /// </summary>
+        protected bool HurtPlayerRing(float radius)
+        {
+            bool hit = false;
+            Vector3 side = Vector3.Cross(mPos, mRot);
+            Vector3 prev = mPos + mRot * radius;
+            for (int i = 1; i <= 8; i++)
+            {
+                float angle = i / 8.0f * MathHelper.TwoPi;
+                Vector3 next = mPos + (mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle)) * radius;
+                hit |= HurtPlayerLine(prev, next, mGameBoard.mBallRadius, mGameBoard.mBallRadius * 1.5f, 1.5f);
+                prev = next;
+            }
+            return hit;
+        }
+
+        /// <summary>
+        /// Sets the boss's height above the floor and lifts its collision lines with it, so a
+        /// flying boss can be passed under.
+        /// </summary>
+        void ApplyBossHeight(float height)
+        {
+            mHeight = height;
+            UpdatePieceCollision(mPos);
+            if (height > 0)
+                AddHeightToCollisions(height);
+        }
+
+        /// <summary>
+        /// Unit direction along the surface from the boss towards pos.
+        /// </summary>
+        protected Vector3 GetBossDirection(Vector3 pos)
+        {
+            Vector3 dir = pos - mPos;
+            dir -= mPos * Vector3.Dot(dir, mPos);
+            if (dir.LengthSquared() < 0.0000001f)
+                return mRot;
+
+            dir.Normalize();
+            return dir;
+        }
+
+        /// <summary>
+        /// The BossTarget piece with the given index, counted round; with no targets on the board,
+        /// the nearest player.
+        /// </summary>
+        protected Vector3 GetBossTarget(int index)
+        {
+            Pieces target = GetObjectAtIndex(PieceType.BossTarget, index);
+            if (target == null)
+                target = GetObjectAtIndex(PieceType.BossTarget, 0);
+            if (target == null)
+                return mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
+
+            return target.mPos;
+        }
+
+        /// <summary>
+        /// Builds a boss's inactive projectiles or bombs; they live in the board's object list,
+        /// where their own update moves them and hurts the players (as for the bomber and the
+        /// shooter).
+        /// </summary>
+        Pieces[] CreateBossProjectiles(PieceType type, int count)
+        {
+            Pieces[] list = new Pieces[count];
+            for (int i = 0; i < count; i++)
+            {
+                Pieces o = new Pieces();
+                o.Setup(mGame, mGameBoard);
+                o.mPos = mPos;
+                o.mRot = mRot;
+                o.mPieceType = type;
+                o.mPieceStatus = -1;
+                o.mLineCollisions = sNewLineCollisions;
+                o.mCustomPieces = new List<Object>();
+                o.mCustomPieces.Add(0f);
+                o.mCustomPieces.Add(0f);
+                mGameBoard.mArbitraryObjects.Add(o);
+
+                list[i] = o;
+            }
+            return list;
+        }
+
+        void FireBossProjectile(Pieces[] projectiles, ref int index, Vector3 dir)
+        {
+            Pieces bullet = projectiles[index % projectiles.Length];
+            index++;
+
+            SetProjectile(ref bullet, dir);
+            PlaySound(AudioManager.SoundName.Boss_Cannon);
+        }
+
+        /// <summary>
+        /// Throws a bomb from the boss along dir; it arcs up, lands a few radii away and explodes.
+        /// </summary>
+        void FireBossBomb(Pieces bomb, Vector3 dir)
+        {
+            bomb.mPos = mPos;
+            bomb.mRot = dir;
+            bomb.mPieceStatus = mHeight + mGameBoard.mBallRadius * 2.0f;
+            bomb.mCustomPieces[0] = 2.0f;
+            bomb.mCustomPieces[1] = 0f;
+            bomb.SetupPieceCollision();
+            bomb.AddHeightToCollisions(bomb.mPieceStatus);
+        }
+
+        /// <summary>
+        /// Steers an enemy ball towards dest the way the heavy follower does: mostly by rolling
+        /// forward, with a quarter of the sideways input.
+        /// </summary>
+        static void SteerBall(Ball ball, Vector3 dest, float speed)
+        {
+            Vector3 movementVec = dest - ball.mPlayerPosition;
+            if (movementVec.LengthSquared() > 0)
+                movementVec.Normalize();
+
+            Vector3 forward = Vector3.Cross(ball.mPlayerRotation, ball.mPlayerPosition);
+            float x = Vector3.Dot(movementVec, ball.mPlayerRotation) * speed * 0.25f;
+            float y = Vector3.Dot(movementVec, forward) * speed;
+
+            ball.mHeldDistance = new Vector2(x, -y);
+        }
+
+        /// <summary>
+        /// Where worm piece i settles when the worm breaks apart: evenly round the boss.
+        /// </summary>
+        Vector3 GetWormRestPos(int i)
+        {
+            float angle = i * MathHelper.TwoPi / NUM_WORM_PIECES;
+            Vector3 side = Vector3.Cross(mPos, mRot);
+
+            return Vector3.Normalize(mPos + (mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle)) * mGameBoard.mBallRadius * 8.0f);
+        }
+
         void InitializeBoss2()
         {
-            throw new NotImplementedException("Bosses and rollers");
+            EnemyBoss2Info info = new EnemyBoss2Info();
+            info.mState = Boss2State.WaitNIS;
+            info.mOrigin = mPos;
+            info.mAttackLife = 10;
+            info.mArea = GetEnemyAreaCollision();
+            info.mBombPieces = CreateBossProjectiles(PieceType.Projectile_Bomb, 4);
+            info.mProjectilePieces = CreateBossProjectiles(PieceType.Projectile_AirFire, 8);
+
+            // The worm's pieces are enemy balls that stay hidden until the worm comes out.
+            info.mWormPieces = new Boss2Pieces[NUM_WORM_PIECES];
+            for (int i = 0; i < NUM_WORM_PIECES; i++)
+            {
+                info.mWormPieces[i].mPos = mPos;
+                info.mWormPieces[i].mRot = mRot;
+                info.mWormPieces[i].mLife = 3;
+                info.mWormPieces[i].mCurvedLine = null;
+                info.mWormPieces[i].mInitCurvedLine = false;
+
+                Ball ball = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * 1.75f, PieceType.Enemy_Boss2);
+                ball.mBossBall = true;
+                ball.mFloorPosition = mHeight;
+                ball.mFloorClampPosition = mHeight;
+                ball.mPlayerPosition = mPos;
+                ball.mPlayerRotation = mRot;
+                ball.mEnabled = false;
+                info.mWormPieces[i].mBall = ball;
+            }
+
+            mCustomPieces = new List<Object>();
+            mCustomPieces.Add(info);
         }
 
         void UpdateBoss2(float time)
         {
-            throw new NotImplementedException("Bosses and rollers");
+            if (mCustomPieces == null || mLineCollisions.Count == 0)
+                return;
+
+            EnemyBoss2Info info = (EnemyBoss2Info)mCustomPieces[0];
+            float radius = mGameBoard.mBallRadius;
+
+            if (info.mFlashTimer > 0)
+            {
+                info.mFlashTimer -= time;
+                info.mBossFlashing++;
+            }
+
+            if (info.mState != Boss2State.WaitNIS && info.mState < Boss2State.FinalBattleDone)
+                UpdateBossCamera(time);
+
+            // Only the machine can be hit, and only while it fires (Ball.UpdateBallFire).
+            if (info.mHitByFire)
+            {
+                info.mHitByFire = false;
+                if (BossTakeHit(ref info.mAttackLife, ref info.mFlashTimer))
+                {
+                    PlaySound(AudioManager.SoundName.BossDestroyed);
+                    info.mState = Boss2State.FinalBattleDestroyMachine;
+                    info.mTransition = 0;
+                    info.mTransition2 = 0.4f;
+                }
+            }
+
+            // Shots at worm pieces only count while they slither.
+            if (info.mState < Boss2State.SpikyMovingNormal)
+            {
+                for (int i = 0; i < NUM_WORM_PIECES; i++)
+                {
+                    if (info.mWormPieces[i].mBall != null)
+                        info.mWormPieces[i].mBall.mHitByFire = false;
+                }
+            }
+
+            switch (info.mState)
+            {
+                case Boss2State.WaitNIS:
+                    if (UpdateBossNIS(time, ref info.mTransition))
+                    {
+                        info.mState = Boss2State.WormComingOutInit;
+                    }
+                    break;
+
+                case Boss2State.WormComingOutInit:
+                    info.mTransition = 0;
+                    PlaySound(AudioManager.SoundName.Rock_Shatter_Big);
+                    info.mState = Boss2State.WormComingOut;
+                    break;
+
+                case Boss2State.WormComingOut:
+                    {
+                        // The pieces come out of the machine one after the other along mRot, each a
+                        // little more than a ball's width behind the one before.
+                        info.mTransition += time * 2.0f;
+                        float spacing = radius * 3.6f;
+                        Vector3 start = mPos + mRot * radius * 4.5f;
+                        for (int i = 0; i < NUM_WORM_PIECES; i++)
+                        {
+                            float distance = (info.mTransition - i) * spacing;
+                            if (distance <= 0)
+                                continue;
+
+                            Ball ball = info.mWormPieces[i].mBall;
+                            ball.mEnabled = true;
+                            ball.mPlayerPosition = Vector3.Normalize(start + mRot * distance);
+                            ball.mBallVX = 0;
+                            ball.mBallVY = 0;
+                            info.mWormPieces[i].mPos = ball.mPlayerPosition;
+                        }
+
+                        if (info.mTransition >= NUM_WORM_PIECES + 1)
+                        {
+                            info.mTransition = 0;
+                            info.mState = Boss2State.WormComeOut;
+                        }
+                    }
+                    break;
+
+                case Boss2State.WormComeOut:
+                    info.mTransition += time;
+                    if (info.mTransition >= 1.0f)
+                    {
+                        info.mState = Boss2State.WormBreakApartInit;
+                    }
+                    break;
+
+                case Boss2State.WormBreakApartInit:
+                    for (int i = 0; i < NUM_WORM_PIECES; i++)
+                    {
+                        info.mWormPieces[i].mDest = GetWormRestPos(i);
+                    }
+                    // The empty machine is lifted out of the way while the pieces slither.
+                    UpdatePieceCollision(mPos);
+                    AddHeightToCollisions(radius * 20.0f);
+                    PlaySound(AudioManager.SoundName.BossImpact);
+                    info.mTransition = 0;
+                    info.mState = Boss2State.WormBreakApart;
+                    break;
+
+                case Boss2State.WormBreakApart:
+                    info.mTransition += time;
+                    for (int i = 0; i < NUM_WORM_PIECES; i++)
+                    {
+                        SteerBall(info.mWormPieces[i].mBall, info.mWormPieces[i].mDest, 0.8f);
+                        info.mWormPieces[i].mPos = info.mWormPieces[i].mBall.mPlayerPosition;
+                    }
+                    if (info.mTransition >= 1.5f)
+                    {
+                        info.mState = Boss2State.SlitherTransition;
+                    }
+                    break;
+
+                case Boss2State.SlitherTransition:
+                    for (int i = 0; i < NUM_WORM_PIECES; i++)
+                    {
+                        info.mWormPieces[i].mCurvedLine = null;
+                        info.mWormPieces[i].mPrevCurvedLine = null;
+                        info.mWormPieces[i].mInitCurvedLine = false;
+                        info.mWormPieces[i].mTimeout = 0;
+                    }
+                    info.mStartedSlither = true;
+                    info.mState = Boss2State.SpikyMovingStart;
+                    break;
+
+                case Boss2State.SpikyMovingStart:
+                    // Spiked pieces hurt the players they touch (Ball.UpdateBallToBallCollision).
+                    for (int i = 0; i < NUM_WORM_PIECES; i++)
+                    {
+                        if (info.mWormPieces[i].mBall != null)
+                        {
+                            info.mWormPieces[i].mBall.mEnemyBallSpike = true;
+                            info.mWormPieces[i].mBall.mHeldDistance = Vector2.Zero;
+                        }
+                    }
+                    PlaySound(AudioManager.SoundName.MorningStarImpact);
+                    info.mTransition = 0;
+                    info.mState = Boss2State.SpikyMovingWait;
+                    break;
+
+                case Boss2State.SpikyMovingWait:
+                    info.mTransition += time;
+                    if (info.mTransition >= 1.0f)
+                    {
+                        info.mState = Boss2State.SpikyMovingNormal;
+                    }
+                    break;
+
+                case Boss2State.SpikyMovingNormal:
+                    {
+                        bool allDone = true;
+                        for (int i = 0; i < NUM_WORM_PIECES; i++)
+                        {
+                            if (!info.mWormPieces[i].mIsDone)
+                            {
+                                UpdateWormPiece(ref info.mWormPieces[i], time);
+
+                                // The machine comes back where the last piece was destroyed.
+                                if (info.mWormPieces[i].mIsDone)
+                                    info.mTarget = info.mWormPieces[i].mPos;
+                                else
+                                    allDone = false;
+                            }
+                        }
+                        if (allDone)
+                        {
+                            mPos = Vector3.Normalize(info.mTarget);
+                            info.mTransition = 0;
+                            info.mState = Boss2State.SpikyMovingAwayTransition;
+                        }
+                    }
+                    break;
+
+                case Boss2State.SpikyMovingAwayTransition:
+                    info.mTransition += time;
+                    if (info.mTransition >= 1.5f)
+                    {
+                        info.mState = Boss2State.FinalBattleStart;
+                    }
+                    break;
+
+                case Boss2State.FinalBattleStart:
+                    mLifeBarTotal = 10;
+                    mLifeBarValue = Math.Max(0, info.mAttackLife);
+                    info.mTarget = GetBossTarget(info.mStompIndex);
+                    info.mTransition = 0;
+                    ApplyBossHeight(info.mHeight);
+                    info.mState = Boss2State.FinalBattleFlyUp;
+                    break;
+
+                case Boss2State.FinalBattleFlyUp:
+                    // Climbs to eight radii and glides over the stomp target.
+                    info.mTransition += time;
+                    info.mHeight = Math.Min(radius * 8.0f, info.mHeight + time * radius * 8.0f);
+                    mPos = Vector3.Normalize(mPos + (info.mTarget - mPos) * Math.Min(1.0f, time * 3.0f));
+                    FaceDirection(time, GetBossDirection(info.mTarget), false);
+                    ApplyBossHeight(info.mHeight);
+                    if (info.mTransition >= 1.5f)
+                    {
+                        info.mState = Boss2State.FinalBattleStomp;
+                    }
+                    break;
+
+                case Boss2State.FinalBattleStomp:
+                    info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 32.0f);
+                    PreventBallClip(info.mHeight, 8.0f, 2.5f, true);
+                    ApplyBossHeight(info.mHeight);
+                    if (info.mHeight <= 0)
+                    {
+                        HurtPlayerRing(radius * 3.5f);
+                        mGameBoard.AddCameraShake(mPos, 1.0f);
+                        CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 3.0f);
+                        PlaySound(AudioManager.SoundName.Bomb_Lands);
+
+                        // Every bomb is thrown out at once, a quarter turn apart.
+                        Vector3 side = Vector3.Cross(mPos, mRot);
+                        for (int i = 0; i < info.mBombPieces.Length; i++)
+                        {
+                            float angle = i * MathHelper.TwoPi / info.mBombPieces.Length;
+                            FireBossBomb(info.mBombPieces[i], mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle));
+                        }
+
+                        info.mTransition = 0;
+                        info.mTransition2 = 0;
+                        info.mState = Boss2State.FinalBattleFire;
+                    }
+                    break;
+
+                case Boss2State.FinalBattleFire:
+                    info.mTransition += time;
+                    info.mTransition2 -= time;
+                    if (info.mTransition2 <= 0)
+                    {
+                        info.mTransition2 = 0.5f;
+                        Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
+                        FireBossProjectile(info.mProjectilePieces, ref info.mIndex, GetBossDirection(playerPos));
+                    }
+                    if (info.mTransition >= 3.0f)
+                    {
+                        info.mStompIndex++;
+                        info.mState = Boss2State.FinalBattleStart;
+                    }
+                    break;
+
+                case Boss2State.FinalBattleDestroyMachine:
+                    info.mTransition += time;
+                    info.mTransition2 -= time;
+                    info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 16.0f);
+                    ApplyBossHeight(info.mHeight);
+                    if (info.mTransition2 <= 0)
+                    {
+                        info.mTransition2 = 0.4f;
+                        CreateParticles(ParticleSystem.ParticleTypes.Explosion, 1.5f, 2.5f);
+                        mGameBoard.AddCameraShake(mPos, 0.5f);
+                    }
+                    if (info.mTransition >= 2.5f)
+                    {
+                        info.mState = Boss2State.FinalBattleDone;
+                    }
+                    break;
+
+                case Boss2State.FinalBattleDone:
+                    UpdateBossEnding(info.mOrigin);
+                    info.mState = Boss2State.Ending;
+                    break;
+
+                case Boss2State.Ending:
+                    UpdateBossEnding(info.mOrigin);
+                    break;
+            }
+
+            mCustomPieces[0] = info;
         }
 
+        /// <summary>
+        /// One slithering worm piece: it takes fire hits, dies at no life left (or when its ball
+        /// is lost), and otherwise follows the EnemyMoveLine network, turning onto a joined line
+        /// at every end it reaches.
+        /// </summary>
+        void UpdateWormPiece(ref Boss2Pieces piece, float time)
+        {
+            Ball ball = piece.mBall;
+            float radius = mGameBoard.mBallRadius;
+
+            if (ball.mHitByFire)
+            {
+                ball.mHitByFire = false;
+                piece.mLife--;
+                ball.mPlayerHurt = 1.0f;
+                PlaySound(AudioManager.SoundName.RollerShot, ball.mPlayerPosition);
+            }
+
+            piece.mPos = ball.mPlayerPosition;
+
+            if (piece.mLife <= 0 || ball.mState == Ball.BallState.Dead)
+            {
+                PlaySound(AudioManager.SoundName.RollerDestroyed, piece.mPos);
+                mGame.mParticleManager.CreateParticleSystem(ParticleSystem.ParticleTypes.Explosion,
+                    piece.mPos * (1 + radius * 1.75f + ball.mBallZ), mRot, radius * 1.5f, mGameBoard.mCenterPos, mGameBoard.mScale, 0, this, mGameBoard.mLevelNo, mGameBoard.mLevelInfo.mInverted);
+
+                mGameBoard.mBallSystem.RemoveEnemyBall(ball);
+                piece.mBall = null;
+                piece.mIsDone = true;
+                return;
+            }
+
+            piece.mTimeout -= time;
+            if (!piece.mInitCurvedLine || piece.mTimeout <= 0 || (piece.mPos - piece.mDest).LengthSquared() < radius * radius)
+            {
+                SelectWormLine(ref piece);
+            }
+
+            SteerBall(ball, piece.mDest, 0.9f);
+        }
+
+        /// <summary>
+        /// The next leg of a worm piece. The first leg heads for the nearest end of any
+        /// EnemyMoveLine; at a reached end the piece takes a line joined there (chosen at random),
+        /// or turns back along its own line. With no move lines on the board it heads for the
+        /// nearest player.
+        /// </summary>
+        void SelectWormLine(ref Boss2Pieces piece)
+        {
+            float radius = mGameBoard.mBallRadius;
+            CurvedSpheres.CurvedLine next = null;
+            Vector3 nextDest = piece.mPos;
+            float closest = 100000;
+            int joined = 0;
+
+            foreach (CurvedSpheres.CurvedLine cline in mGameBoard.mCurvedSpheres.mCurvedLines)
+            {
+                if (cline.mPieceType != PieceType.EnemyMoveLine || cline == piece.mCurvedLine)
+                    continue;
+
+                float fd = (cline.mFrom - piece.mPos).LengthSquared();
+                float td = (cline.mTo - piece.mPos).LengthSquared();
+
+                if (!piece.mInitCurvedLine)
+                {
+                    if (Math.Min(fd, td) < closest)
+                    {
+                        closest = Math.Min(fd, td);
+                        next = cline;
+                        nextDest = fd < td ? cline.mFrom : cline.mTo;
+                    }
+                }
+                else if (Math.Min(fd, td) < radius * radius * 4.0f)
+                {
+                    joined++;
+                    if (sRandom.Next(joined) == 0)
+                    {
+                        next = cline;
+                        nextDest = fd < td ? cline.mTo : cline.mFrom;
+                    }
+                }
+            }
+
+            if (next == null && piece.mCurvedLine != null)
+            {
+                next = piece.mCurvedLine;
+                nextDest = (piece.mDest - next.mTo).LengthSquared() < (piece.mDest - next.mFrom).LengthSquared() ? next.mFrom : next.mTo;
+            }
+
+            if (next == null)
+            {
+                nextDest = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(piece.mPos)).mPlayerPosition;
+            }
+
+            piece.mPrevCurvedLine = piece.mCurvedLine;
+            piece.mCurvedLine = next;
+            piece.mDest = nextDest;
+            piece.mInitCurvedLine = true;
+            piece.mTimeout = 4.0f;
+        }
+
+        /// <summary>
+        /// The worm's head: it rides the first live piece while the worm is apart, and sits on the
+        /// machine otherwise.
+        /// </summary>
         void DrawEnemyBoss2(Matrix matrix)
         {
-            throw new NotImplementedException("Bosses and rollers");
+            if (mCustomPieces == null || mLineCollisions.Count == 0)
+                return;
+
+            EnemyBoss2Info info = (EnemyBoss2Info)mCustomPieces[0];
+
+            // A hit boss blinks: it is left out on every other frame.
+            if (info.mFlashTimer > 0 && (info.mBossFlashing & 1) == 1)
+                return;
+
+            if (info.mState >= Boss2State.WormBreakApartInit && info.mState <= Boss2State.SpikyMovingNormal)
+            {
+                for (int i = 0; i < NUM_WORM_PIECES; i++)
+                {
+                    Ball ball = info.mWormPieces[i].mBall;
+                    if (ball == null)
+                        continue;
+
+                    Vector3 up = ball.mPlayerPosition;
+                    Vector3 forward = Vector3.Normalize(Vector3.Cross(up, ball.mPlayerRotation));
+                    matrix = Matrix.CreateWorld(Vector3.Zero, forward, up) *
+                             Matrix.CreateScale(mGameBoard.mBallRadius * mGameBoard.mScale) *
+                             Matrix.CreateTranslation(up * mGameBoard.mScale * (1 + ball.mBallZ + mGameBoard.mBallRadius * 1.75f) + mGameBoard.mCenterPos);
+                    break;
+                }
+            }
+
+            mGame.mArtManager.SetWorld(Matrix.CreateScale(3.0f) * matrix);
+            mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyParasiteBody, mPos, 0, false, mGameBoard.mLevelNo, true, mHeight);
         }
 
+        /// <summary>
+        /// A restart at Boss_Trigger1 puts the worm straight into its slither, at Boss_Trigger2 or
+        /// later into the machine fight; both skip the introduction.
+        /// </summary>
         void InitBoss2FromCheckpoint(int checkpointNo)
         {
-            throw new NotImplementedException("Bosses and rollers");
-        }
+            if (mCustomPieces == null || checkpointNo <= 0)
+                return;
 
+            EnemyBoss2Info info = (EnemyBoss2Info)mCustomPieces[0];
+            mGameBoard.mBossNISDone = true;
+
+            for (int i = 0; i < NUM_WORM_PIECES; i++)
+            {
+                Ball ball = info.mWormPieces[i].mBall;
+                if (ball == null)
+                    continue;
+
+                if (checkpointNo == 1)
+                {
+                    ball.mEnabled = true;
+                    ball.mPlayerPosition = GetWormRestPos(i);
+                    info.mWormPieces[i].mPos = ball.mPlayerPosition;
+                }
+                else
+                {
+                    mGameBoard.mBallSystem.RemoveEnemyBall(ball);
+                    info.mWormPieces[i].mBall = null;
+                    info.mWormPieces[i].mIsDone = true;
+                }
+            }
+
+            if (checkpointNo == 1)
+            {
+                UpdatePieceCollision(mPos);
+                AddHeightToCollisions(mGameBoard.mBallRadius * 20.0f);
+                info.mState = Boss2State.SlitherTransition;
+            }
+            else
+            {
+                info.mState = Boss2State.FinalBattleStart;
+            }
+
+            mCustomPieces[0] = info;
+        }
 
     }
 

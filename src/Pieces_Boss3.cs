@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -138,42 +139,698 @@ namespace WindowsGame1 {
 
 			void InitializeBoss3()
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				EnemyBoss3Info info = new EnemyBoss3Info();
+				info.mState = Boss3State.SpawnFirstBoss;
+				info.mOrigin = mPos;
+				info.mOriginRot = mRot;
+				info.mEnemySize = 1.0f;
+				info.mAttackLife = 3;
+				info.mTransition3 = 1.0f;
+				info.mArea = GetEnemyAreaCollision();
+				info.mBombPieces = CreateBossProjectiles(PieceType.Projectile_Bomb, 4);
+				info.mProjectilePieces = CreateBossProjectiles(PieceType.Projectile_AirFire, 8);
+
+				// The boss's body is an enemy ball; it stays hidden (and the piece draws the boss) until
+				// the boss is let loose in the arena.
+				info.mBall = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * 1.5f, PieceType.Enemy_Boss3);
+				info.mBall.mBossBall = true;
+				info.mBall.mFloorPosition = mHeight;
+				info.mBall.mFloorClampPosition = mHeight;
+				info.mBall.mPlayerPosition = mPos;
+				info.mBall.mPlayerRotation = mRot;
+				info.mBall.mEnabled = false;
+
+				mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+
+				mCustomPieces = new List<Object>();
+				mCustomPieces.Add(info);
+			}
+
+			/// <summary>
+			/// A point of the circle, ten radii round the boss's start, that the grown boss runs along.
+			/// </summary>
+			Vector3 GetBoss3CirclePos(EnemyBoss3Info info)
+			{
+				Vector3 side = Vector3.Cross(info.mOrigin, info.mOriginRot);
+				Vector3 dir = info.mOriginRot * (float)Math.Cos(info.mTransition2) + side * (float)Math.Sin(info.mTransition2);
+
+				return Vector3.Normalize(info.mOrigin + dir * mGameBoard.mBallRadius * 10.0f);
 			}
 
 			void UpdateBoss3(float time)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || mLineCollisions.Count == 0)
+					return;
+
+				EnemyBoss3Info info = (EnemyBoss3Info)mCustomPieces[0];
+				Ball ball = info.mBall;
+				float radius = mGameBoard.mBallRadius;
+
+				if (info.mFlashTimer > 0)
+				{
+					info.mFlashTimer -= time;
+					info.mBossFlashing++;
+				}
+
+				if (info.mState != Boss3State.SpawnFirstBoss && info.mState < Boss3State.FinalBattleDone)
+					UpdateBossCamera(time);
+
+				// In the arena a fire hit on the ball knocks the boss back along the shot; that is the
+				// only way to hurt it while it is small.
+				if (ball != null && ball.mHitByFire)
+				{
+					ball.mHitByFire = false;
+					if (info.mState >= Boss3State.ArenaWait && info.mState <= Boss3State.ArenaStuck)
+					{
+						BossTakeHit(ref info.mAttackLife, ref info.mFlashTimer);
+						ball.mPlayerHurt = 1.0f;
+						ball.mHeldDistance = Vector2.Zero;
+						ball.mBallVX = -Vector3.Dot(ball.mHitByFireDir, ball.mPlayerRotation) * 10.0f;
+						ball.mBallVY = -Vector3.Dot(ball.mHitByFireDir, ball.GetUpVector()) * 10.0f;
+						info.mGenericTimer = 1.0f;
+						info.mState = Boss3State.KnockOutState;
+					}
+				}
+
+				// Once grown it is hit directly (Ball.UpdateBallFire), and each hit turns it round.
+				if (info.mHitByFire)
+				{
+					info.mHitByFire = false;
+					info.mTransition3 = -info.mTransition3;
+					if (BossTakeHit(ref info.mAttackLife, ref info.mFlashTimer))
+					{
+						if (info.mState == Boss3State.CircleArenaFight)
+						{
+							PlaySound(AudioManager.SoundName.BossDestroyed);
+							ball.mEnabled = false;
+							info.mTransition = 0;
+							info.mGenericTimer = 0.4f;
+							info.mState = Boss3State.FinalBattleDestroyMachine;
+						}
+						else
+						{
+							info.mTransition = 0;
+							info.mState = Boss3State.TransitionGrowState3;
+						}
+					}
+				}
+
+				// A boss that fell off the arena comes back where it started.
+				if (ball != null && ball.mState == Ball.BallState.Dead)
+				{
+					ball.mState = Ball.BallState.Normal;
+					ball.mPlayerPosition = info.mOrigin;
+					ball.mBallZ = ball.mFloorPosition;
+					ball.mBallVX = 0;
+					ball.mBallVY = 0;
+					info.mGenericTimer = 1.0f;
+					info.mState = Boss3State.ArenaWait;
+				}
+
+				Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
+
+				switch (info.mState)
+				{
+					case Boss3State.SpawnFirstBoss:
+						if (UpdateBossNIS(time, ref info.mNISDelayTimer))
+						{
+							info.mTransition = 0;
+							PlaySound(AudioManager.SoundName.BossImpact);
+							info.mState = Boss3State.GrowState1;
+						}
+						break;
+
+					case Boss3State.GrowState1:
+						info.mTransition += time;
+						if (info.mTransition >= 1.5f)
+						{
+							info.mState = Boss3State.TransitionState1;
+						}
+						break;
+
+					case Boss3State.TransitionState1:
+						ball.mEnabled = true;
+						ball.mPlayerPosition = mPos;
+						info.mState = Boss3State.ArenaInit;
+						break;
+
+					case Boss3State.ArenaInit:
+						info.mAttackLife = 3;
+						mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+						info.mGenericTimer = 1.5f;
+						info.mState = Boss3State.ArenaWait;
+						break;
+
+					case Boss3State.ArenaWait:
+						ball.mHeldDistance = Vector2.Zero;
+						info.mGenericTimer -= time;
+						if (info.mGenericTimer <= 0)
+						{
+							// Charges at where the player is now, a little past it.
+							info.mTarget = Vector3.Normalize(playerPos + (playerPos - ball.mPlayerPosition));
+							info.mGenericTimer = 2.5f;
+							PlaySound(AudioManager.SoundName.RollerImpacts);
+							info.mState = Boss3State.ArenaCharging;
+						}
+						break;
+
+					case Boss3State.ArenaCharging:
+						{
+							SteerBall(ball, info.mTarget, 1.0f);
+							info.mGenericTimer -= time;
+
+							for (int i = 0; i < mGameBoard.mNumPlayers; i++)
+							{
+								Ball player = mGameBoard.GetBallAtIndex(i);
+								float reach = ball.mBallRadius + player.mBallRadius * 1.25f;
+								if ((player.mPlayerPosition - ball.mPlayerPosition).LengthSquared() < reach * reach &&
+									player.mState == Ball.BallState.Normal)
+								{
+									player.HurtPlayer(2, PieceType.Enemy_Boss3);
+									info.mGenericTimer = 1.0f;
+									info.mState = Boss3State.ArenaCrush;
+								}
+							}
+
+							// Once it has got going, losing its speed means it ran into a wall.
+							float speed = (float)Math.Sqrt(ball.mBallVX * ball.mBallVX + ball.mBallVY * ball.mBallVY);
+							if (info.mState == Boss3State.ArenaCharging && info.mGenericTimer < 2.0f && speed < 0.5f)
+							{
+								mGameBoard.AddCameraShake(ball.mPlayerPosition, 0.5f);
+								PlaySound(AudioManager.SoundName.MetalBoxImpact);
+								info.mGenericTimer = 2.0f;
+								info.mState = Boss3State.ArenaStuck;
+							}
+							else if (info.mState == Boss3State.ArenaCharging &&
+								(info.mGenericTimer <= 0 || (ball.mPlayerPosition - info.mTarget).LengthSquared() < radius * radius))
+							{
+								info.mGenericTimer = 1.5f;
+								info.mState = Boss3State.ArenaWait;
+							}
+						}
+						break;
+
+					case Boss3State.ArenaCrush:
+					case Boss3State.ArenaStuck:
+						ball.mHeldDistance = Vector2.Zero;
+						info.mGenericTimer -= time;
+						if (info.mGenericTimer <= 0)
+						{
+							info.mGenericTimer = 1.0f;
+							info.mState = Boss3State.ArenaWait;
+						}
+						break;
+
+					case Boss3State.KnockOutState:
+						info.mGenericTimer -= time;
+						if (info.mGenericTimer <= 0)
+						{
+							info.mGenericTimer = 1.0f;
+							info.mState = Boss3State.KnockOutRecovery;
+						}
+						break;
+
+					case Boss3State.KnockOutRecovery:
+						ball.mHeldDistance = Vector2.Zero;
+						info.mGenericTimer -= time;
+						if (info.mGenericTimer <= 0)
+						{
+							info.mTransition = 0;
+							info.mGenericTimer = 1.0f;
+							info.mState = info.mAttackLife <= 0 ? Boss3State.TransitionGrowState2 : Boss3State.ArenaWait;
+						}
+						break;
+
+					case Boss3State.TransitionGrowState2:
+					case Boss3State.TransitionGrowState3:
+						{
+							// Grows by half its first size over a second and a half.
+							float from = info.mState == Boss3State.TransitionGrowState2 ? 1.0f : 1.5f;
+							ball.mHeldDistance = Vector2.Zero;
+							info.mTransition = Math.Min(1.0f, info.mTransition + time / 1.5f);
+							info.mEnemySize = from + 0.5f * info.mTransition;
+							ball.mBallRadius = radius * 1.5f * info.mEnemySize;
+							if (info.mTransition >= 1.0f)
+							{
+								PlaySound(AudioManager.SoundName.BossImpact);
+								info.mTransition = 0;
+								info.mState = info.mState == Boss3State.TransitionGrowState2 ? Boss3State.GrowState2 : Boss3State.GrowState3;
+							}
+						}
+						break;
+
+					case Boss3State.GrowState2:
+					case Boss3State.GrowState3:
+						info.mTransition += time;
+						if (info.mTransition >= 1.0f)
+						{
+							info.mTransition = 0;
+							info.mState = info.mState == Boss3State.GrowState2 ? Boss3State.TransitionState2 : Boss3State.TransitionState3;
+						}
+						break;
+
+					case Boss3State.TransitionState2:
+					case Boss3State.TransitionState3:
+						// Rolls onto its circle round the arena.
+						info.mTransition += time;
+						SteerBall(ball, GetBoss3CirclePos(info), 0.8f);
+						if (info.mTransition >= 2.0f || (ball.mPlayerPosition - GetBoss3CirclePos(info)).LengthSquared() < radius * radius)
+						{
+							if (info.mState == Boss3State.TransitionState2)
+							{
+								info.mState = Boss3State.CircleArenaInit;
+							}
+							else
+							{
+								info.mAttackLife = 3;
+								mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+								info.mTransition = 0;
+								info.mState = Boss3State.CircleArenaFight;
+							}
+						}
+						break;
+
+					case Boss3State.CircleArenaInit:
+						info.mAttackLife = 3;
+						mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+						info.mTransition = 0;
+						info.mState = Boss3State.CircleArenaMove;
+						break;
+
+					case Boss3State.CircleArenaMove:
+					case Boss3State.CircleArenaFight:
+						{
+							// Runs round the circle, faster and throwing bombs as well once fully grown.
+							bool fight = info.mState == Boss3State.CircleArenaFight;
+							info.mTransition2 += time * (fight ? 1.0f : 0.6f) * info.mTransition3;
+							ball.mPlayerPosition = GetBoss3CirclePos(info);
+							ball.mBallVX = 0;
+							ball.mBallVY = 0;
+							ball.mHeldDistance = Vector2.Zero;
+
+							info.mTransition -= time;
+							if (info.mTransition <= 0)
+							{
+								info.mTransition = fight ? 0.6f : 1.2f;
+								FireBossProjectile(info.mProjectilePieces, ref info.mIndex, GetBossDirection(playerPos));
+								if (fight && info.mIndex % 4 == 0)
+								{
+									FireBossBomb(info.mBombPieces[info.mStompIndex % info.mBombPieces.Length], GetBossDirection(playerPos));
+									info.mStompIndex++;
+								}
+							}
+						}
+						break;
+
+					case Boss3State.FinalBattleDestroyMachine:
+						info.mTransition += time;
+						info.mGenericTimer -= time;
+						if (info.mGenericTimer <= 0)
+						{
+							info.mGenericTimer = 0.4f;
+							CreateParticles(ParticleSystem.ParticleTypes.Explosion, 1.5f, 2.0f * info.mEnemySize);
+							mGameBoard.AddCameraShake(mPos, 0.5f);
+						}
+						if (info.mTransition >= 2.5f)
+						{
+							info.mState = Boss3State.FinalBattleDone;
+						}
+						break;
+
+					case Boss3State.FinalBattleDone:
+						if (ball != null)
+						{
+							mGameBoard.mBallSystem.RemoveEnemyBall(ball);
+							info.mBall = null;
+						}
+						UpdateBossEnding(info.mOrigin);
+						info.mState = Boss3State.Ending;
+						break;
+
+					case Boss3State.Ending:
+						UpdateBossEnding(info.mOrigin);
+						break;
+				}
+
+				// The piece follows its ball, so shots and the life bar find the boss.
+				if (info.mBall != null && info.mBall.mEnabled)
+				{
+					mPos = info.mBall.mPlayerPosition;
+					UpdatePieceCollision(mPos);
+				}
+				info.mDrawPos = mPos * (1 + mHeight + radius * 1.5f * info.mEnemySize) * mGameBoard.mScale + mGameBoard.mCenterPos;
+
+				mCustomPieces[0] = info;
 			}
 
+			/// <summary>
+			/// While its ball is in play the ball draws the boss; otherwise (before the fight, and while
+			/// it blows up) the piece draws it, pulsing as it grows.
+			/// </summary>
 			void DrawEnemyBoss3(Matrix matrix)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || mLineCollisions.Count == 0)
+					return;
+
+				EnemyBoss3Info info = (EnemyBoss3Info)mCustomPieces[0];
+				if (info.mBall != null && info.mBall.mEnabled)
+					return;
+
+				if (info.mFlashTimer > 0 && (info.mBossFlashing & 1) == 1)
+					return;
+
+				float size = info.mEnemySize;
+				if (info.mState == Boss3State.GrowState1)
+					size *= 1.0f + (float)Math.Sin(info.mTransition * 10.0f) * 0.1f;
+
+				Vector3 forward = Vector3.Normalize(Vector3.Cross(mPos, mRot));
+				mGame.mArtManager.SetWorld(Matrix.CreateWorld(Vector3.Zero, forward, mPos) *
+					Matrix.CreateScale(mGameBoard.mBallRadius * 1.5f * size * mGameBoard.mScale) *
+					Matrix.CreateTranslation(info.mDrawPos));
+				mGame.mArtManager.DrawLevelObject(ArtManager.ModelName.EnemyFollower, 0);
+				mGame.mArtManager.DrawLevelObject(ArtManager.ModelName.EnemyFollowerFur, 0);
 			}
 
+			/// <summary>
+			/// Boss_Trigger1 restarts the first arena fight, Boss_Trigger2 the grown boss on its circle and
+			/// Boss_Trigger3 the fully grown fight; each skips the introduction.
+			/// </summary>
 			void InitBoss3FromCheckpoint(int checkpointNo)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || checkpointNo <= 0)
+					return;
+
+				EnemyBoss3Info info = (EnemyBoss3Info)mCustomPieces[0];
+				mGameBoard.mBossNISDone = true;
+
+				info.mEnemySize = 1.0f;
+				info.mState = Boss3State.ArenaInit;
+				if (checkpointNo == 2)
+				{
+					info.mEnemySize = 1.5f;
+					info.mState = Boss3State.CircleArenaInit;
+				}
+				else if (checkpointNo >= 3)
+				{
+					info.mEnemySize = 2.0f;
+					info.mAttackLife = 3;
+					mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+					info.mState = Boss3State.CircleArenaFight;
+				}
+
+				info.mBall.mEnabled = true;
+				info.mBall.mBallRadius = mGameBoard.mBallRadius * 1.5f * info.mEnemySize;
+				info.mBall.mPlayerPosition = checkpointNo == 1 ? mPos : GetBoss3CirclePos(info);
+
+				mCustomPieces[0] = info;
 			}
 
 			void InitializeBoss4()
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				EnemyBoss4Info info = new EnemyBoss4Info();
+				info.mState = Boss4State.WaitNIS;
+				info.mOrigin = mPos;
+				info.mOriginPos = mPos;
+				info.mOriginRot = mRot;
+				info.mAttackLife = 5;
+				info.mArea = GetEnemyAreaCollision();
+				info.mProjectilePieces = CreateBossProjectiles(PieceType.Projectile_AirFire, 8);
+				info.mBombPieces = CreateBossProjectiles(PieceType.Projectile_Bomb, 4);
+
+				mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+
+				mCustomPieces = new List<Object>();
+				mCustomPieces.Add(info);
 			}
 
 			void UpdateBoss4(float time)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || mLineCollisions.Count == 0)
+					return;
+
+				EnemyBoss4Info info = (EnemyBoss4Info)mCustomPieces[0];
+				float radius = mGameBoard.mBallRadius;
+
+				if (info.mFlashTimer > 0)
+				{
+					info.mFlashTimer -= time;
+					info.mBossFlashing++;
+				}
+
+				if (info.mState != Boss4State.WaitNIS && info.mState < Boss4State.FinalBattleDone)
+					UpdateBossCamera(time);
+
+				// Hits only arrive in the fire, squash and final fire stages (Ball.UpdateBallFire); the
+				// last one of a stage moves the boss on to the next.
+				if (info.mHitByFire)
+				{
+					info.mHitByFire = false;
+					if (BossTakeHit(ref info.mAttackLife, ref info.mFlashTimer))
+					{
+						info.mTransition = 0;
+						info.mTransition2 = 0.4f;
+						if (info.mState == Boss4State.FireStage)
+						{
+							info.mState = Boss4State.TransitionFireToSquish;
+						}
+						else if (info.mState == Boss4State.SquishStageAttack)
+						{
+							info.mState = Boss4State.TransitionSquishToFinal;
+						}
+						else
+						{
+							PlaySound(AudioManager.SoundName.BossDestroyed);
+							info.mState = Boss4State.FinalBattleDestroyMachine;
+						}
+					}
+				}
+
+				Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
+
+				switch (info.mState)
+				{
+					case Boss4State.WaitNIS:
+						if (UpdateBossNIS(time, ref info.mNISDelayTimer))
+						{
+							info.mTransition2 = 1.0f;
+							info.mState = Boss4State.FireStage;
+						}
+						break;
+
+					case Boss4State.FireStage:
+						{
+							// Turns on the spot and fires a pair of shots every half second, so the shots
+							// spiral out.
+							info.mShootAngle += time * 0.75f;
+							Vector3 side = Vector3.Cross(mPos, info.mOriginRot);
+							Vector3 dir = info.mOriginRot * (float)Math.Cos(info.mShootAngle) + side * (float)Math.Sin(info.mShootAngle);
+							FaceDirection(time, dir);
+
+							info.mTransition2 -= time;
+							if (info.mTransition2 <= 0)
+							{
+								info.mTransition2 = 0.5f;
+								FireBossProjectile(info.mProjectilePieces, ref info.mIndex2, dir);
+								FireBossProjectile(info.mProjectilePieces, ref info.mIndex2, -dir);
+							}
+						}
+						break;
+
+					case Boss4State.TransitionFireToSquish:
+						info.mTransition += time;
+						if (info.mTransition >= 1.5f)
+						{
+							info.mState = Boss4State.SquishStageInit;
+						}
+						break;
+
+					case Boss4State.SquishStageInit:
+						info.mAttackLife = 5;
+						mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+						info.mTarget = GetBossTarget(info.mIndex);
+						info.mTransition = 0;
+						info.mState = Boss4State.SquishStageWait;
+						break;
+
+					case Boss4State.SquishStageWait:
+						// Hovers ten radii up, over the next target.
+						info.mTransition += time;
+						info.mHeight = Math.Min(radius * 10.0f, info.mHeight + time * radius * 10.0f);
+						mPos = Vector3.Normalize(mPos + (info.mTarget - mPos) * Math.Min(1.0f, time * 3.0f));
+						ApplyBossHeight(info.mHeight);
+						if (info.mTransition >= 1.5f)
+						{
+							info.mTransition = 0;
+							info.mState = Boss4State.SquishStageAttack;
+						}
+						break;
+
+					case Boss4State.SquishStageAttack:
+						if (info.mHeight > 0)
+						{
+							// Whoever it lands on is squashed.
+							info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 40.0f);
+							int squashed = PreventBallClip(info.mHeight, 10.0f, 6.0f, true);
+							for (int i = 0; i < mGameBoard.mNumPlayers; i++)
+							{
+								if ((squashed & (1 << i)) != 0)
+									mGameBoard.GetBallAtIndex(i).HurtPlayer(2, PieceType.Enemy_Boss4);
+							}
+							ApplyBossHeight(info.mHeight);
+
+							if (info.mHeight <= 0)
+							{
+								HurtPlayerRing(radius * 6.5f);
+								mGameBoard.AddCameraShake(mPos, 1.0f);
+								CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 5.0f);
+								PlaySound(AudioManager.SoundName.Bomb_Lands);
+							}
+						}
+						else
+						{
+							// Then it sits on the floor for two seconds, open to fire.
+							info.mTransition += time;
+							if (info.mTransition >= 2.0f)
+							{
+								info.mIndex++;
+								info.mTarget = GetBossTarget(info.mIndex);
+								info.mTransition = 0;
+								info.mState = Boss4State.SquishStageWait;
+							}
+						}
+						break;
+
+					case Boss4State.TransitionSquishToFinal:
+						info.mTransition += time;
+						info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 10.0f);
+						ApplyBossHeight(info.mHeight);
+						if (info.mTransition >= 1.5f)
+						{
+							info.mState = Boss4State.FinalBattleStart;
+						}
+						break;
+
+					case Boss4State.FinalBattleStart:
+						info.mAttackLife = 5;
+						mLifeBarTotal = mLifeBarValue = info.mAttackLife;
+						info.mTarget = GetBossTarget(info.mStompIndex);
+						info.mTransition = 0;
+						ApplyBossHeight(info.mHeight);
+						info.mState = Boss4State.FinalBattleFlyUp;
+						break;
+
+					case Boss4State.FinalBattleFlyUp:
+						info.mTransition += time;
+						info.mHeight = Math.Min(radius * 8.0f, info.mHeight + time * radius * 8.0f);
+						mPos = Vector3.Normalize(mPos + (info.mTarget - mPos) * Math.Min(1.0f, time * 3.0f));
+						FaceDirection(time, GetBossDirection(info.mTarget), false);
+						ApplyBossHeight(info.mHeight);
+						if (info.mTransition >= 1.5f)
+						{
+							info.mState = Boss4State.FinalBattleStomp;
+						}
+						break;
+
+					case Boss4State.FinalBattleStomp:
+						info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 32.0f);
+						PreventBallClip(info.mHeight, 8.0f, 6.0f, true);
+						ApplyBossHeight(info.mHeight);
+						if (info.mHeight <= 0)
+						{
+							HurtPlayerRing(radius * 6.5f);
+							mGameBoard.AddCameraShake(mPos, 1.0f);
+							CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 5.0f);
+							PlaySound(AudioManager.SoundName.Bomb_Lands);
+
+							// Every bomb is thrown out at once, evenly round the boss.
+							Vector3 side = Vector3.Cross(mPos, mRot);
+							for (int i = 0; i < info.mBombPieces.Length; i++)
+							{
+								float angle = i * MathHelper.TwoPi / info.mBombPieces.Length;
+								FireBossBomb(info.mBombPieces[i], mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle));
+							}
+
+							info.mTransition = 0;
+							info.mTransition2 = 0;
+							info.mState = Boss4State.FinalBattleFire;
+						}
+						break;
+
+					case Boss4State.FinalBattleFire:
+						info.mTransition += time;
+						info.mTransition2 -= time;
+						if (info.mTransition2 <= 0)
+						{
+							info.mTransition2 = 0.4f;
+							FireBossProjectile(info.mProjectilePieces, ref info.mIndex2, GetBossDirection(playerPos));
+						}
+						if (info.mTransition >= 3.0f)
+						{
+							info.mStompIndex++;
+							info.mTarget = GetBossTarget(info.mStompIndex);
+							info.mTransition = 0;
+							info.mState = Boss4State.FinalBattleFlyUp;
+						}
+						break;
+
+					case Boss4State.FinalBattleDestroyMachine:
+						info.mTransition += time;
+						info.mTransition2 -= time;
+						info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 16.0f);
+						ApplyBossHeight(info.mHeight);
+						if (info.mTransition2 <= 0)
+						{
+							info.mTransition2 = 0.4f;
+							CreateParticles(ParticleSystem.ParticleTypes.Explosion, 2.0f, 4.0f);
+							mGameBoard.AddCameraShake(mPos, 0.5f);
+						}
+						if (info.mTransition >= 2.5f)
+						{
+							info.mState = Boss4State.FinalBattleDone;
+						}
+						break;
+
+					case Boss4State.FinalBattleDone:
+						UpdateBossEnding(info.mOriginPos);
+						info.mState = Boss4State.Ending;
+						break;
+
+					case Boss4State.Ending:
+						UpdateBossEnding(info.mOriginPos);
+						break;
+				}
+
+				mCustomPieces[0] = info;
 			}
 
 			void DrawEnemyBoss4(Matrix matrix)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || mLineCollisions.Count == 0)
+					return;
+
+				EnemyBoss4Info info = (EnemyBoss4Info)mCustomPieces[0];
+				if (info.mFlashTimer > 0 && (info.mBossFlashing & 1) == 1)
+					return;
+
+				mGame.mArtManager.SetWorld(Matrix.CreateScale(2.5f) * matrix);
+				mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyTurretFireballBody, mPos, 0, false, mGameBoard.mLevelNo, true, mHeight);
+				mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyTurretFireballMouth, mPos, 0, false, mGameBoard.mLevelNo, true, mHeight);
 			}
 
+			/// <summary>
+			/// Boss_Trigger1 restarts the squash stage, Boss_Trigger2 or later the final battle; both skip
+			/// the introduction.
+			/// </summary>
 			void InitBoss4FromCheckpoint(int checkpointNo)
 			{
-				throw new NotImplementedException("Bosses and rollers");
+				if (mCustomPieces == null || checkpointNo <= 0)
+					return;
+
+				EnemyBoss4Info info = (EnemyBoss4Info)mCustomPieces[0];
+				mGameBoard.mBossNISDone = true;
+				info.mState = checkpointNo == 1 ? Boss4State.SquishStageInit : Boss4State.FinalBattleStart;
+
+				mCustomPieces[0] = info;
 			}
 
 		
