@@ -240,7 +240,8 @@ namespace WindowsGame1
 
                 case Boss1State.IceAttackWait:
                     // Turns to face the nearest player while it charges.
-                    FaceDirection(time, GetBossDirection(playerPos));
+                    FaceDirection(time, GetBossDirection(playerPos), false);
+                    UpdatePieceCollision(mPos);
                     info.mTimer -= time;
                     if (info.mTimer <= 0)
                     {
@@ -254,7 +255,8 @@ namespace WindowsGame1
                     {
                         // The laser reaches eight radii out of the front and follows the player
                         // slowly.
-                        FaceDirection(time * 0.25f, GetBossDirection(playerPos));
+                        FaceDirection(time * 0.25f, GetBossDirection(playerPos), false);
+                        UpdatePieceCollision(mPos);
                         Vector3 laserEnd = mPos + mRot * radius * 8.0f;
                         HurtPlayerLine(mPos, laserEnd, radius, radius * 2.0f, 1.0f);
 

@@ -624,7 +624,8 @@ namespace WindowsGame1 {
 							info.mShootAngle += time * 0.75f;
 							Vector3 side = Vector3.Cross(mPos, info.mOriginRot);
 							Vector3 dir = info.mOriginRot * (float)Math.Cos(info.mShootAngle) + side * (float)Math.Sin(info.mShootAngle);
-							FaceDirection(time, dir);
+							FaceDirection(time, dir, false);
+							UpdatePieceCollision(mPos);
 
 							info.mTransition2 -= time;
 							if (info.mTransition2 <= 0)
