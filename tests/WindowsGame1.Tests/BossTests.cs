@@ -7,7 +7,7 @@ using Xunit;
 namespace WindowsGame1.Tests
 {
     /// <summary>
-    /// Bosses and rollers on a board built the way SetupBoard builds one (Setup and collision for
+    /// Boss and roller pieces on a board built the way SetupBoard builds one (Setup and collision for
     /// every piece, then InitCustomPiece, then the checkpoint restore). No sound banks are loaded
     /// in tests, so every cue name is blanked for the duration (SetupSound then hands back no
     /// instance, as it does for a cue without a name).
