@@ -81,29 +81,191 @@ namespace WindowsGame1
 
         }
 
+        /// <summary>
+        /// Turns the rotating walls and carries the moving walls along their splines. Collision is
+        /// always rebuilt from the stored start geometry, so no error builds up.
+        /// </summary>
         public void UpdateMovingWalls(float time)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            foreach (RotationList rotation in mRotationalWallCollisionList)
+            {
+                // Rotators with no speed of their own turn at half the activated speed, as the
+                // balls riding them assume.
+                rotation.mRotateValue += (rotation.mSpeed != 0 ? rotation.mSpeed : mActivatedRotationSpeed * 0.5f) * time;
+                Vector3 axis = Vector3.Normalize(rotation.mCenterPoint);
+                int index = 0;
+                foreach (CurvedSpheres.CurvedLine curve in rotation.mCurvedLineList)
+                {
+                    for (int j = 0; j < curve.mCollisionList.Count; j++)
+                    {
+                        Pieces.LineCollision line = curve.mCollisionList[j];
+                        line.mPos = Ball.RotateAroundVector(rotation.mOriginalLineCollisionList[index++], axis, rotation.mRotateValue);
+                        line.mPos2 = Ball.RotateAroundVector(rotation.mOriginalLineCollisionList[index++], axis, rotation.mRotateValue);
+                        curve.mCollisionList[j] = line;
+                    }
+                    curve.mFrom = Ball.RotateAroundVector(rotation.mOriginalLineCollisionList[index++], axis, rotation.mRotateValue);
+                    curve.mTo = Ball.RotateAroundVector(rotation.mOriginalLineCollisionList[index++], axis, rotation.mRotateValue);
+                }
+            }
+
+            foreach (MoveWallList wall in mMoveWallCollisionList)
+            {
+                if (wall.mRotateVector == Vector3.Zero)
+                {
+                    // First use: the wall's outline is recorded as offsets from its middle in the
+                    // tangent plane there.
+                    wall.mRotateVector = Vector3.Normalize(GameMath.GetPerpendicularVector(wall.mAvgPoint));
+                    Vector3 side = Vector3.Cross(wall.mAvgPoint, wall.mRotateVector);
+                    foreach (MoveVertexData vertex in wall.mVertexData)
+                    {
+                        vertex.mDisplacePoint1 = GameMath.Vec3ToVec2(vertex.mPosition1, wall.mAvgPoint, wall.mRotateVector, side);
+                        vertex.mDisplacePoint2 = GameMath.Vec3ToVec2(vertex.mPosition2, wall.mAvgPoint, wall.mRotateVector, side);
+                    }
+                }
+
+                Vector3 prevPoint = wall.mMovePoint;
+                bool moving = wall.mSpline.mPieceType != Pieces.PieceType.Spline_OneDir_StepOn || wall.mSteppedOn;
+                if (wall.mFlashing > 0)
+                {
+                    // A respawning wall blinks at the end of its run, then starts again.
+                    moving = false;
+                    wall.mMiscTimer -= time;
+                    if (wall.mMiscTimer <= 0)
+                    {
+                        wall.mMiscTimer = 0.15f;
+                        wall.mFlashing--;
+                        if (wall.mFlashing == 0)
+                        {
+                            wall.mCurvedLineIndex = 0;
+                            wall.mRatio = 0;
+                            wall.mDirection = true;
+                            wall.mSteppedOn = false;
+                        }
+                    }
+                }
+                else if (wall.mMiscTimer > 0)
+                {
+                    moving = false;
+                    wall.mMiscTimer -= time;
+                }
+                if (moving)
+                {
+                    MoveWallAlongSpline(wall, wall.mSpline.mVelocity * time);
+                }
+
+                CurvedSpheres.CurvedLine curveNow = wall.mSpline.mCurveDetails[wall.mCurvedLineIndex].mCurveLine;
+                wall.mMovePoint = Vector3.Normalize(Vector3.Lerp(curveNow.mFrom, curveNow.mTo, wall.mRatio));
+                wall.mVelocity = time > 0 ? (wall.mMovePoint - prevPoint) / time : Vector3.Zero;
+
+                Matrix move = GetWallRotation(wall);
+                Vector3 middle = Vector3.Transform(wall.mAvgPoint, move);
+                Vector3 forward = Vector3.Transform(wall.mRotateVector, move);
+                Vector3 across = Vector3.Cross(middle, forward);
+                foreach (MoveVertexData vertex in wall.mVertexData)
+                {
+                    vertex.mPosition1 = Vector3.Normalize(GameMath.Vec2ToVec3(vertex.mDisplacePoint1, middle, forward, across));
+                    vertex.mPosition2 = Vector3.Normalize(GameMath.Vec2ToVec3(vertex.mDisplacePoint2, middle, forward, across));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Walks distance along the wall's spline from curve to curve, handling the spline's kind
+        /// at either end.
+        /// </summary>
+        void MoveWallAlongSpline(MoveWallList wall, float distance)
+        {
+            List<SplineCurveDetails> curves = wall.mSpline.mCurveDetails;
+            while (distance > 0)
+            {
+                CurvedSpheres.CurvedLine curve = curves[wall.mCurvedLineIndex].mCurveLine;
+                float length = Math.Max(0.0001f, (curve.mTo - curve.mFrom).Length());
+                float left = (wall.mDirection ? 1 - wall.mRatio : wall.mRatio) * length;
+                if (distance < left)
+                {
+                    wall.mRatio += (wall.mDirection ? distance : -distance) / length;
+                    return;
+                }
+                distance -= left;
+                wall.mRatio = wall.mDirection ? 1 : 0;
+                int next = wall.mCurvedLineIndex + (wall.mDirection ? 1 : -1);
+                if (next >= 0 && next < curves.Count)
+                {
+                    wall.mCurvedLineIndex = next;
+                    wall.mRatio = wall.mDirection ? 0 : 1;
+                    continue;
+                }
+                switch (wall.mSpline.mPieceType)
+                {
+                    case Pieces.PieceType.Spline_OneDir_Loop:
+                        wall.mCurvedLineIndex = 0;
+                        wall.mRatio = 0;
+                        break;
+                    case Pieces.PieceType.Spline_OneDir_Respawn:
+                        wall.mFlashing = 8;
+                        wall.mMiscTimer = 0.15f;
+                        return;
+                    case Pieces.PieceType.Spline_BackForward:
+                    case Pieces.PieceType.Spline_BackForward_Pause:
+                    case Pieces.PieceType.Spline_Crush:
+                        wall.mDirection = !wall.mDirection;
+                        if (wall.mSpline.mPieceType == Pieces.PieceType.Spline_BackForward_Pause)
+                        {
+                            wall.mMiscTimer = 1.0f;
+                            return;
+                        }
+                        break;
+                    default:
+                        return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The rotation about the board centre that carries the spline's start to the wall's
+        /// current point; the wall's mesh and outline were made at the start.
+        /// </summary>
+        Matrix GetWallRotation(MoveWallList wall)
+        {
+            Vector3 axis = Vector3.Cross(wall.mInitPoint, wall.mMovePoint);
+            float sin = axis.Length();
+            if (sin < 0.000001f)
+            {
+                return Matrix.Identity;
+            }
+            float angle = (float)Math.Atan2(sin, Vector3.Dot(wall.mInitPoint, wall.mMovePoint));
+            return Matrix.CreateFromAxisAngle(axis / sin, angle);
         }
 
         public float GetRotateValue(int wallIdx, out Vector3 axis)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            RotationList rotation = mRotationalWallCollisionList[wallIdx];
+            axis = Vector3.Normalize(rotation.mCenterPoint);
+            return rotation.mRotateValue;
         }
 
+        /// <summary>
+        /// The translation that goes with GetWallMatrixTransform, so that the pair turns the
+        /// wall's mesh about the board centre.
+        /// </summary>
         public Vector3 GetWallValue(int wallIdx)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            MoveWallList wall = mMoveWallCollisionList[wallIdx];
+            Vector3 start = wall.mInitPoint * mScale + mCenterPos;
+            return wall.mMovePoint * mScale + mCenterPos - Vector3.Transform(start, GetWallRotation(wall));
         }
 
         public Matrix GetWallMatrixTransform(int wallIdx)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return GetWallRotation(mMoveWallCollisionList[wallIdx]);
         }
 
+        /// <summary>
+        /// A respawning wall blinks while it waits to start again.
+        /// </summary>
         public bool IsWallVisible(int wallIdx)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return mMoveWallCollisionList[wallIdx].mFlashing % 2 == 0;
         }
 
         /// <summary>

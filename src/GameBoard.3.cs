@@ -491,6 +491,7 @@ namespace WindowsGame1
                 this.mSectionHiderIndexBufferB[i] = null;
             }
             this.mFinishLine = false;
+            this.mDoorTouched = -1;
             // The order here sets which index in mDoorDisplayValues each door type writes to.
             Pieces.PieceType[] doorsForDisplay = new Pieces.PieceType[10]
             {
@@ -742,44 +743,132 @@ namespace WindowsGame1
             throw new System.NotImplementedException("Levels: tunables, curves and level files");
         }
 
+        /// <summary>
+        /// Records each SectionHider line (from, to, kind) in its hider slot.
+        /// </summary>
         private void ComposeSectionHiders()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            int count = 0;
+            foreach (CurvedSpheres.CurvedLine line in this.mCurvedSpheres.mCurvedLines)
+            {
+                if (line.mPieceType == Pieces.PieceType.SectionHider && count < this.mSectionHiderPos0.Length)
+                {
+                    this.mSectionHiderPos0[count] = line.mFrom;
+                    this.mSectionHiderPos1[count] = line.mTo;
+                    this.mSectionHiderPieceType[count] = line.mPieceType;
+                    this.mLevelSectionHidersB[count] = new System.Collections.Generic.List<Microsoft.Xna.Framework.Vector3>();
+                    this.mLevelSectionHidersB[count].Add(line.mFrom);
+                    this.mLevelSectionHidersB[count].Add(line.mTo);
+                    ++count;
+                }
+            }
         }
 
+        /// <summary>
+        /// Starts the level's track; levels take the tracks in turn.
+        /// </summary>
         public void SetupMusic()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            AudioManager.MusicDefinition music = AudioManager.mMusicDef[this.mLevelNo % AudioManager.mMusicDef.Length];
+            this.mGame.mAudioManager.mMusicKey = music.mKey;
+            this.mGame.mBackgroundMusic = this.mGame.mAudioManager.Play(music.mSoundName);
+            this.mPrevMusicIntensity = -1;
         }
 
+        /// <summary>
+        /// Numbers the slide blocks in list order (mPieceStatus is a block's slot) and scrambles
+        /// them. The player can only turn a row of three, so each row is turned by one or two
+        /// places, which keeps the puzzle solvable.
+        /// </summary>
         public void SetupShufflePuzzle()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            this.mNumPuzzleShuffles = 0;
+            this.mNumPuzzleSides = 3;
+            foreach (Pieces it in this.mArbitraryObjects)
+            {
+                if (it.mPieceType == Pieces.PieceType.PuzzleSlideBlock && this.mNumPuzzleShuffles < this.mPuzzleShufflePieces.Length)
+                {
+                    it.mPieceStatus = this.mNumPuzzleShuffles;
+                    this.mPuzzleShufflePieces[this.mNumPuzzleShuffles] = it;
+                    this.mPuzzleShufflePieceIdx[this.mNumPuzzleShuffles] = this.mNumPuzzleShuffles;
+                    ++this.mNumPuzzleShuffles;
+                }
+            }
+            for (int rowStart = 0; rowStart + this.mNumPuzzleSides <= this.mNumPuzzleShuffles; rowStart += this.mNumPuzzleSides)
+            {
+                int turns = 1 + this.mBoardRandom.Next(this.mNumPuzzleSides - 1);
+                for (int t = 0; t < turns; t++)
+                {
+                    int last = this.mPuzzleShufflePieceIdx[rowStart + this.mNumPuzzleSides - 1];
+                    for (int i = rowStart + this.mNumPuzzleSides - 1; i > rowStart; i--)
+                    {
+                        this.mPuzzleShufflePieceIdx[i] = this.mPuzzleShufflePieceIdx[i - 1];
+                    }
+                    this.mPuzzleShufflePieceIdx[rowStart] = last;
+                }
+            }
         }
 
         public bool IsShufflePuzzleComplete()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (this.mNumPuzzleShuffles == 0)
+            {
+                return false;
+            }
+            for (int i = 0; i < this.mNumPuzzleShuffles; i++)
+            {
+                if (this.mPuzzleShufflePieceIdx[i] != i)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
+        /// <summary>
+        /// The critters move on to the CritterPoint after the one nearest pos.
+        /// </summary>
         public void SetCritterPoint(Microsoft.Xna.Framework.Vector3 pos)
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Pieces point = this.FindClosestPiece(pos, Pieces.PieceType.CritterPoint, Pieces.PieceType.CritterPoint);
+            if (point != null)
+            {
+                this.mCritterCongregateNo = this.GetCritterPieceNo(point) + 1;
+                this.UpdateCritterDestination();
+            }
         }
 
         public int GetNumCritters()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            int num = 0;
+            for (int i = 0; i < this.mNumPlayers; i++)
+            {
+                num += this.mBallSystem.GetBallAtIndex(i).GetNumCritters();
+            }
+            return num;
         }
 
+        /// <summary>
+        /// Counted afresh over the main board and its moons; MainGame's own total is a frame old.
+        /// </summary>
         public int GetTotalCritters()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            int num = this.mGame.mMainGameBoard.GetNumCritters();
+            for (int i = 0; i < this.mGame.mNumMoons; i++)
+            {
+                num += this.mGame.mMoonGameBoards[i].GetNumCritters();
+            }
+            return num;
         }
 
+        /// <summary>
+        /// The critters this level must still free to unlock the system's boss.
+        /// </summary>
         public int GetCrittersToBossUnlock()
         {
-            throw new System.NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Profile profile = this.mGame.mProfile;
+            return profile.GetBossUnlockCritterTarget(this.mGame.mSystemNo) - profile.GetNumCritters(this.mGame.mSystemNo)
+                + profile.GetNumLevelCritters(this.mLevelNo % GameBoard.kNumSections);
         }
     }
 }

@@ -24,6 +24,12 @@ namespace WindowsGame1
         const float kOpenTimerStart = 0.1f;
         const int kRotateSmoothNum = 2;
         const int kMaxBubbleStrings = 22;
+        const float kComboTime = 3.0f; //seconds a crystal combo stays alive
+        const int kComboStep = 5; //crystals per combo multiplier step
+        const float kMaxComboMultiplier = 6.0f;
+        const int kCrystalScore = 10;
+        const float kDoorRange = 6.0f; //ball radii from a door's middle that count as at the door
+        const float kTimerWarning = 10.0f;
         #endregion
 
         #region Camera Systems
@@ -193,7 +199,38 @@ namespace WindowsGame1
         
         public void StartPlayingNIS(Vector3 pos)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            RenderPieces trigger = FindClosestRenderPiece(pos, RenderPieces.RenderPieceType.NISSequenceID1, RenderPieces.RenderPieceType.NISSequencePT5);
+            if (trigger == null)
+            {
+                return;
+            }
+            // Each sequence is an ID piece (where the camera goes) followed by a PT piece (what it
+            // looks at).
+            int id = ((int)trigger.mPieceType - (int)RenderPieces.RenderPieceType.NISSequenceID1) / 2;
+            if (mNISSequencePlayed[id])
+            {
+                return;
+            }
+            RenderPieces.RenderPieceType idType = (RenderPieces.RenderPieceType)((int)RenderPieces.RenderPieceType.NISSequenceID1 + id * 2);
+            RenderPieces from = FindClosestRenderPiece(pos, idType, idType);
+            RenderPieces at = FindClosestRenderPiece(pos, idType + 1, idType + 1);
+            if (from == null || at == null)
+            {
+                return;
+            }
+            mNISSequencePlayed[id] = true;
+            mNISPieceSequence = true;
+            mNISLastSequence = false;
+            mNISSequenceTimer = 0;
+            mNISID = id;
+            mNISPieceType = idType;
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                mNISLookFromOrigin[i] = mNISLookFromPrev[i] = GetLookFromPosition(i);
+                mNISLookAtOrigin[i] = mNISLookAtPrev[i] = GetLookAtPosition(i);
+                mNISLookFromTarget[i] = from.GetCalcPos();
+                mNISLookAtTarget[i] = at.GetCalcPos();
+            }
         }
 
         public void StartPlayingDialog(int dialogNo)
@@ -273,6 +310,7 @@ namespace WindowsGame1
         public bool mBossCameraEnabled;
         private float mCrystalFlashTimeLeft;
         private float mFireWorksFireOffTimer;
+        private int[] mRacePlace = new int[MainGame.kMaxPlayers];
 
         public Vector3 mBossCameraPosition;
         public float mBossCameraInterpolate;
@@ -284,7 +322,7 @@ namespace WindowsGame1
 
         public bool IsInParallelWorld(int playerNo)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return mInitialized && mLevelInfo.mParallelUniverse;
         }
 
         public void SetPieceAlpha(float alpha)
@@ -447,27 +485,380 @@ namespace WindowsGame1
 
         public void PhantomUpdate(float time)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+            mGenericTimer += time;
+
+            // Pieces spin about their local up axis (Y); the medium and large crystals turn slower.
+            mPieceRotation += time * 2.0f;
+            mRotateMatrix = Matrix.CreateRotationY(mPieceRotation);
+            mRotateMatrixMedium = Matrix.CreateRotationY(mPieceRotation * 0.5f);
+            mRotateMatrixLarge = Matrix.CreateRotationY(mPieceRotation * 0.25f);
+            mRotateMatrixOrbMid = Matrix.CreateRotationX(mPieceRotation * 0.75f);
+            for (int i = 0; i < mRotateMatrixOrbInner.Length; i++)
+            {
+                // Each inner orb has its own phase, so neighbouring orbs do not turn or glow in step.
+                mRotateMatrixOrbInner[i] = Matrix.CreateFromYawPitchRoll(mPieceRotation * 1.5f + i, mPieceRotation + i * 0.7f, 0);
+                mGlowOrbInner[i] = 0.5f + 0.5f * (float)Math.Sin(mGenericTimer * 3.0f + i);
+            }
+
+            // Critters keep moving in every state, including the end of level and transitions.
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                mBallSystem.GetBallAtIndex(i).UpdatePlayerSpawns(time);
+            }
         }
 
         public void Update(float time)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                UpdateCamera(time, i);
+                mCameraShakeCurrent[i] = Math.Max(mCameraShakeCurrent[i] - time, mCameraShake[i]);
+                mCameraShake[i] = 0;
+            }
+            mCameraShakeValue += time;
+
+            // Cut-scenes run before anything moves, because the balls read the slowdown.
+            if (mBossNISActivated)
+            {
+                // The smoothed blend folds back after 1, so the shot swings to its target over two
+                // seconds and back over two more.
+                mBossNISTimer = Math.Min(2, mBossNISTimer + time * 0.5f);
+                if (mBossNISTimer >= 2)
+                {
+                    mBossNISActivated = false;
+                    mBossNISDone = true;
+                }
+            }
+            if (mNISPieceSequence)
+            {
+                mNISSequenceTimer += time * 0.5f;
+                // Two seconds to the shot, two seconds held, then the camera returns to the player.
+                if (!mNISLastSequence && mNISSequenceTimer >= 2)
+                {
+                    for (int i = 0; i < mNumPlayers; i++)
+                    {
+                        mNISLookFromPrev[i] = mNISLookFromTarget[i];
+                        mNISLookAtPrev[i] = mNISLookAtTarget[i];
+                        mNISLookFromTarget[i] = mNISLookFromOrigin[i];
+                        mNISLookAtTarget[i] = mNISLookAtOrigin[i];
+                    }
+                    mNISSequenceTimer = 0;
+                    mNISLastSequence = true;
+                }
+                else if (mNISLastSequence && mNISSequenceTimer >= 1)
+                {
+                    mNISPieceSequence = false;
+                }
+            }
+            if (mCharacterDialog != null)
+            {
+                mCharacterDialog.Update(time);
+                if (mCharacterDialog.IsFinished())
+                {
+                    mCharacterDialog = null;
+                    mCurrentZoomCameraType = CameraZoomTypes.None;
+                }
+            }
+            bool holdBalls = mBossNISActivated || mNISPieceSequence || mCharacterDialog != null;
+            mGame.TimeValueInterpolation(ref mNISTimerSlowdown, holdBalls ? 1.0f : 0.0f, time * 2.0f, time * 2.0f);
+
+            if (mActivateRotation)
+            {
+                mGame.TimeValueInterpolation(ref mActivatedRotationSpeed, mLevelInfo.mRotateSpeedScale, time * 0.5f, time * 0.5f);
+            }
+
+            // Walls are moved before anything collides with them this frame.
+            UpdateMovingWalls(time);
+
+            // Pieces can add pieces while they update (drops, shots, portals), so this is indexed.
+            for (int i = 0; i < mArbitraryObjects.Count; i++)
+            {
+                mArbitraryObjects[i].Update(time);
+            }
+
+            // Enemy balls come after the pieces, because spawners add and remove them.
+            mBallSystem.UpdateBalls(time);
+
+            foreach (RenderPieces renderPiece in mRenderPieceSystem.mRenderPieces)
+            {
+                if (renderPiece.mSoundInstance != null)
+                {
+                    renderPiece.UpdateMusicDucker();
+                }
+            }
+
+            UpdateTimers(time);
+            UpdateDoors(time);
+            UpdateLevelTimer(time);
+
+            if (this == mGame.mMainGameBoard && mGame.mBackgroundMusic != null)
+            {
+                int intensity = mGame.mMusicIntensities[0];
+                if (mGame.mMusicIntensityOverride >= 0)
+                {
+                    intensity = mGame.mMusicIntensityOverride;
+                }
+                if (intensity != mPrevMusicIntensity)
+                {
+                    mGame.mAudioManager.SetIntensity(mGame.mBackgroundMusic, intensity);
+                    mPrevMusicIntensity = intensity;
+                }
+            }
+        }
+
+        void UpdateTimers(float time)
+        {
+            mCheckPointFade = Math.Max(0, mCheckPointFade - time * 0.5f);
+            mCrystalFlashTimeLeft = Math.Max(0, mCrystalFlashTimeLeft - time * 2.0f);
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                mHeartFlash[i] = Math.Max(0, mHeartFlash[i] - time);
+                if (mPortalHUDOn[i])
+                {
+                    mPortalHUDTimer[i] = Math.Max(0, mPortalHUDTimer[i] - time);
+                    if (mPortalHUDTimer[i] == 0)
+                    {
+                        mPortalHUDOn[i] = false;
+                    }
+                }
+                for (int j = 0; j < 5; j++)
+                {
+                    mGame.TimeValueInterpolation(ref mFloorFadeValue[j, i], mFloorFadeTarget[j, i], time, time);
+                }
+                mGame.TimeValueInterpolation(ref mEnviroEffectValue[i], mEnviroEffectTarget[i], time * 0.5f, time * 0.5f);
+                mGame.TimeValueInterpolation(ref mModel1DisappearValue[i], mModel1Disappear[i] ? 1.0f : 0.0f, time, time);
+                mGame.TimeValueInterpolation(ref mModel2DisappearValue[i], mModel2Disappear[i] ? 1.0f : 0.0f, time, time);
+            }
+            for (int i = 0; i < kMaxFloatingNumbers; i++)
+            {
+                mFloatingNumberTimer[i] = Math.Max(0, mFloatingNumberTimer[i] - time);
+                mFloatingNumberScreenTimer[i] = Math.Max(0, mFloatingNumberScreenTimer[i] - time * 2.0f);
+            }
+            mGame.TimeValueInterpolation(ref mTutorialDisplayPos, mTutorialOn ? 1.0f : 0.0f, time * 3.0f, time * 3.0f);
+
+            // The target banners run for two seconds from the 0.001 that marks "just reached".
+            if (mCritterTargetReached > 0)
+            {
+                mCritterTargetReached = mCritterTargetReached + time * 0.5f >= 1 ? 0 : mCritterTargetReached + time * 0.5f;
+            }
+            if (mBossTargetReached > 0)
+            {
+                mBossTargetReached = mBossTargetReached + time * 0.5f >= 1 ? 0 : mBossTargetReached + time * 0.5f;
+            }
+            bool critterTarget = mLevelInfo.mCrittersToFinish > 0 && mGame.mNumCritters >= mLevelInfo.mCrittersToFinish;
+            mGame.TimeValueInterpolation(ref mCheckMarkBlend, critterTarget ? 1.0f : 0.0f, time * 2.0f, time * 2.0f);
+
+            // The bonus banner (MainGame) slides through while this runs from 0 to 2, once the
+            // start shot has finished.
+            if (mCurrentZoomCameraType != CameraZoomTypes.OnPlayerStart)
+            {
+                mPreGameTimer = Math.Min(2, mPreGameTimer + time);
+            }
+
+            if (mComboAudioDelay > 0)
+            {
+                mComboAudioDelay -= time;
+                if (mComboAudioDelay <= 0)
+                {
+                    GetFirstBall().PlaySound(AudioManager.SoundName.Combo_Start);
+                }
+            }
+
+            if (mFireWorksFireOffTimer > 0)
+            {
+                // One more burst each half second until the timer runs out.
+                float prev = mFireWorksFireOffTimer;
+                mFireWorksFireOffTimer = Math.Max(0, mFireWorksFireOffTimer - time);
+                if ((int)(prev * 2) != (int)(mFireWorksFireOffTimer * 2))
+                {
+                    LaunchFirework();
+                }
+            }
+        }
+
+        /// <summary>
+        /// DoorN takes N critters; a key door opens for its key. A player at the door with enough
+        /// critters sends them over one at a time, and the door opens once they have all arrived.
+        /// </summary>
+        void UpdateDoors(float time)
+        {
+            for (int d = 0; d < mDoorDisplayValues.Length; d++)
+            {
+                if (mDoorDisplayValues[d].mNumPoints == 0 || mDoorsOpened[d])
+                {
+                    continue;
+                }
+                Vector3 doorPos = mDoorDisplayValues[d].mAvgPos;
+                int need = d + 1;
+                bool openable = mOpenAllDoors;
+                for (int i = 0; i < mNumPlayers; i++)
+                {
+                    Ball ball = GetBallAtIndex(i);
+                    if (!ball.mEnabled)
+                    {
+                        continue;
+                    }
+                    bool atDoor = mDoorTouched == d || (ball.mPlayerPosition - doorPos).LengthSquared() < (mBallRadius * kDoorRange) * (mBallRadius * kDoorRange);
+                    if (d >= 7)
+                    {
+                        bool hasKey = (d == 7) ? mRedKeyGet : (d == 8) ? mGreenKeyGet : mBlueKeyGet;
+                        openable |= hasKey;
+                        if (hasKey && atDoor)
+                        {
+                            mDoorsProcessed[d] = true;
+                        }
+                    }
+                    else if (!mDoorsProcessed[d])
+                    {
+                        mDoorNumLeft[d] = need - mDoorRequestCritters[d];
+                        bool enough = ball.GetNumNonDoorOpenCritters() >= mDoorNumLeft[d];
+                        openable |= enough;
+                        if (atDoor && enough)
+                        {
+                            mDoorsDelayTimer[d] -= time;
+                            if (mDoorsDelayTimer[d] <= 0 && ball.SetDoorCritter(doorPos * (1 + mBallRadius * 2)))
+                            {
+                                mDoorRequestCritters[d]++;
+                                mDoorsDelayTimer[d] = 0.25f;
+                                mDoorsProcessed[d] = mDoorRequestCritters[d] >= need;
+                            }
+                        }
+                    }
+                }
+                if (mDoorsProcessed[d] || mOpenAllDoors)
+                {
+                    bool settled = true;
+                    for (int i = 0; i < mNumPlayers; i++)
+                    {
+                        Ball ball = GetBallAtIndex(i);
+                        if (ball.NumCrittersAttachedToDoor() != ball.NumCrittersLookingForDoor())
+                        {
+                            settled = false;
+                        }
+                    }
+                    if (settled)
+                    {
+                        OpenDoor(d);
+                    }
+                }
+                mGame.mArtManager.SetDoorState(mMoonNo, d, openable, mDoorsOpened[d]);
+            }
+            mDoorTouched = -1;
+        }
+
+        void OpenDoor(int doorIdx)
+        {
+            mDoorsOpened[doorIdx] = true;
+            mDoorReadyToOpen = true;
+            mDoorOpenedTimer[doorIdx] = 0;
+            Pieces.PieceType doorType = (Pieces.PieceType)((int)Pieces.PieceType.Door1 + doorIdx);
+            // The door lines get a fresh empty list; the level cache keeps the original lists for
+            // the next setup.
+            foreach (CurvedSpheres.CurvedLine line in mCurvedSpheres.mCurvedLines)
+            {
+                if (line.mPieceType == doorType)
+                {
+                    line.mCollisionList = new List<Pieces.LineCollision>();
+                }
+            }
+            foreach (List<Pieces.LineCollision> cell in mCollisionOptimizer)
+            {
+                if (cell != null)
+                {
+                    cell.RemoveAll(line => line.pieceInfo.mType == doorType);
+                }
+            }
+            foreach (Pieces piece in mArbitraryObjects)
+            {
+                if (piece.mPieceType == doorType)
+                {
+                    piece.DoorOpen();
+                }
+            }
+        }
+
+        /// <summary>
+        /// When the clock runs out, a player still rolling on this board loses every heart, which
+        /// MainGame turns into a lost life. The first moon's clock ends the bonus stage instead.
+        /// </summary>
+        void UpdateLevelTimer(float time)
+        {
+            if (this == mGame.mMainGameBoard)
+            {
+                int seconds = (int)Math.Ceiling(mGame.mTimeRemaining);
+                if (seconds != mWarningTime && mGame.mTimeRemaining < kTimerWarning && mGame.mTimeRemaining > 0)
+                {
+                    mTimerWarningTimer = 1;
+                    mGame.mAudioManager.Play(AudioManager.SoundName.TimerCountdownHUD);
+                }
+                mWarningTime = seconds;
+                mTimerWarningTimer = Math.Max(0, mTimerWarningTimer - time);
+            }
+            if (mMoonNo == 1 || mGame.mTimeRemaining > 0 || mGame.mGameState != MainGame.GameState.Game)
+            {
+                return;
+            }
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                if (mGame.mGameBoards[i] == this && GetBallAtIndex(i).mState == Ball.BallState.Normal && mGame.mPlayerHearts[i] > 0)
+                {
+                    PlayerLivesDecrease(i, mGame.mPlayerHearts[i]);
+                }
+            }
         }
 
         public void UpdatePlayerBalls(float time)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mBallSystem.UpdatePlayerBalls(time);
         }
 
         public void Draw(int playerIndex, Render render)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+            for (int i = 0; i < mArbitraryObjects.Count; i++)
+            {
+                mArbitraryObjects[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
+            }
+            // The editor keeps the mode lists apart, so each is drawn on its own.
+            if (IsInEditor())
+            {
+                for (int i = 0; i < mArbitraryObjectsSPOnly.Count; i++)
+                {
+                    mArbitraryObjectsSPOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
+                }
+                for (int i = 0; i < mArbitraryObjectsMPOnly.Count; i++)
+                {
+                    mArbitraryObjectsMPOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
+                }
+                for (int i = 0; i < mArbitraryObjectsHardOnly.Count; i++)
+                {
+                    mArbitraryObjectsHardOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
+                }
+            }
         }
 
         public void DrawPlayers(int playerNo, Render render)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            // DrawBalls draws every ball, so it only runs once, with the first player.
+            if (playerNo == 0)
+            {
+                mBallSystem.DrawBalls(playerNo, render);
+                mBallSystem.DrawCritters();
+            }
+            mBallSystem.DrawBallHUD(playerNo, render);
+            mBallSystem.DrawGooglyEyes(playerNo);
         }
 
         public Ball GetBallAtIndex(int ballIdx)
@@ -482,57 +873,296 @@ namespace WindowsGame1
 
         public void SetBallEnableState(int ballIdx, bool enabled)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Ball ball = GetBallAtIndex(ballIdx);
+            ball.mEnabled = enabled;
+            if (!enabled)
+            {
+                ball.StopBallSounds();
+            }
         }
 
         public void PlayerLivesDecrease(int playerNo, int numHearts)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mGame.mPlayerHearts[playerNo] = Math.Max(0, mGame.mPlayerHearts[playerNo] - numHearts);
+            mHeartFlash[playerNo] = 1;
+        }
+
+        static bool IsFinishState(Ball.BallState state)
+        {
+            return state == Ball.BallState.EndStart || state == Ball.BallState.EndWaitForOtherPlayer ||
+                state == Ball.BallState.Ending || state == Ball.BallState.Done ||
+                (state >= Ball.BallState.EndBallLaunch_Bonus_Start && state <= Ball.BallState.EndBallLaunch_Stop);
         }
 
         public bool IsAllPlayersFinished()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            for (int i = 0; i < mGame.mNumPlayers; i++)
+            {
+                if (!IsFinishState(mGame.mGameBoards[i].GetBallAtIndex(i).mState))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public bool IsPlayerWaitingForFinish()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            for (int i = 0; i < mGame.mNumPlayers; i++)
+            {
+                if (mGame.mGameBoards[i].GetBallAtIndex(i).mState == Ball.BallState.EndWaitForOtherPlayer)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
+        /// <summary>
+        /// Single player: remembers where and how the player stood, adds the checkpoint's time and
+        /// saves the board state that a respawn restores (RestoreCheckpoint).
+        /// </summary>
         public void SetCheckpoint(Pieces checkpoint, int playerNo)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Ball ball = GetBallAtIndex(playerNo);
+            mCheckpoint[playerNo] = checkpoint;
+            mCheckpointRot[playerNo] = ball.mPlayerRotation;
+            mCheckpointCamRot[playerNo] = ball.GetCameraRotationDestination();
+            mCheckPointNo++;
+            mCheckPointFade = 1;
+            mCheckPointPosition = checkpoint.mPos;
+            int[] times = mLevelInfo.mCheckPointTimes;
+            mGame.mTimeRemaining += times[Math.Min(mCheckPointNo, times.Length - 1)];
+
+            CheckPointInfo info = new CheckPointInfo();
+            info.mLevelNo = mLevelNo;
+            info.mCheckpointPiece = checkpoint;
+            info.mArrowIndicator = mArrowHUDIndicator[playerNo];
+            info.mPlayerRotation = mCheckpointRot[playerNo];
+            info.mCamRotation = mCheckpointCamRot[playerNo];
+            info.mRedKeyGet = mRedKeyGet;
+            info.mGreenKeyGet = mGreenKeyGet;
+            info.mBlueKeyGet = mBlueKeyGet;
+            info.mSmallBallSpawn = mSmallBallSpawn[playerNo];
+            info.mLargeBallSpawn = mLargeBallSpawn[playerNo];
+            info.mFlameSpawn = mFlameSpawn[playerNo];
+            info.mLastBossTrigger = mLastBossTrigger[playerNo];
+            info.mTotalScore = mGame.mTotalScore;
+            info.mScoreP1 = mGame.mTotalScorePlayer[0];
+            info.mScoreP2 = mGame.mTotalScorePlayer[1];
+            for (int j = 0; j < 5; j++)
+            {
+                info.mFloorFadeTarget[j] = mFloorFadeTarget[j, playerNo];
+            }
+            info.mCrystalsCollected = (int[])mNumCrystalsCollectedPlayer.Clone();
+            // Critters still popping in are kept apart, so the total survives a respawn.
+            info.mNumCritters = new int[MainGame.kMaxPlayers];
+            info.mNumEmptyCritters = new int[MainGame.kMaxPlayers];
+            info.mNumFoodCollected = new int[MainGame.kMaxPlayers];
+            info.mPlayerFire = new bool[MainGame.kMaxPlayers];
+            info.mNumCritters[0] = ball.GetNumCrittersSpawned();
+            info.mNumEmptyCritters[0] = ball.GetNumCritters() - info.mNumCritters[0];
+            info.mNumFoodCollected[0] = ball.mFoodCollected;
+            info.mPlayerFire[0] = ball.mFireEnabled;
+            Array.Copy(mNISSequencePlayed, info.mNISSequencePlayed, mNISSequencePlayed.Length);
+            Array.Copy(mCharacterDialogPlayed, info.mCharacterDialogPlayed, mCharacterDialogPlayed.Length);
+            info.mDoorsProcessed = (bool[])mDoorsProcessed.Clone();
+            // A spawn bucket is emptied when it is triggered.
+            info.mSpawnObjects = new bool[mArbitrarySpawnObjects.Length];
+            for (int j = 0; j < mArbitrarySpawnObjects.Length; j++)
+            {
+                info.mSpawnObjects[j] = mArbitrarySpawnObjects[j].Count == 0;
+            }
+            info.mCameraZoom = mCameraZoom[playerNo];
+            info.mEnviroFXTarget = mEnviroEffectTarget[playerNo];
+            info.mSnowTrailEnable = ball.mSnowTrailEnabled;
+            info.mCameraClip = mCameraClipValues[playerNo];
+            info.mCritterCongregateNo = mCritterCongregateNo;
+            info.mRollerJrScoreNo = mRollerJrScoreNo;
+            info.mRollerSrScoreNo = mRollerSrScoreNo;
+            // Collected and removed pieces are the ones left without collision lines.
+            info.mPieceTypes = new List<Pieces.PieceType>(mArbitraryObjects.Count);
+            info.mPieceCollsionsA = new List<int>();
+            for (int j = 0; j < mArbitraryObjects.Count; j++)
+            {
+                info.mPieceTypes.Add(mArbitraryObjects[j].mPieceType);
+                if (mArbitraryObjects[j].mLineCollisions.Count == 0)
+                {
+                    info.mPieceCollsionsA.Add(j);
+                }
+            }
+            mGame.mCheckPoints[mMoonNo] = info;
         }
 
+        /// <summary>
+        /// Multiplayer respawns every player from slot 0, so that slot holds the last checkpoint
+        /// anyone touched.
+        /// </summary>
         public void SetMPCheckpoint(Pieces checkpoint, int playerNo, Vector3 playerRotation, float cameraRotation, float prevStatus)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mCheckpoint[0] = checkpoint;
+            mCheckpointRot[0] = playerRotation;
+            mCheckpointCamRot[0] = cameraRotation;
+            mCheckpointMPNo[playerNo]++;
+            mCheckpointMPTimer[playerNo] = 0;
+            if (prevStatus == 0)
+            {
+                mCheckPointFade = 1;
+                mCheckPointPosition = checkpoint.mPos;
+                int[] times = mLevelInfo.mMPCheckPointTimes;
+                mGame.mTimeRemaining += times[Math.Min(mCheckpointMPNo[playerNo], times.Length - 1)];
+            }
         }
 
+        /// <summary>
+        /// Puts player 0 and the board back as SetCheckpoint saved them. SetupBoard calls this
+        /// after the pieces are set up and before the collision grid is built.
+        /// </summary>
         public void RestoreCheckpoint()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            CheckPointInfo info = mGame.mCheckPoints[mMoonNo];
+            if (info == null || info.mLevelNo != mLevelNo)
+            {
+                return;
+            }
+            mRestoredCheckPoint = true;
+            Ball ball = GetBallAtIndex(0);
+            ball.mPlayerPosition = info.mCheckpointPiece.mPos;
+            ball.mReturnAreaPosition = ball.mPlayerPosition;
+            ball.mPlayerRotation = info.mPlayerRotation;
+            ball.mPlayerCameraRotation = info.mPlayerRotation;
+            ball.mBallRotate = ball.mCameraRotate = info.mCamRotation;
+            mCheckpoint[0] = info.mCheckpointPiece;
+            mCheckpointRot[0] = info.mPlayerRotation;
+            mCheckpointCamRot[0] = info.mCamRotation;
+
+            mRedKeyGet = info.mRedKeyGet;
+            mGreenKeyGet = info.mGreenKeyGet;
+            mBlueKeyGet = info.mBlueKeyGet;
+            mSmallBallSpawn[0] = info.mSmallBallSpawn;
+            mLargeBallSpawn[0] = info.mLargeBallSpawn;
+            mFlameSpawn[0] = info.mFlameSpawn;
+            mLastBossTrigger[0] = info.mLastBossTrigger;
+            mArrowHUDIndicator[0] = info.mArrowIndicator;
+            for (int j = 0; j < 5; j++)
+            {
+                mFloorFadeTarget[j, 0] = mFloorFadeValue[j, 0] = info.mFloorFadeTarget[j];
+            }
+            Array.Copy(info.mNISSequencePlayed, mNISSequencePlayed, mNISSequencePlayed.Length);
+            Array.Copy(info.mCharacterDialogPlayed, mCharacterDialogPlayed, mCharacterDialogPlayed.Length);
+            Array.Copy(info.mDoorsProcessed, mDoorsProcessed, mDoorsProcessed.Length);
+            mCameraZoom[0] = info.mCameraZoom;
+            mEnviroEffectTarget[0] = mEnviroEffectValue[0] = info.mEnviroFXTarget;
+            mCameraClipValues[0] = info.mCameraClip;
+            mCritterCongregateNo = info.mCritterCongregateNo;
+            UpdateCritterDestination();
+            mRollerJrScoreNo = info.mRollerJrScoreNo;
+            mRollerSrScoreNo = info.mRollerSrScoreNo;
+            Array.Copy(info.mCrystalsCollected, mNumCrystalsCollectedPlayer, mNumCrystalsCollectedPlayer.Length);
+
+            mGame.mTotalScore = info.mTotalScore;
+            mGame.mTotalScorePlayer[0] = info.mScoreP1;
+            mGame.mTotalScorePlayer[1] = info.mScoreP2;
+            ball.mFireEnabled = info.mPlayerFire[0];
+            ball.mSnowTrailEnabled = info.mSnowTrailEnable;
+            ball.mFoodCollected = info.mNumFoodCollected[0];
+            ball.AddCritters(info.mNumCritters[0], false);
+            ball.AddEmptyCritters(info.mNumEmptyCritters[0]);
+
+            // The critters that opened doors go back to them, and those doors open again.
+            for (int d = 0; d < 7; d++)
+            {
+                if (mDoorsProcessed[d])
+                {
+                    for (int j = 0; j < d + 1; j++)
+                    {
+                        ball.SetDoorCritter(mDoorDisplayValues[d].mAvgPos * (1 + mBallRadius * 2));
+                    }
+                    mDoorRequestCritters[d] = d + 1;
+                }
+            }
+
+            for (int j = 0; j < info.mSpawnObjects.Length; j++)
+            {
+                if (info.mSpawnObjects[j])
+                {
+                    ActivateObjectSpawn((Pieces.PieceType)((int)Pieces.PieceType.Spawn_Trigger_Area1 + j));
+                }
+            }
+            foreach (int idx in info.mPieceCollsionsA)
+            {
+                if (idx < mArbitraryObjects.Count && mArbitraryObjects[idx].mPieceType == info.mPieceTypes[idx])
+                {
+                    mArbitraryObjects[idx].mLineCollisions = Pieces.sNewLineCollisions;
+                }
+            }
+            foreach (Pieces piece in mArbitraryObjects)
+            {
+                piece.InitPieceFromCheckPoint(info.mLastBossTrigger);
+            }
         }
 
         public Vector3 GetCheckpointPosition(int slot)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (mCheckpoint[slot] != null)
+            {
+                return mCheckpoint[slot].mPos;
+            }
+            return mStartingPos;
         }
 
         public Vector3 GetCheckpointRotation(int slot, out float cameraRotation)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (mCheckpoint[slot] != null)
+            {
+                cameraRotation = mCheckpointCamRot[slot];
+                return mCheckpointRot[slot];
+            }
+            cameraRotation = 0;
+            return mStartingRot;
         }
 
+        /// <summary>
+        /// Brings in the pieces of a spawn area (Spawn_Trigger_Area1..5 = buckets 0..4). They were
+        /// taken out before the board's setup loop, so they are set up here as SetupBoard would.
+        /// </summary>
         public void ActivateObjectSpawn(Pieces.PieceType trigger)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            List<Pieces> spawn = mArbitrarySpawnObjects[(int)trigger - (int)Pieces.PieceType.Spawn_Trigger_Area1];
+            if (spawn.Count == 0)
+            {
+                return;
+            }
+            int first = mArbitraryObjects.Count;
+            foreach (Pieces piece in spawn)
+            {
+                piece.Setup(mGame, this, mArbitraryObjects.Count);
+                piece.SetupPieceCollision();
+                mArbitraryObjects.Add(piece);
+            }
+            spawn.Clear();
+            mGame.mArtManager.LoadPieceModels(this);
+            for (int i = first; i < mArbitraryObjects.Count; i++)
+            {
+                Pieces piece = mArbitraryObjects[i];
+                piece.InitCustomPiece(i);
+                mGame.mParticleManager.CreateParticleSystem(ParticleSystem.ParticleTypes.ObjectAppear,
+                    piece.mPos * (1 + mBallRadius + piece.mHeight + piece.mRayCastHeight / mScale), piece.mRot,
+                    mBallRadius, mCenterPos, mScale, 0, piece, mLevelNo, mLevelInfo.mInverted);
+            }
         }
 
         public void SetEnviroEffect(int playerNo, Pieces.PieceType pieceType)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            switch (pieceType)
+            {
+                case Pieces.PieceType.EnviroFX100: mEnviroEffectTarget[playerNo] = 1.0f; break;
+                case Pieces.PieceType.EnviroFX75: mEnviroEffectTarget[playerNo] = 0.75f; break;
+                case Pieces.PieceType.EnviroFX50: mEnviroEffectTarget[playerNo] = 0.5f; break;
+                case Pieces.PieceType.EnviroFX25: mEnviroEffectTarget[playerNo] = 0.25f; break;
+                case Pieces.PieceType.EnviroFX15: mEnviroEffectTarget[playerNo] = 0.15f; break;
+                case Pieces.PieceType.EnviroFX0: mEnviroEffectTarget[playerNo] = 0.0f; break;
+            }
         }
 
         public void ArrowIndicatorDisable(int playerNo)
@@ -545,59 +1175,345 @@ namespace WindowsGame1
             mArrowHUDIndicator[playerNo] = true;
         }
 
+        /// <summary>
+        /// A race finishes on a finish line crossed after the line before it.
+        /// </summary>
         public void TriggerFinishLine(Pieces.PieceType pieceType, int playerNo)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (pieceType == Pieces.PieceType.MPPreFinishLine)
+            {
+                mRaceModePreLineHit[playerNo] = true;
+                return;
+            }
+            if (!mRaceModePreLineHit[playerNo])
+            {
+                return;
+            }
+            mRaceModePreLineHit[playerNo] = false;
+            Ball ball = GetBallAtIndex(playerNo);
+            ball.mEndPosition = ball.mPlayerPosition;
+            ball.mState = Ball.BallState.EndStart;
+            int place = 1;
+            for (int i = 0; i < mRacePlace.Length; i++)
+            {
+                if (mRacePlace[i] > 0)
+                {
+                    place++;
+                }
+            }
+            mRacePlace[playerNo] = place;
         }
 
         public void SetTransition(int transitionType)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mGame.mAudioManager.Play(AudioManager.SoundName.Warping);
         }
 
+        /// <summary>
+        /// A key starts the unlock animation of its locks; its door opens when the player reaches
+        /// it (UpdateDoors).
+        /// </summary>
         public void ItemCollected(Pieces.PieceType pieceType)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Pieces.PieceType lockType = Pieces.PieceType.None;
+            switch (pieceType)
+            {
+                case Pieces.PieceType.Item_Key_Red:
+                    mRedKeyGet = true;
+                    lockType = Pieces.PieceType.DoorLock_Red;
+                    break;
+                case Pieces.PieceType.Item_Key_Green:
+                    mGreenKeyGet = true;
+                    lockType = Pieces.PieceType.DoorLock_Green;
+                    break;
+                case Pieces.PieceType.Item_Key_Blue:
+                    mBlueKeyGet = true;
+                    lockType = Pieces.PieceType.DoorLock_Blue;
+                    break;
+            }
+            foreach (Pieces piece in mArbitraryObjects)
+            {
+                if (piece.mPieceType == lockType && piece.mPieceStatus == 0)
+                {
+                    piece.mPieceStatus = 0.01f;
+                }
+            }
         }
 
         public void SetRedSwitch(Vector3 pos)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            SetFloorLights(pos, RenderPieces.RenderPieceType.FloorLightGreen, RenderPieces.RenderPieceType.FloorLightRed);
         }
 
         public void SetGreenSwitch(Vector3 pos)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            SetFloorLights(pos, RenderPieces.RenderPieceType.FloorLightRed, RenderPieces.RenderPieceType.FloorLightGreen);
+        }
+
+        /// <summary>
+        /// Floor lights within three ball radii of a switched plate take the plate's colour.
+        /// </summary>
+        void SetFloorLights(Vector3 pos, RenderPieces.RenderPieceType from, RenderPieces.RenderPieceType to)
+        {
+            float range = mBallRadius * 3;
+            foreach (RenderPieces renderPiece in mRenderPieceSystem.mRenderPieces)
+            {
+                if (renderPiece.mPieceType == from && (renderPiece.mPos - pos).LengthSquared() < range * range)
+                {
+                    renderPiece.mPieceType = to;
+                }
+            }
         }
 
         public void CreateEndParticleEffects()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mFireWorksFireOffTimer = 2;
+            LaunchFirework();
+            mGame.mAudioManager.Play(AudioManager.SoundName.Fireworks);
+        }
+
+        void LaunchFirework()
+        {
+            Ball ball = GetFirstBall();
+            Vector3 side = Vector3.Cross(ball.mPlayerPosition, ball.mPlayerRotation);
+            Vector3 pos = ball.mPlayerPosition * (1 + mBallRadius * (6 + 4 * (float)mParticleRandom.NextDouble())) +
+                (ball.mPlayerRotation * ((float)mParticleRandom.NextDouble() - 0.5f) + side * ((float)mParticleRandom.NextDouble() - 0.5f)) * mBallRadius * 8;
+            mGame.mParticleManager.CreateParticleSystem(ParticleSystem.ParticleTypes.Sparks, pos, ball.mPlayerRotation, mBallRadius, mCenterPos, mScale, 0, null, mLevelNo, mLevelInfo.mInverted);
+            mGame.mParticleManager.CreateParticleSystem(ParticleSystem.ParticleTypes.Explosion, pos, ball.mPlayerRotation, mBallRadius * 0.5f, mCenterPos, mScale, 0, null, mLevelNo, mLevelInfo.mInverted);
+        }
+
+        static uint AlphaColor(float alpha)
+        {
+            uint value = (uint)(Math.Min(1, Math.Max(0, alpha)) * 255);
+            return value << 24 | value << 16 | value << 8 | value;
+        }
+
+        /// <summary>
+        /// A quad in the HUD's clip space (-1..1), centred on x, y.
+        /// </summary>
+        void DrawHUDTexture(Texture2D texture, float x, float y, float halfWidth, float halfHeight, uint color)
+        {
+            mGame.mRender.DrawTexture(texture, new Vector3(x - halfWidth, y - halfHeight, 0), new Vector3(x - halfWidth, y + halfHeight, 0),
+                new Vector3(x + halfWidth, y - halfHeight, 0), new Vector3(x + halfWidth, y + halfHeight, 0), color);
         }
 
         public void DrawHUD(GraphicsDeviceManager graphics)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+            Render render = mGame.mRender;
+            Vector2 scorePos = new Vector2(20, 8);
+
+            render.DrawHeadingString(((int)mGame.mTotalScore).ToString(), scorePos, 0xFFFFFFFF, 0.6f * (1 + mGame.mScoreScale * 0.5f), 0);
+
+            // The crystal count flashes yellow for a moment after each pickup.
+            DrawHUDTexture(mGame.mCrystal, -0.9f, 0.8f, 0.03f, 0.05f, 0xFFFFFFFF);
+            render.DrawNormalString(GetNumCrystalsCollected() + "/" + GetTotalCrystals(), new Vector2(40, 38),
+                mCrystalFlashTimeLeft > 0 ? 0xFF00FFFF : 0xFFFFFFFF, 0.6f, 0);
+
+            // The critter counter slides in while critters are being shown.
+            float critterSlide = (1 - mGame.GetSmoothTransition(mGame.mCritterSlideValue)) * 0.3f;
+            DrawHUDTexture(mGame.mHUDCritter, -0.9f - critterSlide, 0.66f, 0.03f, 0.05f, 0xFFFFFFFF);
+            string critters = mGame.mNumCritters.ToString();
+            if (mLevelInfo.mCrittersToFinish > 0)
+            {
+                critters += "/" + mLevelInfo.mCrittersToFinish;
+            }
+            render.DrawNormalString(critters, new Vector2(40 - critterSlide * 400, 72), 0xFFFFFFFF, 0.6f, 0);
+            if (mCheckMarkBlend > 0)
+            {
+                DrawHUDTexture(mGame.checkMark, -0.7f - critterSlide, 0.66f, 0.025f * mCheckMarkBlend, 0.045f * mCheckMarkBlend, AlphaColor(mCheckMarkBlend));
+            }
+
+            // The clock turns red and pulses through the last seconds.
+            DrawHUDTexture(mGame.mTimeTexture, -0.06f, 0.92f, 0.03f, 0.05f, 0xFFFFFFFF);
+            uint timeColor = mGame.mTimeRemaining < kTimerWarning ? 0xFF0000FF : 0xFFFFFFFF;
+            render.DrawHeadingString(mWarningTime.ToString(), new Vector2(405, 8), timeColor, 0.6f * (1 + mTimerWarningTimer * 0.3f), 0);
+
+            if (mGame.mComboSlideValue > 0)
+            {
+                float comboSlide = (1 - mGame.GetSmoothTransition(mGame.mComboSlideValue)) * 150;
+                render.DrawHeadingString("x" + (int)mGame.mComboMultiplier, new Vector2(740 + comboSlide, 8), 0xFF00FFFF, 0.6f, 0);
+                render.DrawNormalString(mGame.mComboValue.ToString(), new Vector2(740 + comboSlide, 40), 0xFFFFFFFF, 0.5f, 0);
+                if (mGame.mComboMeterValue > 0)
+                {
+                    float fill = Math.Min(1, mGame.mComboTimer / kComboTime) * mGame.mComboMeterValue;
+                    mGame.mRender.DrawTexture(mGame.mHUDMeter, new Vector3(0.7f, 0.7f, 0), new Vector3(0.7f, 0.74f, 0),
+                        new Vector3(0.7f + 0.25f * fill, 0.7f, 0), new Vector3(0.7f + 0.25f * fill, 0.74f, 0), AlphaColor(mGame.mComboMeterValue));
+                }
+            }
+
+            bool[] keys = new bool[] { mRedKeyGet, mGreenKeyGet, mBlueKeyGet };
+            for (int i = 0; i < keys.Length; i++)
+            {
+                if (keys[i])
+                {
+                    DrawHUDTexture(mGame.mObjectTextures[5 + i], 0.4f + i * 0.08f, 0.9f, 0.03f, 0.05f, 0xFFFFFFFF);
+                }
+            }
+
+            if (mCheckPointFade > 0)
+            {
+                DrawHUDTexture(mGame.checkMark, 0, 0.5f, 0.06f, 0.1f, AlphaColor(mCheckPointFade));
+            }
+            if (mCritterTargetReached > 0)
+            {
+                float size = GameMath.GetValueFromZeroToOneToZero(mCritterTargetReached, 0.2f);
+                DrawHUDTexture(mGame.mCritterBlueCheck, 0, 0.3f, 0.12f * size, 0.2f * size, AlphaColor(size));
+            }
+            if (mBossTargetReached > 0)
+            {
+                float size = GameMath.GetValueFromZeroToOneToZero(mBossTargetReached, 0.2f);
+                DrawHUDTexture(mGame.mBossSymbol, 0, 0.3f, 0.12f * size, 0.2f * size, AlphaColor(size));
+            }
+            if (mPortalHUDOn[0])
+            {
+                // The key hints use the key icons; the portal hint the portal texture.
+                Texture2D hint = mPortalHUDNo[0] < 3 ? mGame.mObjectTextures[5 + mPortalHUDNo[0]] : mGame.mPortal;
+                DrawHUDTexture(hint, 0, -0.6f, 0.06f, 0.1f, AlphaColor(Math.Min(1, mPortalHUDTimer[0])));
+            }
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                if (mRacePlace[i] > 0)
+                {
+                    render.DrawHeadingString(mPlaceStr[mRacePlace[i] - 1], new Vector2(180 + 425 * i, 200), mPlaceCol[mRacePlace[i] - 1], 1.0f, 0);
+                }
+            }
+            if (mTutorialDisplayPos > 0)
+            {
+                float slide = (1 - mGame.GetSmoothTransition(mTutorialDisplayPos)) * 1.2f;
+                DrawHUDTexture(mGame.mTutorialTextures[mTutorialNum], 0.6f + slide, -0.5f, 0.35f, 0.3f, 0xFFFFFFFF);
+            }
+
+            // Scores that have left the world fly up into the score counter.
+            for (int i = 0; i < kMaxFloatingNumbers; i++)
+            {
+                if (mFloatingNumberScreenTimer[i] > 0)
+                {
+                    float t = mGame.GetSmoothTransition(1 - mFloatingNumberScreenTimer[i]);
+                    render.DrawNormalString(mFloatingNumberScreenValue[i].ToString(), mFloatingNumberScreenPosition[i] * (1 - t) + scorePos * t,
+                        AlphaColor(mFloatingNumberScreenTimer[i] + 0.25f), 0.5f, 0);
+                }
+            }
+
+            if (mCharacterDialog != null)
+            {
+                mCharacterDialog.Draw(render);
+            }
         }
 
         public void DrawOverlayHUD(GraphicsDevice device, int playerNo, int pass)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+            // Score numbers rise off the surface as they fade.
+            for (int i = 0; i < kMaxFloatingNumbers; i++)
+            {
+                if (mFloatingNumberTimer[i] > 0 && (mFloatingNumberPlayerNo[i] == playerNo || mFloatingNumberPlayerNo[i] == -1))
+                {
+                    Vector3 up = mFloatingNumberPosition[i] - mCenterPos;
+                    up.Normalize();
+                    Vector3 pos = mFloatingNumberPosition[i] + up * mBallRadius * mScale * 3 * (1 - mFloatingNumberTimer[i]);
+                    DrawNumber(playerNo, mFloatingNumberValue[i], pos, mFloatingNumberSize[i], 0, AlphaColor(mFloatingNumberTimer[i] * 2));
+                }
+            }
+
+            // Inside an instruction area a "press A" bubble floats over the ball.
+            if (mInstructionsOn[playerNo])
+            {
+                Camera cam = CameraManager.GetCamera(playerNo);
+                Vector3 toBall = cam.CameraTarget - cam.CameraPosition;
+                toBall.Normalize();
+                Vector3 camUp = cam.CameraUp;
+                camUp.Normalize();
+                Vector3 right = Vector3.Cross(toBall, camUp);
+                float size = mBallRadius * mScale * 1.5f;
+                Vector3 pos = GetBallAtIndex(playerNo).GetCalculatedPositionWithZ() + camUp * size * 2.5f;
+                for (int i = 0; i < 2; i++)
+                {
+                    mGame.mRender.DrawTexture(mGame.mInstructionTextures[i], pos - right * size - camUp * size, pos - right * size + camUp * size,
+                        pos + right * size - camUp * size, pos + right * size + camUp * size, 0xFFFFFFFF);
+                    size *= 0.6f;
+                }
+                mInstructionsOn[playerNo] = false;
+            }
         }
 
+        /// <summary>
+        /// A drifting cloud layer between the camera and the ball, as strong as the player's
+        /// environment effect (EnviroFX lines); the red clouds belong to the parallel world.
+        /// </summary>
         public void DrawOverlayTextures(GraphicsDevice device, int playerNo)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized || mEnviroEffectValue[playerNo] <= 0)
+            {
+                return;
+            }
+            Camera cam = CameraManager.GetCamera(playerNo);
+            Vector3 toBall = cam.CameraTarget - cam.CameraPosition;
+            float dist = toBall.Length();
+            toBall /= dist;
+            Vector3 camUp = cam.CameraUp;
+            camUp.Normalize();
+            Vector3 right = Vector3.Cross(toBall, camUp);
+            float size = dist * 0.75f;
+            Vector3 pos = cam.CameraPosition + toBall * dist * 0.5f + right * (float)Math.Sin(mGenericTimer * 0.05f) * size * 0.25f;
+            Texture2D cloud = mGame.mInParallelWorld[playerNo] ? mGame.mEnviroTextures[1] : mGame.mEnviroTextures[0];
+            mGame.mRender.DrawTexture(cloud, pos - right * size - camUp * size, pos - right * size + camUp * size,
+                pos + right * size - camUp * size, pos + right * size + camUp * size, AlphaColor(mEnviroEffectValue[playerNo] * 0.3f));
         }
 
+        /// <summary>
+        /// Runs after the camera is built: score numbers whose time in the world is over are moved
+        /// to the screen, where DrawHUD flies them to the counter.
+        /// </summary>
         public void UpdateHUDPreRender(GraphicsDevice device)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            if (!mInitialized)
+            {
+                return;
+            }
+            Camera cam = CameraManager.GetCamera(0);
+            Viewport viewport = device.Viewport;
+            Matrix projection = cam.GetProjectionMatrix(mGame.mRender.graphics, viewport);
+            Matrix view = cam.GetViewMatrix();
+            for (int i = 0; i < kMaxFloatingNumbers; i++)
+            {
+                if (mFloatingNumberTimer[i] <= 0 && mFloatingNumberValue[i] != 0)
+                {
+                    Vector3 screen = viewport.Project(mFloatingNumberPosition[i], projection, view, Matrix.Identity);
+                    mFloatingNumberScreenPosition[i] = mGame.mRender.ConvertFromScreenToCoord(new Vector2(screen.X, screen.Y));
+                    mFloatingNumberScreenValue[i] = mFloatingNumberValue[i];
+                    mFloatingNumberScreenTimer[i] = 1;
+                    mFloatingNumberValue[i] = 0;
+                }
+            }
         }
 
+        /// <summary>
+        /// Draws value as camera-facing digits centred on pos, at least minDigits long.
+        /// </summary>
         public void DrawNumber(int playerNo, int value, Vector3 pos, float size, int minDigits, uint color)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Camera cam = CameraManager.GetCamera(playerNo);
+            Vector3 toCam = cam.CameraTarget - cam.CameraPosition;
+            toCam.Normalize();
+            Vector3 camUp = cam.CameraUp;
+            camUp.Normalize();
+            Vector3 right = Vector3.Cross(toCam, camUp);
+            float halfSize = mBallRadius * mScale * size * 0.5f;
+            string digits = Math.Max(0, value).ToString().PadLeft(minDigits, '0');
+            Vector3 start = pos - right * halfSize * 1.2f * (digits.Length - 1);
+            for (int i = 0; i < digits.Length; i++)
+            {
+                Vector3 center = start + right * halfSize * 2.4f * i;
+                mGame.mRender.DrawTexture(mGame.mFontNumWhite[digits[i] - '0'], center - right * halfSize - camUp * halfSize, center - right * halfSize + camUp * halfSize,
+                    center + right * halfSize - camUp * halfSize, center + right * halfSize + camUp * halfSize, color);
+            }
         }
 
         #region Camera
@@ -1096,17 +2012,65 @@ namespace WindowsGame1
 
         public void AddScore(Vector3 pos, int score, int playerNo, ScoreSize size)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mGame.mTotalScore += score;
+            if (playerNo >= 0)
+            {
+                mGame.mTotalScorePlayer[playerNo] += score;
+            }
+            mGame.mAccumulatedScore += score;
+
+            // The score counter pops by the size of the award; MainGame eases it back.
+            float pop = 0.25f;
+            if (size == ScoreSize.Medium)
+            {
+                pop = 0.5f;
+            }
+            if (size == ScoreSize.Large)
+            {
+                pop = 1.0f;
+            }
+            mGame.mScoreScaleTarget = Math.Max(mGame.mScoreScaleTarget, pop);
+
+            for (int i = 0; i < kMaxFloatingNumbers; i++)
+            {
+                if (mFloatingNumberTimer[i] <= 0)
+                {
+                    mFloatingNumberTimer[i] = 1;
+                    mFloatingNumberValue[i] = score;
+                    mFloatingNumberPosition[i] = pos;
+                    mFloatingNumberPlayerNo[i] = playerNo;
+                    mFloatingNumberSize[i] = 1 + pop;
+                    break;
+                }
+            }
         }
 
         public void IncrementCrystalCollected(CrystalTypes crystalType, int playerNo, Vector3 pos, int amount = 1)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            mNumCrystalsCollectedPlayer[playerNo] += amount;
+            mCrystalFlashTimeLeft = 1;
+
+            // Every pickup keeps the combo alive; each kComboStep pickups raise the multiplier.
+            mGame.mComboValue++;
+            mGame.mComboMaxValue = Math.Max(mGame.mComboMaxValue, mGame.mComboValue);
+            mGame.mComboTimer = kComboTime;
+            mGame.mComboMultiplier = Math.Min(kMaxComboMultiplier, 1 + mGame.mComboValue / kComboStep);
+            if (mGame.mComboValue == kComboStep)
+            {
+                mComboAudioDelay = 0.5f;
+            }
+
+            AddScore(pos, (int)(kCrystalScore * amount * mGame.mComboMultiplier), playerNo, amount > 1 ? ScoreSize.Large : ScoreSize.Small);
         }
 
         public int GetNumCrystalsCollected()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            int num = 0;
+            for (int i = 0; i < mNumPlayers; i++)
+            {
+                num += mNumCrystalsCollectedPlayer[i];
+            }
+            return num;
         }
 
         public int GetNumCrystalsCollectedPlayer(int playerNo)
@@ -1116,12 +2080,17 @@ namespace WindowsGame1
 
         public int GetTotalCrystals()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            int num = 0;
+            for (int i = 0; i < mTotalNumCrystals.Length; i++)
+            {
+                num += mTotalNumCrystals[i];
+            }
+            return num;
         }
 
         public int GetCurrentMedalNo()
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return mGame.mProfile.GetMedalType(mLevelNo % kNumSections);
         }
         #endregion
 
@@ -1131,27 +2100,74 @@ namespace WindowsGame1
 
         public Pieces FindClosestPiece(int playerNo, Pieces.PieceType from, Pieces.PieceType to)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return FindClosestPiece(GetBallAtIndex(playerNo).mPlayerPosition, from, to);
         }
 
+        /// <summary>
+        /// Nearest piece whose type lies in the inclusive range from..to, collected or not, or null.
+        /// </summary>
         public Pieces FindClosestPiece(Vector3 pos, Pieces.PieceType from, Pieces.PieceType to)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Pieces closest = null;
+            float bestDist = float.MaxValue;
+            foreach (Pieces piece in mArbitraryObjects)
+            {
+                if (piece.mPieceType >= from && piece.mPieceType <= to)
+                {
+                    float dist = (piece.mPos - pos).LengthSquared();
+                    if (dist < bestDist)
+                    {
+                        bestDist = dist;
+                        closest = piece;
+                    }
+                }
+            }
+            return closest;
         }
 
         public RenderPieces FindClosestRenderPiece(Vector3 pos, RenderPieces.RenderPieceType from, RenderPieces.RenderPieceType to)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            RenderPieces closest = null;
+            float bestDist = float.MaxValue;
+            foreach (RenderPieces piece in mRenderPieceSystem.mRenderPieces)
+            {
+                if (piece.mPieceType >= from && piece.mPieceType <= to)
+                {
+                    float dist = (piece.mPos - pos).LengthSquared();
+                    if (dist < bestDist)
+                    {
+                        bestDist = dist;
+                        closest = piece;
+                    }
+                }
+            }
+            return closest;
         }
 
+        /// <summary>
+        /// Fast points turn twice as fast and reverse points the other way, as the gear sounds do.
+        /// </summary>
         public Pieces GetNearestRotationPoint(Vector3 pos, ref float speedScale)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            Pieces closest = FindClosestPiece(pos, Pieces.PieceType.RotatePoint, Pieces.PieceType.RotatePointReverse);
+            if (closest != null)
+            {
+                speedScale = mLevelInfo.mRotateSpeedScale;
+                if (closest.mPieceType == Pieces.PieceType.RotatePointFast)
+                {
+                    speedScale *= 2.0f;
+                }
+                if (closest.mPieceType == Pieces.PieceType.RotatePointReverse)
+                {
+                    speedScale = -speedScale;
+                }
+            }
+            return closest;
         }
 
         public float DistanceSqToClosest(Vector3 pos)
         {
-            throw new NotImplementedException("GameBoard: the level's frame, HUD and rules");
+            return (mBallSystem.GetClosestPlayerPosition(pos) - pos).LengthSquared();
         }
 
         #endregion
