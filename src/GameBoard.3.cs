@@ -853,6 +853,10 @@ namespace WindowsGame1
         /// </summary>
         public int GetTotalCritters()
         {
+            if (!this.mInitialized)
+            {
+                return 0;
+            }
             int num = this.mGame.mMainGameBoard.GetNumCritters();
             for (int i = 0; i < this.mGame.mNumMoons; i++)
             {
@@ -866,6 +870,10 @@ namespace WindowsGame1
         /// </summary>
         public int GetCrittersToBossUnlock()
         {
+            if (!this.mInitialized)
+            {
+                return 0;
+            }
             Profile profile = this.mGame.mProfile;
             return profile.GetBossUnlockCritterTarget(this.mGame.mSystemNo) - profile.GetNumCritters(this.mGame.mSystemNo)
                 + profile.GetNumLevelCritters(this.mLevelNo % GameBoard.kNumSections);

@@ -759,7 +759,6 @@ namespace WindowsGame1
         {
             mDoorsOpened[doorIdx] = true;
             mDoorReadyToOpen = true;
-            mDoorOpenedTimer[doorIdx] = 0;
             Pieces.PieceType doorType = (Pieces.PieceType)((int)Pieces.PieceType.Door1 + doorIdx);
             // The door lines get a fresh empty list; the level cache keeps the original lists for
             // the next setup.
@@ -792,7 +791,8 @@ namespace WindowsGame1
         /// </summary>
         void UpdateLevelTimer(float time)
         {
-            if (this == mGame.mMainGameBoard)
+            // The clock's display and ticks belong to the board whose HUD is shown.
+            if (this == mGame.mGameBoards[0])
             {
                 int seconds = (int)Math.Ceiling(mGame.mTimeRemaining);
                 if (seconds != mWarningTime && mGame.mTimeRemaining < kTimerWarning && mGame.mTimeRemaining > 0)
@@ -2090,7 +2090,7 @@ namespace WindowsGame1
 
         public int GetCurrentMedalNo()
         {
-            return mGame.mProfile.GetMedalType(mLevelNo % kNumSections);
+            return mInitialized ? mGame.mProfile.GetMedalType(mLevelNo % kNumSections) : 0;
         }
         #endregion
 

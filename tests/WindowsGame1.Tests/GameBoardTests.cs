@@ -370,6 +370,9 @@ namespace WindowsGame1.Tests
             Assert.Equal(0, board.GetNumCritters());
             Assert.Equal(0, board.GetNumCrystalsCollected());
             Assert.Equal(0, board.GetTotalCrystals());
+            Assert.Equal(0, board.GetTotalCritters());
+            Assert.Equal(0, board.GetCrittersToBossUnlock());
+            Assert.Equal(0, board.GetCurrentMedalNo());
             Assert.False(board.IsInParallelWorld(0));
             Assert.False(board.IsShufflePuzzleComplete());
             Assert.Equal(Vector3.Zero, board.GetCheckpointPosition(0));
