@@ -110,19 +110,11 @@ namespace WindowsGame1
 
             foreach (MoveWallList wall in mMoveWallCollisionList)
             {
-                if (wall.mRotateVector == Vector3.Zero)
+                // A wall without a path stays where it was built.
+                if (wall.mSpline == null)
                 {
-                    // First use: the wall's outline is recorded as offsets from its middle in the
-                    // tangent plane there.
-                    wall.mRotateVector = Vector3.Normalize(GameMath.GetPerpendicularVector(wall.mAvgPoint));
-                    Vector3 side = Vector3.Cross(wall.mAvgPoint, wall.mRotateVector);
-                    foreach (MoveVertexData vertex in wall.mVertexData)
-                    {
-                        vertex.mDisplacePoint1 = GameMath.Vec3ToVec2(vertex.mPosition1, wall.mAvgPoint, wall.mRotateVector, side);
-                        vertex.mDisplacePoint2 = GameMath.Vec3ToVec2(vertex.mPosition2, wall.mAvgPoint, wall.mRotateVector, side);
-                    }
+                    continue;
                 }
-
                 Vector3 prevPoint = wall.mMovePoint;
                 bool moving = wall.mSpline.mPieceType != Pieces.PieceType.Spline_OneDir_StepOn || wall.mSteppedOn;
                 if (wall.mFlashing > 0)
@@ -153,10 +145,11 @@ namespace WindowsGame1
                     MoveWallAlongSpline(wall, wall.mSpline.mVelocity * time);
                 }
 
-                CurvedSpheres.CurvedLine curveNow = wall.mSpline.mCurveDetails[wall.mCurvedLineIndex].mCurveLine;
-                wall.mMovePoint = Vector3.Normalize(Vector3.Lerp(curveNow.mFrom, curveNow.mTo, wall.mRatio));
+                wall.mMovePoint = GetSplinePoint(wall);
                 wall.mVelocity = time > 0 ? (wall.mMovePoint - prevPoint) / time : Vector3.Zero;
 
+                // The outline is kept as offsets from the wall's middle along mRotateVector and
+                // across it, and is placed again around the moved middle.
                 Matrix move = GetWallRotation(wall);
                 Vector3 middle = Vector3.Transform(wall.mAvgPoint, move);
                 Vector3 forward = Vector3.Transform(wall.mRotateVector, move);
@@ -219,6 +212,28 @@ namespace WindowsGame1
                         return;
                 }
             }
+        }
+
+        /// <summary>
+        /// The wall's point on its path. The lines of a path keep their own direction, so each is
+        /// walked from the end that meets the line before it (the first from the path's start).
+        /// </summary>
+        Vector3 GetSplinePoint(MoveWallList wall)
+        {
+            CurvedSpheres.CurvedLine curve = wall.mSpline.mCurveDetails[wall.mCurvedLineIndex].mCurveLine;
+            float fromDist = (curve.mFrom - wall.mInitPoint).LengthSquared();
+            float toDist = (curve.mTo - wall.mInitPoint).LengthSquared();
+            if (wall.mCurvedLineIndex > 0)
+            {
+                CurvedSpheres.CurvedLine prev = wall.mSpline.mCurveDetails[wall.mCurvedLineIndex - 1].mCurveLine;
+                fromDist = Math.Min((curve.mFrom - prev.mFrom).LengthSquared(), (curve.mFrom - prev.mTo).LengthSquared());
+                toDist = Math.Min((curve.mTo - prev.mFrom).LengthSquared(), (curve.mTo - prev.mTo).LengthSquared());
+            }
+            if (toDist < fromDist)
+            {
+                return Vector3.Normalize(Vector3.Lerp(curve.mTo, curve.mFrom, wall.mRatio));
+            }
+            return Vector3.Normalize(Vector3.Lerp(curve.mFrom, curve.mTo, wall.mRatio));
         }
 
         /// <summary>

@@ -359,6 +359,47 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void AMovingWallRidesItsPathAndTurnsBackAtTheEnd()
+        {
+            GameBoard board = NewBoard();
+            Vector3 start = Vector3.UnitY;
+            Vector3 end = Vector3.Normalize(new Vector3(0, 1, 0.2f));
+            float length = (end - start).Length();
+            // The path's only line is stored end to start; it is still walked from the start.
+            CurvedSpheres.CurvedLine path = new CurvedSpheres.CurvedLine();
+            path.mFrom = end;
+            path.mTo = start;
+            GameBoard.SplineCurveDetails details = new GameBoard.SplineCurveDetails();
+            details.mCurveLine = path;
+            GameBoard.SplineList spline = new GameBoard.SplineList();
+            spline.mPieceType = Pieces.PieceType.Spline_BackForward;
+            spline.mVelocity = 0.1f;
+            spline.mCurveDetails = new List<GameBoard.SplineCurveDetails> { details };
+            GameBoard.MoveVertexData vertex = new GameBoard.MoveVertexData();
+            vertex.mDisplacePoint1 = new Vector2(0.01f, 0);
+            GameBoard.MoveWallList wall = new GameBoard.MoveWallList();
+            wall.mSpline = spline;
+            wall.mInitPoint = wall.mMovePoint = wall.mAvgPoint = start;
+            wall.mRotateVector = Vector3.UnitZ;
+            wall.mDirection = true;
+            wall.mVertexData = new List<GameBoard.MoveVertexData> { vertex };
+            board.mMoveWallCollisionList.Add(wall);
+
+            board.UpdateMovingWalls(1.0f);
+
+            Assert.Equal(0.1f / length, wall.mRatio, 3);
+            Assert.True((wall.mMovePoint - Vector3.Normalize(Vector3.Lerp(start, end, wall.mRatio))).Length() < 0.0001f);
+            Assert.Equal(0.01f, (vertex.mPosition1 - wall.mMovePoint).Length(), 3);
+            // The mesh, made at the start, is carried onto the moved point.
+            Vector3 moved = Vector3.Transform(start, board.GetWallMatrixTransform(0)) + board.GetWallValue(0);
+            Assert.True((moved - wall.mMovePoint).Length() < 0.0001f);
+
+            board.UpdateMovingWalls(2.0f);
+            Assert.False(wall.mDirection);
+            Assert.Equal((2 * length - 0.3f) / length, wall.mRatio, 3);
+        }
+
+        [Fact]
         public void ABoardThatWasNeverSetUpAnswersSafely()
         {
             GameBoard board = new GameBoard();
