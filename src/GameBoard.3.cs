@@ -737,9 +737,110 @@ namespace WindowsGame1
             return 0;
         }
 
+        /// <summary>
+        /// Reads the level file: the curve records, the four piece lists (all modes, single
+        /// player, multiplayer, hard) and the render pieces. Everything else is set up by
+        /// SetupBoard afterwards.
+        /// </summary>
         public void Load()
         {
-            throw new System.NotImplementedException("Levels: tunables, curves and level files");
+            int idx = 0;
+            byte[] data = LevelCache.LoadLevelData(this.mLevelNo, ref idx, this.mGame);
+            int ofs = 0;
+            // A curve record is 30 bytes: two end points, one height index per end and the type.
+            int numCurves = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+            for (int i = 0; i < numCurves; i++)
+            {
+                CurvedSpheres.CurvedLine line = new CurvedSpheres.CurvedLine();
+                line.mFrom = LevelCache.GetVec3(data, ref ofs);
+                line.mTo = LevelCache.GetVec3(data, ref ofs);
+                line.mHeightValueFrom = (sbyte)data[ofs++];
+                line.mHeightValueTo = (sbyte)data[ofs++];
+                line.mPieceType = (Pieces.PieceType)SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+                this.mCurvedSpheres.mCurvedLines.Add(line);
+            }
+            System.Collections.Generic.List<Pieces>[] pieceLists = new System.Collections.Generic.List<Pieces>[4]
+            {
+                this.mArbitraryObjects,
+                this.mArbitraryObjectsSPOnly,
+                this.mArbitraryObjectsMPOnly,
+                this.mArbitraryObjectsHardOnly
+            };
+            foreach (System.Collections.Generic.List<Pieces> pieceList in pieceLists)
+            {
+                int numPieces = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+                for (int i = 0; i < numPieces; i++)
+                {
+                    int type = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+                    // The class is picked by the type SetLoadedPiece will give the piece, so old
+                    // point numbers below 201 are moved up by 100 first.
+                    Pieces.PieceType loadedType = (Pieces.PieceType)(type < 201 ? type + 100 : type);
+                    Pieces piece;
+                    switch (loadedType)
+                    {
+                        case Pieces.PieceType.Enemy_Blob:
+                            piece = new PiecesDef.EnemyBlob();
+                            break;
+                        case Pieces.PieceType.Enemy_LineMover:
+                            piece = new PiecesDef.EnemyLineMoverBlob();
+                            break;
+                        case Pieces.PieceType.Enemy_Shooter:
+                        case Pieces.PieceType.ShooterReversal:
+                        case Pieces.PieceType.ShooterSlowdown:
+                            piece = new PiecesDef.EnemyShooter();
+                            break;
+                        case Pieces.PieceType.HeavyBallFollower:
+                        case Pieces.PieceType.MiniBoss2:
+                            piece = new PiecesDef.HeavyBallFollower();
+                            break;
+                        case Pieces.PieceType.MovingBall:
+                            piece = new PiecesDef.MovingBall();
+                            break;
+                        case Pieces.PieceType.Portal:
+                        case Pieces.PieceType.LargePortal:
+                            piece = new PiecesDef.Portal();
+                            break;
+                        case Pieces.PieceType.Enemy_Boss1:
+                        case Pieces.PieceType.MiniBoss1:
+                            piece = new Boss1Piece();
+                            break;
+                        case Pieces.PieceType.BigBallSpawner:
+                            piece = new PiecesDef.LargeRoller();
+                            break;
+                        case Pieces.PieceType.SmallBallSpawner:
+                            piece = new PiecesDef.SmallRoller();
+                            break;
+                        default:
+                            // MPFloorTrigger1..10 and MPFloor1..10 are one contiguous block.
+                            if (loadedType >= Pieces.PieceType.MPFloorTrigger1 && loadedType <= Pieces.PieceType.MPFloor10)
+                            {
+                                piece = new PiecesDef.MPFloor();
+                            }
+                            else
+                            {
+                                piece = new Pieces();
+                            }
+                            break;
+                    }
+                    piece.mPieceType = (Pieces.PieceType)type;
+                    piece.mPos = LevelCache.GetVec3(data, ref ofs);
+                    piece.mRot = LevelCache.GetVec3(data, ref ofs);
+                    piece.SetLoadedPiece();
+                    pieceList.Add(piece);
+                }
+            }
+            // A fresh list, because a respawn sets up this same board again.
+            this.mRenderPieceSystem.mRenderPieces = new System.Collections.Generic.List<RenderPieces>();
+            int numRenderPieces = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+            for (int i = 0; i < numRenderPieces; i++)
+            {
+                RenderPieces renderPiece = new RenderPieces();
+                renderPiece.mPieceType = (RenderPieces.RenderPieceType)SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+                renderPiece.mPos = LevelCache.GetVec3(data, ref ofs);
+                renderPiece.mRot = LevelCache.GetVec3(data, ref ofs);
+                renderPiece.SetLoadedPiece();
+                this.mRenderPieceSystem.mRenderPieces.Add(renderPiece);
+            }
         }
 
         private void ComposeSectionHiders()

@@ -17,7 +17,8 @@ namespace WindowsGame1
             SnowFall,
         }
 
-        public class LevelInfo
+        // A value type, so that a board that has not run SetupBoard yet reads a zeroed entry.
+        public struct LevelInfo
         {
             public Vector3 mCenter;
             public float mBallRadius;
@@ -46,7 +47,9 @@ namespace WindowsGame1
         public static int[] sSystemRetailOrder3 = { 13, 14, 15, 16, 17, 18, 26 };
         public static int[] sSystemRetailOrder4 = { 19, 21, 22, 23, 3 };
         public static int[] sSystemRetailOrder5 = { 24, 27, 28, 29 };
-        public static int[] sSystemDemoOrder = { 0, 1, 2 };
+        // The trial plays the start of the first system and ends, as every system does, with its
+        // boss level; the demo critter target opens that boss.
+        public static int[] sSystemDemoOrder = { 0, 1, 2, 25 };
 
         public static int[] sBossLevelCritterTarget = { 10, 20, 30, 40, 0 };
         public static int sDemoLevelCritterTarget = 10;
