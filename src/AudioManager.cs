@@ -1225,6 +1225,13 @@ namespace WindowsGame1
 
         public const float kMaxAmbienceToMusicVolumeScale = 1.4f;
 
+        public const string kAudioFolder = "Content/Audio/";
+        public const string kSettingsFile = kAudioFolder + "Spinball_XACT_Project.xgs";
+
+        public const string kCategorySFX = "SFX";
+        public const string kCategoryMusic = "Music";
+        public const string kCategoryAmbience = "Ambience";
+
         /// <summary>
         /// Loads the global settings, then the FE sound banks, the FE wave banks and the streaming
         /// wave banks. BE banks wait for LoadContentBE. Globals are seeded with their defaults and
@@ -1233,27 +1240,27 @@ namespace WindowsGame1
         public void LoadContent(MainGame game)
         {
             mGame = game;            
-            mAudioEngine = new AudioEngine("Content/Audio/Spinball_XACT_Project.xgs");            
+            mAudioEngine = new AudioEngine(kSettingsFile);            
 
             //Create SoundBanks and WaveBanks
             for (int i = 0; i < mBankDef.Length; ++i)
             {
                 if (mBankDef[i].mFERequired == true)
                 {
-                    mBankDef[i].mBank = new SoundBank(mAudioEngine, "Content/Audio/" + mBankDef[i].mBankFileName);
+                    mBankDef[i].mBank = new SoundBank(mAudioEngine, kAudioFolder + mBankDef[i].mBankFileName);
                 }
             }
 
             for (int i = 0; i < mFEWaveBanks.Length; i++)
             {
-                mWaveBank[i] = new WaveBank(mAudioEngine, "Content/Audio/" + mFEWaveBanks[i]);
+                mWaveBank[i] = new WaveBank(mAudioEngine, kAudioFolder + mFEWaveBanks[i]);
             }
 
             for (int i = 0; i < mStreamingWaveBanks.Length; i++)
             {
                 // Streaming banks fill the slots after the FE and BE ranges. They are opened with
                 // offset 0 and a packet size of 64 instead of being loaded into memory.
-                mWaveBank[mFEWaveBanks.Length + mBEWaveBanks.Length + i] = new WaveBank(mAudioEngine, "Content/Audio/" + mStreamingWaveBanks[i],0,(short)64);
+                mWaveBank[mFEWaveBanks.Length + mBEWaveBanks.Length + i] = new WaveBank(mAudioEngine, kAudioFolder + mStreamingWaveBanks[i],0,(short)64);
             }
 
             //audio global variables
@@ -1290,14 +1297,14 @@ namespace WindowsGame1
             {
                 if (mBankDef[i].mFERequired == false)
                 {
-                    mBankDef[i].mBank = new SoundBank(mAudioEngine, "Content/Audio/" + mBankDef[i].mBankFileName);                    
+                    mBankDef[i].mBank = new SoundBank(mAudioEngine, kAudioFolder + mBankDef[i].mBankFileName);                    
                     mGame.CheckAsyncStats();
                 }
             }
 
             for (int i = 0; i < mBEWaveBanks.Length; i++)
             {
-                mWaveBank[mFEWaveBanks.Length + i] = new WaveBank(mAudioEngine, "Content/Audio/" + mBEWaveBanks[i]);
+                mWaveBank[mFEWaveBanks.Length + i] = new WaveBank(mAudioEngine, kAudioFolder + mBEWaveBanks[i]);
                 mGame.CheckAsyncStats();
             }
         }
@@ -2380,7 +2387,7 @@ namespace WindowsGame1
             //Audio Volume Changes
             if (mLastSFXVolume != game.mProfile.GetData().mSoundEffectsVolume)
             {
-                AudioCategory category = mAudioEngine.GetCategory("SFX");
+                AudioCategory category = mAudioEngine.GetCategory(kCategorySFX);
                 category.SetVolume(((float)game.mProfile.GetData().mSoundEffectsVolume) / 100);
                 mLastSFXVolume = game.mProfile.GetData().mSoundEffectsVolume;
             }
@@ -2389,7 +2396,7 @@ namespace WindowsGame1
 
             if (mLastMusicVolume != musicVol)
             {
-                AudioCategory category = mAudioEngine.GetCategory("Music");
+                AudioCategory category = mAudioEngine.GetCategory(kCategoryMusic);
                 category.SetVolume(((float)musicVol) / 100);
                 mLastMusicVolume = musicVol;
             }
@@ -2404,7 +2411,7 @@ namespace WindowsGame1
 
             if (Math.Abs(mLastAmbienceVolume - ambientVol) > kAmbientaUpdateThreshold)
             {
-                AudioCategory category = mAudioEngine.GetCategory("Ambience");
+                AudioCategory category = mAudioEngine.GetCategory(kCategoryAmbience);
                 category.SetVolume(((float)ambientVol) / 100);
                 mLastAmbienceVolume = ambientVol;
             }

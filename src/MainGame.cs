@@ -728,6 +728,7 @@ namespace WindowsGame1
             // The device manager must exist before Render is built, because Render is handed the
             // same manager.
             graphics = new GraphicsDeviceManager(this);
+            Content = new PlaceholderContentManager(Services);
             Content.RootDirectory = "Content";
 
             mRender = new Render(Content, this);
