@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -36,14 +37,20 @@ namespace SceneEditor
         {
         }
 
+        /// <summary>
+        /// Scene textures are plain image files under mContentFolderPrefix.
+        /// </summary>
         public static Texture2D LoadTexture(string textureName)
         {
-            throw new NotImplementedException("Level editor");
+            using (FileStream stream = File.OpenRead(mContentFolderPrefix + textureName))
+            {
+                return Texture2D.FromStream(sDevice, stream);
+            }
         }
 
         public static void StartDraw(float fadeValue)
         {
-            throw new NotImplementedException("Level editor");
+            ResetViewport();
         }
     }
 }

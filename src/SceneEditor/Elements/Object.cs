@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 namespace SceneEditor.Elements
 {
+    /// <summary>
+    /// A scene object loaded by ObjectManager: its type (directory) name and its primitive group.
+    /// No primitives or timelines are read, so it draws nothing and its timelines hold no keys.
+    /// </summary>
     public class Object
     {
         public string mObjectTypeName;
@@ -10,32 +15,41 @@ namespace SceneEditor.Elements
 
         public void Load(string dirName, string fileName, string name)
         {
-            throw new NotImplementedException("Level editor");
+            mObjectTypeName = dirName;
+            mPrimitive = new PrimitiveGroup();
+            mPrimitive.mPrimitiveName = name;
+            mPrimitive.mObjectTypeName = dirName;
+            mPrimitive.mPrimitiveList = new List<Primitives>();
         }
 
         public TimeLine GetTimeline(string name)
         {
-            throw new NotImplementedException("Level editor");
+            return new TimeLine();
         }
 
         public AnimInstance GenerateAnimInstanceList(TimeLine timeline, int instanceIdx)
         {
-            throw new NotImplementedException("Level editor");
+            AnimInstance anim = new AnimInstance();
+            anim.mTimeline = timeline;
+            anim.mInstanceIdx = instanceIdx;
+            anim.mObjectProgressStateList = new List<AnimProgress>();
+            anim.mMainAnimProgress = new AnimProgress();
+            anim.mMainAnimProgress.StartPlay(timeline, 0);
+            return anim;
         }
 
         public void UpdateAnimPose(TimeLine timeline, float time, ref AnimInstance anim)
         {
-            throw new NotImplementedException("Level editor");
+            anim.mMainAnimProgress.mTime = time;
         }
 
         public void SimulateAnimInstanceList(TimeLine timeline, float time, ref AnimInstance anim)
         {
-            throw new NotImplementedException("Level editor");
+            anim.mMainAnimProgress.mTime += time;
         }
 
         public void Draw(Matrix mat, bool b1, bool b2, AnimInstance anim)
         {
-            throw new NotImplementedException("Level editor");
         }
     }
 }

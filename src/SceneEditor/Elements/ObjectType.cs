@@ -3,5 +3,6 @@ namespace SceneEditor.Elements
 {
     public enum ObjectType
     {
+        None,
     }
 }

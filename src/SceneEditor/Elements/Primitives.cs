@@ -88,6 +88,5 @@ namespace SceneEditor.Elements
 
     public class Primitives
     {
-        public string mPrimitiveName;
     }
 }

@@ -3,11 +3,15 @@ using Microsoft.Xna.Framework;
 
 namespace SceneEditor.Elements
 {
+    /// <summary>
+    /// An animation timeline of a scene object. With no camera keys the camera pose is the
+    /// identity at any time.
+    /// </summary>
     public class TimeLine
     {
         public Matrix GetCameraPose(bool looped, float time)
         {
-            throw new NotImplementedException("Level editor");
+            return Matrix.Identity;
         }
     }
 }
