@@ -369,24 +369,484 @@ namespace WindowsGame1
             AddProceduralPoly(v4p, v1p, topPos, normal, new Vector2(0, 0.5f), new Vector2(0.5f, 0f), new Vector2(1, 0.5f), col, ref lastIdx, ref idx, ref verts, board);
         }
 
+        // The slope rails GetSplineInfo walks, and the longest step between their points.
+        List<CurvedLine> mSplineLines = new List<CurvedLine>();
+        float mSplineStep = 0.02f;
+
+        /// <summary>
+        /// Builds the level's generated art from its lines: walls, hole rims, slopes, neon walls,
+        /// steps, floating floors, rotating and moving walls, decorative crystals, doors and, with
+        /// debug lines on, the lava areas. Everything is in board space.
+        /// </summary>
         public LevelGenerate GenerateProceduralLevelData(CurvedSpheres curves, bool debugLines, GameBoard board)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            int moon = board.mMoonNo;
+            float r = board.mBallRadius;
+            mSplineStep = r * 2.0f;
+
+            for (int i = 0; i < mLevelDoorOpened.GetLength(1); i++)
+            {
+                mLevelDoorOpened[moon, i] = false;
+                mLevelDoorOpenable[moon, i] = false;
+                mLevelDoorOpenValue[moon, i] = 0;
+                mLevelDoorOpenableValue[moon, i] = 0;
+                mLevelDoorHeight[moon, i] = r * 0.05f;
+            }
+
+            LevelGenerate gen = new LevelGenerate();
+            List<CurvedLine> lines = curves.mCurvedLines;
+
+            gen.mSideWallGenerates = BuildWalls(lines, Pieces.PieceType.Wall, 0, r * 2.0f, r * 0.5f, Color.White, mGame.mWallBottom, board);
+            gen.mLowerWallGenerates = BuildWalls(lines, Pieces.PieceType.Hole, -r * 4.0f, 0, 0, Color.White, mGame.mWallBottom, board);
+            for (int j = 0; j < 5; j++)
+            {
+                gen.mNeonWallGenerates[j] = BuildWalls(lines, Pieces.PieceType.NeonWall_Red + j, 0, r * 2.0f, 0, Color.Transparent, mGame.mGlowFloorTexture[j], board);
+            }
+
+            // Steps: a wall as high as the step, in ball radii, with a lid over its area.
+            List<int> idx = new List<int>();
+            List<ProceduralMapTextureFormat> verts = new List<ProceduralMapTextureFormat>();
+            List<int> topIdx = new List<int>();
+            List<ProceduralMapTextureFormat> topVerts = new List<ProceduralMapTextureFormat>();
+            int lastIdx = 0;
+            int topLastIdx = 0;
+            for (int k = 0; k < 3; k++)
+            {
+                foreach (CurvedLine line in lines)
+                {
+                    if (line.mPieceType == Pieces.PieceType.StepWallHeight1 + k)
+                        AddWall(GetLinePoints(line), 0, r * (k + 1), 0, Color.White, Color.White, ref lastIdx, ref idx, ref verts, board);
+                }
+                foreach (GameBoard.AreaCollision area in board.mAreaCollisions)
+                {
+                    if (area.mPieceType == Pieces.PieceType.StepWallHeight1 + k)
+                        AddLid(area.mCurveList, area.mAreaCenter, r * (k + 1), ref topLastIdx, ref topIdx, ref topVerts, board);
+                }
+            }
+            gen.mStepGeneratesWall = ConvertToArray(idx, verts, mGame.mMoveBlockWallTexture);
+            gen.mStepGeneratesTop = ConvertToArray(topIdx, topVerts, mGame.mTopBlockTexture);
+
+            if (board.mLevelFloating)
+            {
+                gen.mFloatWall = BuildWalls(lines, Pieces.PieceType.FloorOverHole, -r * 2.0f, 0, 0, Color.White, mGame.mWallBottom, board);
+                gen.mFloatTop = BuildLids(board, Pieces.PieceType.FloorOverHole, 0, mGame.mGrassFloorTexture);
+            }
+
+            if (debugLines)
+            {
+                gen.mLavaData = BuildLids(board, Pieces.PieceType.FireSection, r * 0.05f, mGame.mLavaSphere);
+                gen.mOverLavaData = BuildLids(board, Pieces.PieceType.Hole, -r * 4.0f, mGame.mLavaSphere);
+            }
+
+            // Rotating and moving walls are built where they start; DrawLevelGenerate moves them.
+            gen.mRotateWallGenerates = new CustomGenerateObject[board.mRotationalWallCollisionList.Count];
+            gen.mRotateTopGenerates = new CustomGenerateObject[board.mRotationalWallCollisionList.Count];
+            for (int i = 0; i < board.mRotationalWallCollisionList.Count; i++)
+            {
+                GameBoard.RotationList rot = board.mRotationalWallCollisionList[i];
+                BuildBlock(rot.mCurvedLineList, rot.mPieceType == Pieces.PieceType.FloorRotate, board, out gen.mRotateWallGenerates[i], out gen.mRotateTopGenerates[i]);
+            }
+            gen.mMoveWallGenerates = new CustomGenerateObject[board.mMoveWallCollisionList.Count];
+            gen.mMoveTopGenerates = new CustomGenerateObject[board.mMoveWallCollisionList.Count];
+            for (int i = 0; i < board.mMoveWallCollisionList.Count; i++)
+            {
+                GameBoard.MoveWallList move = board.mMoveWallCollisionList[i];
+                BuildBlock(move.mCurvedLineList, move.mPieceInfo.mType == Pieces.PieceType.FloorMove, board, out gen.mMoveWallGenerates[i], out gen.mMoveTopGenerates[i]);
+            }
+
+            // Slopes: each rail rising from the ground is paired with its nearest partner rail.
+            List<CurvedLine> slopeLines = lines.FindAll(l => l.mHeightValueFrom > 0 || l.mHeightValueTo > 0);
+            mSplineLines = slopeLines;
+            for (int j = 0; j < 5; j++)
+            {
+                List<int> slopeIdx = new List<int>();
+                List<ProceduralMapDualTextureFormat> slopeVerts = new List<ProceduralMapDualTextureFormat>();
+                int slopeLastIdx = 0;
+                foreach (CurvedLine line in slopeLines)
+                {
+                    int top = Math.Max(line.mHeightValueFrom, line.mHeightValueTo);
+                    if (line.tagged != 0 || Math.Min(4, top - 1) != j || (line.mHeightValueFrom != 0 && line.mHeightValueTo != 0))
+                        continue;
+                    line.tagged = 1;
+                    GenerateSlopeFloors(ref slopeLines, line, ref slopeLastIdx, ref slopeIdx, ref slopeVerts, board);
+                }
+                gen.mSlopeGenerates[j] = ConvertToArray(slopeIdx, slopeVerts, mGame.mGrassFloorTexture, mGame.mGlowFloorTexture[j], LightType.WorldProcedural);
+            }
+
+            // Decorative crystals stand at the start of every wall line.
+            idx = new List<int>();
+            verts = new List<ProceduralMapTextureFormat>();
+            lastIdx = 0;
+            foreach (CurvedLine line in lines)
+            {
+                if (line.mPieceType != Pieces.PieceType.Wall)
+                    continue;
+                Vector3 up = Vector3.Normalize(line.mFrom);
+                Vector3 along = Vector3.Cross(up, Vector3.Cross(line.mTo - line.mFrom, up));
+                if (along.LengthSquared() < 1e-12f)
+                    continue;
+                GenerateCrystal(up, up, Vector3.Normalize(along), Color.White, r, ref lastIdx, ref idx, ref verts, board);
+            }
+            gen.mCrystalGenerates = ConvertToArray(idx, verts, mGame.mCrystal);
+
+            // Doors: one area per door line, indexed by door kind.
+            foreach (CurvedLine line in lines)
+            {
+                int k = (int)line.mPieceType - (int)Pieces.PieceType.Door1;
+                if (k < 0 || k > (int)Pieces.PieceType.DoorForKey_Blue - (int)Pieces.PieceType.Door1)
+                    continue;
+                DoorAreaInfo info = new DoorAreaInfo();
+                info.from = line.mFrom;
+                info.to = line.mTo;
+                info.avgPos = Vector3.Normalize((line.mFrom + line.mTo) / 2.0f);
+                info.lineLen = (line.mTo - line.mFrom).Length();
+                gen.mDoorAreaInfo[k].Add(info);
+            }
+            for (int k = 0; k < gen.mDoorGenerates.Length; k++)
+            {
+                List<int> doorIdx = new List<int>();
+                List<ProceduralMapDualTextureFormat> doorVerts = new List<ProceduralMapDualTextureFormat>();
+                int doorLastIdx = 0;
+                foreach (DoorAreaInfo info in gen.mDoorAreaInfo[k])
+                {
+                    GenerateAreaMeshDoor(board, info, 3.5f, 40f, r * 4, ref doorLastIdx, ref doorIdx, ref doorVerts, r * 0.05f);
+                }
+                gen.mDoorGenerates[k] = ConvertToArray(doorIdx, doorVerts, mGame.mDoorGenTexture, mGame.mMoveBlockTexture, LightType.Door);
+            }
+
+            return gen;
         }
 
+        /// <summary>
+        /// Points along a line's great-circle arc, no further apart than one ball diameter, at
+        /// radius 1 plus the line's heights.
+        /// </summary>
+        List<Vector3> GetLinePoints(CurvedLine line)
+        {
+            return GetLinePoints(line.mFrom, line.mTo, GetLineHeight(line.mHeightValueFrom), GetLineHeight(line.mHeightValueTo));
+        }
+
+        List<Vector3> GetLinePoints(Vector3 from, Vector3 to, float heightFrom, float heightTo)
+        {
+            from = Vector3.Normalize(from);
+            to = Vector3.Normalize(to);
+            float angle = (float)Math.Acos(MathHelper.Clamp(Vector3.Dot(from, to), -1.0f, 1.0f));
+            int num = Math.Max(1, (int)Math.Ceiling(angle / mSplineStep));
+
+            List<Vector3> points = new List<Vector3>(num + 1);
+            for (int i = 0; i <= num; i++)
+            {
+                float t = i / (float)num;
+                points.Add(Vector3.Normalize(Vector3.Lerp(from, to, t)) * (1 + MathHelper.Lerp(heightFrom, heightTo, t)));
+            }
+            return points;
+        }
+
+        static float GetLineHeight(int heightValue)
+        {
+            return (heightValue > 0) ? mHeightMapping[heightValue] : 0;
+        }
+
+        CustomGenerateObject BuildWalls(List<CurvedLine> lines, Pieces.PieceType type, float bottom, float top, float thickness, Color topColor, Texture2D texture, GameBoard board)
+        {
+            List<int> idx = new List<int>();
+            List<ProceduralMapTextureFormat> verts = new List<ProceduralMapTextureFormat>();
+            int lastIdx = 0;
+            foreach (CurvedLine line in lines)
+            {
+                if (line.mPieceType == type)
+                    AddWall(GetLinePoints(line), bottom, top, thickness, Color.White, topColor, ref lastIdx, ref idx, ref verts, board);
+            }
+            return ConvertToArray(idx, verts, texture);
+        }
+
+        CustomGenerateObject BuildLids(GameBoard board, Pieces.PieceType type, float height, Texture2D texture)
+        {
+            List<int> idx = new List<int>();
+            List<ProceduralMapTextureFormat> verts = new List<ProceduralMapTextureFormat>();
+            int lastIdx = 0;
+            foreach (GameBoard.AreaCollision area in board.mAreaCollisions)
+            {
+                if (area.mPieceType == type)
+                    AddLid(area.mCurveList, area.mAreaCenter, height, ref lastIdx, ref idx, ref verts, board);
+            }
+            return ConvertToArray(idx, verts, texture);
+        }
+
+        /// <summary>
+        /// A rotating or moving block: walls two ball radii high with a lid, or for a floor a rim
+        /// below the ground with the lid at ground level.
+        /// </summary>
+        void BuildBlock(List<CurvedLine> lines, bool floor, GameBoard board, out CustomGenerateObject wall, out CustomGenerateObject top)
+        {
+            float r = board.mBallRadius;
+            float bottom = floor ? -r : 0;
+            float height = floor ? 0 : r * 2.0f;
+
+            List<int> idx = new List<int>();
+            List<ProceduralMapTextureFormat> verts = new List<ProceduralMapTextureFormat>();
+            int lastIdx = 0;
+            Vector3 center = Vector3.Zero;
+            foreach (CurvedLine line in lines)
+            {
+                AddWall(GetLinePoints(line), bottom, height, 0, Color.White, Color.White, ref lastIdx, ref idx, ref verts, board);
+                center += line.mFrom + line.mTo;
+            }
+            wall = ConvertToArray(idx, verts, mGame.mMoveBlockWallTexture);
+
+            idx = new List<int>();
+            verts = new List<ProceduralMapTextureFormat>();
+            lastIdx = 0;
+            if (lines.Count > 0)
+                AddLid(lines, Vector3.Normalize(center), height, ref lastIdx, ref idx, ref verts, board);
+            top = ConvertToArray(idx, verts, mGame.mTopBlockTexture);
+        }
+
+        /// <summary>
+        /// A wall along the points, from bottom to top above them. A wall with thickness gets a
+        /// face on each side and a top; a thin one is two faces back to back. The colour runs from
+        /// bottomColor at the foot to topColor at the top.
+        /// </summary>
+        void AddWall(List<Vector3> points, float bottom, float top, float thickness, Color bottomColor, Color topColor,
+                     ref int lastIdx, ref List<int> idx, ref List<ProceduralMapTextureFormat> verts, GameBoard board)
+        {
+            float u = 0;
+            for (int i = 0; i + 1 < points.Count; i++)
+            {
+                Vector3 p0 = points[i];
+                Vector3 p1 = points[i + 1];
+                Vector3 up0 = Vector3.Normalize(p0);
+                Vector3 up1 = Vector3.Normalize(p1);
+                Vector3 side = Vector3.Cross(p1 - p0, up0);
+                if (side.LengthSquared() < 1e-12f)
+                    continue;
+                side = Vector3.Normalize(side);
+                float u1 = u + (p1 - p0).Length() / Math.Max(top - bottom, 1e-6f);
+
+                for (int s = -1; s <= 1; s += 2)
+                {
+                    Vector3 offset = side * (s * thickness * 0.5f);
+                    AddFacingQuad(p0 + offset + up0 * bottom, p0 + offset + up0 * top, p1 + offset + up1 * bottom, p1 + offset + up1 * top,
+                        side * s, u, u1, bottomColor, topColor, ref lastIdx, ref idx, ref verts, board);
+                }
+                if (thickness > 0)
+                {
+                    Vector3 offset = side * (thickness * 0.5f);
+                    AddFacingQuad(p0 - offset + up0 * top, p0 + offset + up0 * top, p1 - offset + up1 * top, p1 + offset + up1 * top,
+                        up0, u, u1, topColor, topColor, ref lastIdx, ref idx, ref verts, board);
+                }
+                u = u1;
+            }
+        }
+
+        /// <summary>
+        /// Adds a quad whose front face looks along facing, swapping its two edges when the given
+        /// winding would face the other way.
+        /// </summary>
+        void AddFacingQuad(Vector3 a0, Vector3 a1, Vector3 b0, Vector3 b1, Vector3 facing, float u0, float u1, Color col0, Color col1,
+                           ref int lastIdx, ref List<int> idx, ref List<ProceduralMapTextureFormat> verts, GameBoard board)
+        {
+            facing.Normalize();
+            if (Vector3.Dot(Vector3.Cross(a1 - a0, b0 - a0), facing) > 0)
+            {
+                AddProceduralPolyDualColor(b0, b1, a0, a1, facing, facing, new Vector2(u1, 1), new Vector2(u1, 0), new Vector2(u0, 1), new Vector2(u0, 0),
+                    col0, col1, ref lastIdx, ref idx, ref verts, board);
+            }
+            else
+            {
+                AddProceduralPolyDualColor(a0, a1, b0, b1, facing, facing, new Vector2(u0, 1), new Vector2(u0, 0), new Vector2(u1, 1), new Vector2(u1, 0),
+                    col0, col1, ref lastIdx, ref idx, ref verts, board);
+            }
+        }
+
+        /// <summary>
+        /// Covers an outline with a fan of triangles from its centre, height above the ground,
+        /// facing outward. The texture is mapped flat in the tangent plane at the centre.
+        /// </summary>
+        void AddLid(List<CurvedLine> outline, Vector3 center, float height, ref int lastIdx, ref List<int> idx, ref List<ProceduralMapTextureFormat> verts, GameBoard board)
+        {
+            Vector3 up = Vector3.Normalize(center);
+            Vector3 c = up * (1 + height);
+            Vector3 tx = GameMath.GetPerpendicularVector(up);
+            Vector3 ty = Vector3.Cross(up, tx);
+            float uvScale = 1.0f / (board.mBallRadius * 4.0f);
+
+            foreach (CurvedLine line in outline)
+            {
+                List<Vector3> points = GetLinePoints(line.mFrom, line.mTo, height, height);
+                for (int i = 0; i + 1 < points.Count; i++)
+                {
+                    Vector3 v0 = points[i];
+                    Vector3 v1 = points[i + 1];
+                    if (Vector3.Dot(Vector3.Cross(v0 - c, v1 - c), up) > 0)
+                    {
+                        Vector3 t = v0;
+                        v0 = v1;
+                        v1 = t;
+                    }
+                    AddProceduralPoly(c, v0, v1, up,
+                        new Vector2(0.5f, 0.5f),
+                        new Vector2(Vector3.Dot(v0 - c, tx), Vector3.Dot(v0 - c, ty)) * uvScale + new Vector2(0.5f, 0.5f),
+                        new Vector2(Vector3.Dot(v1 - c, tx), Vector3.Dot(v1 - c, ty)) * uvScale + new Vector2(0.5f, 0.5f),
+                        Color.White, ref lastIdx, ref idx, ref verts, board);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Walks a slope rail from start, its end on the ground. A rail that comes back down to the
+        /// ground (an M shape) is collected whole in one call, isM is set and null returned.
+        /// Otherwise only this line is added, and the rail line joined at its far end is tagged
+        /// and returned, or null at the end of the rail.
+        /// </summary>
         CurvedLine GetSplineInfo(CurvedLine line, ref Vector3 start, ref float length, ref List<Vector3> points, ref bool isM)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            // The partner rail can run out before this one does.
+            if (line == null)
+                return null;
+
+            // Look ahead along the untagged rail for a line that comes back down to the ground.
+            bool comesDown = false;
+            bool risen = false;
+            Vector3 lookStart = start;
+            CurvedLine look = line;
+            CurvedLine prev = null;
+            for (int k = 0; look != null && k <= mSplineLines.Count; k++)
+            {
+                bool forward = IsNearer(look.mFrom, look.mTo, lookStart);
+                int heightStart = forward ? look.mHeightValueFrom : look.mHeightValueTo;
+                int heightEnd = forward ? look.mHeightValueTo : look.mHeightValueFrom;
+                if (heightStart > 0 || heightEnd > 0)
+                    risen = true;
+                if (risen && heightEnd <= 0)
+                {
+                    comesDown = true;
+                    break;
+                }
+                lookStart = forward ? look.mTo : look.mFrom;
+                CurvedLine next = FindConnectedLine(look, prev, lookStart, false);
+                prev = look;
+                look = next;
+            }
+
+            if (comesDown)
+            {
+                CurvedLine current = line;
+                while (current != null)
+                {
+                    int heightEnd = AppendLinePoints(current, ref start, ref length, points);
+                    if (current != line && heightEnd <= 0)
+                        break;
+                    current = FindConnectedLine(current, null, start, true);
+                }
+                isM = true;
+                return null;
+            }
+
+            AppendLinePoints(line, ref start, ref length, points);
+            return FindConnectedLine(line, null, start, true);
         }
 
+        static bool IsNearer(Vector3 a, Vector3 b, Vector3 point)
+        {
+            return (a - point).LengthSquared() <= (b - point).LengthSquared();
+        }
+
+        /// <summary>
+        /// Adds the line's points from its end at start to its far end, moves start there and adds
+        /// the arc length. Returns the height index at the far end.
+        /// </summary>
+        int AppendLinePoints(CurvedLine line, ref Vector3 start, ref float length, List<Vector3> points)
+        {
+            bool forward = IsNearer(line.mFrom, line.mTo, start);
+            Vector3 from = forward ? line.mFrom : line.mTo;
+            Vector3 to = forward ? line.mTo : line.mFrom;
+            int heightFrom = forward ? line.mHeightValueFrom : line.mHeightValueTo;
+            int heightTo = forward ? line.mHeightValueTo : line.mHeightValueFrom;
+
+            List<Vector3> linePoints = GetLinePoints(from, to, GetLineHeight(heightFrom), GetLineHeight(heightTo));
+            for (int i = (points.Count == 0) ? 0 : 1; i < linePoints.Count; i++)
+            {
+                if (i > 0)
+                    length += (linePoints[i] - linePoints[i - 1]).Length();
+                points.Add(linePoints[i]);
+            }
+            start = to;
+            return heightTo;
+        }
+
+        CurvedLine FindConnectedLine(CurvedLine line, CurvedLine prev, Vector3 end, bool tag)
+        {
+            foreach (CurvedLine l in mSplineLines)
+            {
+                if (l == line || l == prev || l.tagged != 0)
+                    continue;
+                if ((l.mFrom - end).LengthSquared() < 0.000001f || (l.mTo - end).LengthSquared() < 0.000001f)
+                {
+                    if (tag)
+                        l.tagged = 1;
+                    return l;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The points at the given fractions of the two polylines' lengths, clamped to their ends.
+        /// </summary>
         void GetVectorPoints(List<Vector3> listA, List<Vector3> listB, float partialA, float partialB, out Vector3 pointA, out Vector3 pointB)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            pointA = GetPolylinePoint(listA, partialA);
+            pointB = GetPolylinePoint(listB, partialB);
         }
 
+        static Vector3 GetPolylinePoint(List<Vector3> list, float fraction)
+        {
+            float total = 0;
+            for (int i = 0; i + 1 < list.Count; i++)
+            {
+                total += (list[i + 1] - list[i]).Length();
+            }
+
+            float target = total * MathHelper.Clamp(fraction, 0.0f, 1.0f);
+            for (int i = 0; i + 1 < list.Count; i++)
+            {
+                float segment = (list[i + 1] - list[i]).Length();
+                if (target <= segment)
+                    return Vector3.Lerp(list[i], list[i + 1], (segment > 0) ? target / segment : 0);
+                target -= segment;
+            }
+            return list[list.Count - 1];
+        }
+
+        /// <summary>
+        /// Offsets every point sideways by width, across the curve and the surface normal, giving
+        /// the two edges of a ribbon along the points.
+        /// </summary>
         public void GetBorderingSplineInfo(List<Vector3> points, out List<Vector3> top, out List<Vector3> bottom, float width, bool looping, bool unused)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            top = new List<Vector3>(points.Count);
+            bottom = new List<Vector3>(points.Count);
+            int count = points.Count;
+            for (int i = 0; i < count; i++)
+            {
+                Vector3 prev = points[i];
+                Vector3 next = points[i];
+                if (i > 0)
+                    prev = points[i - 1];
+                else if (looping)
+                    prev = points[count - 1];
+                if (i < count - 1)
+                    next = points[i + 1];
+                else if (looping)
+                    next = points[0];
+
+                Vector3 side = Vector3.Cross(points[i], next - prev);
+                if (side.LengthSquared() > 0)
+                    side.Normalize();
+                top.Add(points[i] + side * width);
+                bottom.Add(points[i] - side * width);
+            }
         }
     }
 }

@@ -562,59 +562,275 @@ namespace WindowsGame1
             }
         }
 
+        public Matrix GetWorld()
+        {
+            return mWorld;
+        }
+
+        /// <summary>
+        /// Sets the render-side world, alpha and colour that the next DrawProceduralModel uses.
+        /// </summary>
+        public void SetRenderState(Matrix world, float alpha, Vector3 color)
+        {
+            mWorldRender = world;
+            mAlphaRender = alpha;
+            mColorRender = color;
+        }
+
+        /// <summary>
+        /// Plays back one recorded model draw. Sky entries fade with the view's sky alpha.
+        /// </summary>
+        public void DrawModelRenderInfo(ModelRenderInfo info, RenderPass passType, int viewPlayer)
+        {
+            mWorldRender = info.mWorld;
+            mAlphaRender = info.mAlpha * (info.mSky ? mSkyAlpha[viewPlayer] : 1.0f);
+            mColorRender = info.mColor;
+            if (info.mModelDef.mModelDrawType == ModelDrawType.Procedural)
+            {
+                mGame.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+            }
+            DrawModelDataDef(info.mModelDef, info.mBlendValue, passType, info.mRenderFur, info.mCharacter, info.mGlow, info.mAnim);
+        }
+
+        /// <summary>
+        /// Records one model draw with the current world, alpha and colour. None and Custom have no
+        /// definition and record nothing.
+        /// </summary>
+        ModelRenderInfo RecordModel(ModelName model, float blendValue, bool glow, int levelNo, bool castShadow, AnimationPlayer anim)
+        {
+            ModelDefinitions def = mModelNameCrossRef[(int)model];
+            if (def == null)
+                return null;
+
+            ModelRenderInfo info = new ModelRenderInfo();
+            info.mModelDef = def;
+            info.mWorld = mWorld;
+            info.mAlpha = mAlpha;
+            info.mColor = mColor;
+            info.mBlendValue = blendValue;
+            info.mGlow = glow;
+            info.mLevelNo = levelNo;
+            info.mCastShadow = castShadow;
+            info.mAnim = anim;
+            info.mDrawState = DeferredRender.mDrawState;
+            DeferredRender.AddModelObject(info);
+            return info;
+        }
+
         public void DrawPieceObject(ModelName model, Vector3 pos, float blendValue, bool glow, int levelNo, bool castShadow, float height, bool flagA = false, bool flagB = false, AnimationPlayer anim = null)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            ModelRenderInfo info = RecordModel(model, blendValue, glow, levelNo, castShadow, anim);
+            if (info != null)
+            {
+                info.mPos = pos;
+                info.mHeight = height;
+            }
         }
 
         public void DrawLevelObject(ModelName model, float blendValue, AnimationPlayer anim = null)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            RecordModel(model, blendValue, false, -1, true, anim);
         }
 
         public void DrawCharacter(ModelName model, bool glow, bool renderFur, AnimationPlayer anim, float blendValue)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            ModelRenderInfo info = RecordModel(model, blendValue, glow, -1, true, anim);
+            if (info != null)
+            {
+                info.mCharacter = true;
+                info.mRenderFur = renderFur;
+            }
         }
 
         public void DrawCharacter(ModelName model, bool glow, bool renderFur, float blendValue)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            DrawCharacter(model, glow, renderFur, null, blendValue);
         }
 
+        /// <summary>
+        /// The sky object is centred on the camera and drawn behind everything else.
+        /// </summary>
         public void DrawSkyObject(ModelName model, float blendValue)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            Matrix world = mWorld;
+            mWorld = mWorld * Matrix.CreateTranslation(mCamPosition);
+            ModelRenderInfo info = RecordModel(model, blendValue, false, -1, false, null);
+            if (info != null)
+            {
+                info.mBackground = true;
+            }
+            mWorld = world;
         }
 
+        /// <summary>
+        /// Records the level's terrain and sky models with the current world, then its procedural
+        /// art, which is already in board space.
+        /// </summary>
         public void DrawLevel(GraphicsDeviceManager graphics, int playerIndex, int levelNo, GameBoard board, bool editor)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            int moon = board.mMoonNo;
+            Matrix world = mWorld;
+
+            if (mLevelData[moon] != null)
+            {
+                foreach (Object obj in mLevelData[moon])
+                {
+                    ModelDefinitions def = obj as ModelDefinitions;
+                    if (def != null)
+                        RecordModel(def, board.mLevelNo, false);
+                }
+            }
+
+            if (moon == 0 && mSkyboxData[0] != null)
+            {
+                foreach (Object obj in mSkyboxData[0])
+                {
+                    ModelDefinitions def = obj as ModelDefinitions;
+                    if (def != null)
+                        RecordModel(def, board.mLevelNo, true);
+                }
+            }
+
+            DrawLevelGenerate(board, moon, board.mProceduralArt, board.mBallRadius);
+
+            mWorld = world;
         }
 
+        void RecordModel(ModelDefinitions def, int levelNo, bool sky)
+        {
+            ModelRenderInfo info = new ModelRenderInfo();
+            info.mModelDef = def;
+            info.mWorld = mWorld;
+            info.mAlpha = mAlpha;
+            info.mColor = mColor;
+            info.mLevelNo = levelNo;
+            info.mCastShadow = !sky;
+            info.mSky = sky;
+            info.mDrawState = DeferredRender.mDrawState;
+            DeferredRender.AddModelObject(info);
+        }
+
+        /// <summary>
+        /// Draws one generated mesh with its own effect, or with the shadow-map effect in the
+        /// shadow-map pass. Objects outside the view are skipped.
+        /// </summary>
         public void DrawProceduralModel(CustomGenerateObject obj, RenderPass passType, bool glow, bool renderFur)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            if (obj == null)
+                return;
+
+            if (passType != RenderPass.RENDERPASS_SHADOWMAP)
+            {
+                BoundingSphere sphere = new BoundingSphere(obj.mCenter, obj.mRadius).Transform(mWorldRender);
+                if (!new BoundingFrustum(mView * mProjection).Intersects(sphere))
+                    return;
+            }
+
+            Effect effect;
+            if (passType == RenderPass.RENDERPASS_SHADOWMAP)
+            {
+                effect = mRender.GetShadowMapEffect();
+                effect.Parameters["g_mWorld"].SetValue(mWorldRender);
+            }
+            else
+            {
+                effect = obj.mEffect;
+                string technique = (obj.mTexture2 != null) ? "ProceduralDual" : "Procedural";
+                if (passType == RenderPass.RENDERPASS_SHADOW)
+                    technique += "Shadow";
+                effect.CurrentTechnique = effect.Techniques[technique];
+
+                effect.Parameters["Texture"].SetValue(obj.mTexture);
+                effect.Parameters["Texture2"].SetValue(obj.mTexture2 != null ? obj.mTexture2 : mGame.mCloudShadow);
+
+                effect.Parameters["LightColor"].SetValue(obj.mLightDefinition.mDirectionalColor * mFEShadowColor);
+                effect.Parameters["AmbientLightColor"].SetValue(obj.mLightDefinition.mAmbientColor);
+                effect.Parameters["Shininess"].SetValue(obj.mLightDefinition.mSpecularShininess);
+                effect.Parameters["SpecularPower"].SetValue(obj.mLightDefinition.mSpecularPower);
+
+                effect.Parameters["NumLights"].SetValue(DeferredRender.mNumLights);
+                effect.Parameters["LightIntensityValues"].SetValue(DeferredRender.mLightShineLength);
+                effect.Parameters["LightInnerIntensity"].SetValue(DeferredRender.mLightShineLengthInner);
+                effect.Parameters["LightPositionValues"].SetValue(DeferredRender.mLightPosition);
+                effect.Parameters["LightColorValues"].SetValue(DeferredRender.mLightColor);
+
+                effect.Parameters["NumVertexLights"].SetValue(DeferredRender.mNumVertexLights);
+                effect.Parameters["VertexLightIntensityValues"].SetValue(DeferredRender.mVertexLightShineLength);
+                effect.Parameters["VertexLightInnerIntensity"].SetValue(DeferredRender.mVertexLightShineLengthInner);
+                effect.Parameters["VertexLightPositionValues"].SetValue(DeferredRender.mVertexLightPosition);
+                effect.Parameters["VertexLightColorValues"].SetValue(DeferredRender.mVertexLightColor);
+
+                effect.Parameters["World"].SetValue(mWorldRender);
+                effect.Parameters["View"].SetValue(mView);
+                effect.Parameters["Projection"].SetValue(mProjection);
+                effect.Parameters["Alpha"].SetValue(mAlphaRender);
+                effect.Parameters["ModelColor"].SetValue(mColorRender);
+                effect.Parameters["Fade"].SetValue(mFade);
+
+                effect.Parameters["ShakeValueLength"].SetValue(mShakeValues[0]);
+                effect.Parameters["ShakePosition"].SetValue(mShakePosition);
+                effect.Parameters["ShakeValueWidth"].SetValue(mShakeValues[1]);
+                effect.Parameters["ShakeValueHeight"].SetValue(mShakeValues[2]);
+                effect.Parameters["ShakeValueHeightClamp"].SetValue(mShakeValues[3]);
+                effect.Parameters["ShakeValueAdd"].SetValue(mShakeValues[4]);
+
+                if (passType == RenderPass.RENDERPASS_SHADOW)
+                {
+                    Light light = LightManager.GetLight(mRender.GetPlayerIndex());
+                    effect.Parameters["LightPosition"].SetValue(light.Position);
+                    effect.Parameters["LightWVP"].SetValue(light.GetViewMatrix() * light.GetProjectionMatrix());
+                    effect.Parameters["ShadowMap"].SetValue(mRender.GetShadowMap());
+                    effect.Parameters["CloudShadowState"].SetValue(mCloudShadowState);
+                }
+            }
+
+            foreach (EffectPass pass in effect.CurrentTechnique.Passes)
+            {
+                pass.Apply();
+                mGraphics.SetVertexBuffer(obj.mVertBuffer);
+                mGraphics.Indices = obj.mIndexBuffer;
+                mGraphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, obj.mVertBuffer.VertexCount, 0, obj.mIndexDataSize / 3);
+            }
         }
 
+        /// <summary>
+        /// A model that is not loaded yet counts as visible, so the draw goes on to request it.
+        /// </summary>
         bool IsVisible(ModelDefinitions modelDef, Matrix worldViewProjection)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            if (modelDef.mModel == null)
+                return true;
+
+            BoundingFrustum frustum = new BoundingFrustum(Matrix.CreateScale(modelDef.mScale) * worldViewProjection);
+            foreach (ModelMesh mesh in modelDef.mModel.Meshes)
+            {
+                if (frustum.Intersects(mesh.BoundingSphere))
+                    return true;
+            }
+            return false;
         }
 
+        /// <summary>
+        /// Each call gives a new player for the model's skeleton.
+        /// </summary>
         public AnimationPlayer SetupAnimation(ModelName model)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            ModelDefinitions def = mModelNameCrossRef[(int)model];
+            if (def.mModel == null)
+            {
+                LoadModel(def);
+            }
+            return new AnimationPlayer((SkinningData)def.mModel.Tag);
         }
 
         public void StartAnimation(AnimationPlayer anim, string clipName, bool loop)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            anim.StartClip(anim.SkinningData.AnimationClips[clipName], loop);
         }
 
         public void UpdateAnimation(float time, AnimationPlayer anim)
         {
-            throw new NotImplementedException("Art manager, models and animation");
+            anim.Update(TimeSpan.FromSeconds(time), true, Matrix.Identity);
         }
     }
 }

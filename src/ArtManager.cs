@@ -720,7 +720,11 @@ namespace WindowsGame1
         #endregion
 
 
-        public static VertexDeclaration InstanceVertexDeclaration;
+        public static VertexDeclaration InstanceVertexDeclaration = new VertexDeclaration(
+            new VertexElement(0, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 0),
+            new VertexElement(16, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 1),
+            new VertexElement(32, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 2),
+            new VertexElement(48, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 3));
         /// <summary>
         /// This overload always uses LightType.WorldProcedural lighting.
         /// </summary>
@@ -1517,6 +1521,29 @@ namespace WindowsGame1
                     mDoorAreaInfo[i] = new List<DoorAreaInfo>();
                 }
             }
+        }
+
+        /// <summary>
+        /// One recorded model draw, handed to DeferredRender and played back per view and pass.
+        /// </summary>
+        public class ModelRenderInfo
+        {
+            public ModelDefinitions mModelDef;
+            public Matrix mWorld;
+            public float mAlpha;
+            public Vector3 mColor;
+            public float mBlendValue;
+            public bool mGlow;
+            public bool mCastShadow;
+            public bool mCharacter;
+            public bool mRenderFur;
+            public bool mSky;
+            public bool mBackground;
+            public int mLevelNo;
+            public Vector3 mPos;
+            public float mHeight;
+            public SkinnedModel.AnimationPlayer mAnim;
+            public DeferredRender.DrawState mDrawState;
         }
 
         public struct NormalMapTextureFormat : IVertexType

@@ -87,9 +87,37 @@ namespace WindowsGame1
 			mSkyAlpha[playerNo] = alpha;
 		}
 
+		/// <summary>
+		/// Animates the water and the cloud shadows, and moves every opened door on toward fully
+		/// open over half a second.
+		/// </summary>
 		public void Update(float time)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			mWaterAnimValue = (mWaterAnimValue + time * 0.25f) % 1.0f;
+
+			mCloudShadowState.X = (mCloudShadowState.X + time * 0.01f) % 1.0f;
+			mCloudShadowState.Y = (mCloudShadowState.Y + time * 0.005f) % 1.0f;
+
+			for (int moon = 0; moon < mLevelDoorOpened.GetLength(0); moon++)
+			{
+				for (int i = 0; i < mLevelDoorOpened.GetLength(1); i++)
+				{
+					if (mLevelDoorOpened[moon, i])
+						mLevelDoorOpenValue[moon, i] = Math.Min(1.0f, mLevelDoorOpenValue[moon, i] + time / 0.5f);
+					if (mLevelDoorOpenable[moon, i])
+						mLevelDoorOpenableValue[moon, i] += time;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Called by the board's door logic: an openable door glows and wobbles, an opened door
+		/// pops up and fades away.
+		/// </summary>
+		public void SetDoorState(int moonIdx, int doorIdx, bool openable, bool opened)
+		{
+			mLevelDoorOpenable[moonIdx, doorIdx] = openable;
+			mLevelDoorOpened[moonIdx, doorIdx] = opened;
 		}
 
 		private List<Vector3>[,] mSmallTriangleList = new List<Vector3>[25, 25];
@@ -147,9 +175,19 @@ namespace WindowsGame1
 			}
 		}
 
+		/// <summary>
+		/// Builds one bevelled panel standing on the door segment, height high. The bevel shrinks
+		/// to nothing as openShape falls from 3.5 to 0.
+		/// </summary>
 		void GenerateAreaMeshDoor(GameBoard board, ArtManager.DoorAreaInfo info, float openShape, float textureScale, float thickness, ref int lastIdx, ref List<int> idx, ref List<ArtManager.ProceduralMapDualTextureFormat> verts, float height)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			Vector3 nHoriz = Vector3.Normalize(info.to - info.from);
+			Vector3 nVert = Vector3.Normalize(info.avgPos);
+			Vector3 nDoor = Vector3.Normalize(Vector3.Cross(nHoriz, nVert));
+			float width = Math.Min(thickness, info.lineLen / 4.0f) * openShape / 3.5f;
+
+			AddDoorPoly(info.from, info.from * (1 + height), info.to, info.to * (1 + height), nDoor, nHoriz, nVert,
+				width, height / 4.0f, ref lastIdx, ref idx, ref verts, board);
 		}
 
 
@@ -408,24 +446,236 @@ namespace WindowsGame1
 				def.mModel = LoadModelContent(def.mModelName);
 		}
 
+		/// <summary>
+		/// Builds the definition of every model name and returns how many of them the start-up
+		/// loading bar loads.
+		/// </summary>
 		public int LoadContent(GraphicsDevice device)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			mGraphics = device;
+			mNormalMapEffect = mContent.Load<Effect>("NormalMapping");
+
+			int numFirstLoaded = 0;
+			foreach (ModelName name in Enum.GetValues(typeof(ModelName)))
+			{
+				if (name == ModelName.None || name == ModelName.Custom)
+					continue;
+
+				ModelDefinitions def = new ModelDefinitions(name, "Art/models/" + name, GetModelDrawType(name), LightType.Generic);
+				switch (name)
+				{
+					case ModelName.SpaceBox:
+						def.mVisibilityCheck = false;
+						def.mCullingEnabled = false;
+						break;
+					case ModelName.FlowerBlueModel:
+					case ModelName.FlowerRedModel:
+					case ModelName.FlowerYellowModel:
+					case ModelName.TreeModel:
+						def.mCullingEnabled = false;
+						break;
+				}
+				if (def.mModelDrawType == ModelDrawType.NormalMapReflection)
+					def.mCullingEnabled = false;
+
+				mModelNameCrossRef[(int)name] = def;
+				if (IsEnumFirstLoaded(name))
+					numFirstLoaded++;
+			}
+
+			for (int i = 0; i < mLevelData.Length; i++)
+			{
+				mLevelData[i] = new List<Object>();
+				mSkyboxData[i] = new List<Object>();
+			}
+			mIsGlobalLoad = true;
+
+			return numFirstLoaded;
 		}
 
+		private ModelDrawType GetModelDrawType(ModelName name)
+		{
+			switch (name)
+			{
+				case ModelName.CharacterAnimEarWiggle:
+				case ModelName.CharacterAnimFlat:
+				case ModelName.CharacterAnimIdleEarRotation:
+				case ModelName.CharacterAnimJump:
+				case ModelName.CharacterAnimSlippery:
+				case ModelName.CritterAnimModelA:
+				case ModelName.CritterAnimModelB:
+				case ModelName.CritterAnimModelC:
+				case ModelName.FlowerBlueModel:
+				case ModelName.FlowerRedModel:
+				case ModelName.FlowerYellowModel:
+					return ModelDrawType.Skinned;
+				case ModelName.SmallOrbInner:
+				case ModelName.SmallOrbMid:
+				case ModelName.SmallOrbOuter:
+				case ModelName.MediumOrbInner:
+				case ModelName.MediumOrbMid:
+				case ModelName.MediumOrbOuter:
+				case ModelName.LargeOrbInner:
+				case ModelName.LargeOrbMid:
+				case ModelName.LargeOrbOuter:
+					return ModelDrawType.NormalMapReflection;
+				case ModelName.ArrowBlock:
+				case ModelName.BlockadeBlock:
+				case ModelName.BlockadeMiniBlock:
+				case ModelName.CrumbleBlock:
+				case ModelName.DirectionBlock:
+				case ModelName.FlipFloorBlock:
+				case ModelName.FloorPlateA:
+				case ModelName.FloorPlateB:
+				case ModelName.IceWallBlock:
+				case ModelName.LargeCrumbleBlock:
+				case ModelName.MoveBlock:
+				case ModelName.MPBlockNone:
+				case ModelName.MPBlockOne:
+				case ModelName.PillarBlock:
+				case ModelName.PlatformBlockLarge:
+				case ModelName.PlatformBlockLarge2:
+				case ModelName.PlatformBlockLarge3:
+				case ModelName.PlatformBlockMedium:
+				case ModelName.PlatformBlockMedium2:
+				case ModelName.PlatformBlockMedium3:
+				case ModelName.PlatformBlockSmall:
+				case ModelName.QuestionBlock:
+				case ModelName.RockWallBlock:
+					return ModelDrawType.Procedural;
+				default:
+					return ModelDrawType.NormalMap;
+			}
+		}
+
+		/// <summary>
+		/// Top texture of a procedural box piece; every box uses the moving-block wall texture on
+		/// its sides.
+		/// </summary>
+		private Texture2D GetProceduralTopTexture(ModelName name)
+		{
+			switch (name)
+			{
+				case ModelName.FloorPlateA: return mGame.mFloorPlateA;
+				case ModelName.FloorPlateB: return mGame.mFloorPlateB;
+				case ModelName.IceWallBlock: return mGame.mIceWall;
+				case ModelName.ArrowBlock: return mGame.mArrowBlock;
+				case ModelName.QuestionBlock: return mGame.mQuestion;
+				case ModelName.FlipFloorBlock: return mGame.mFlipFloor;
+				case ModelName.CrumbleBlock:
+				case ModelName.LargeCrumbleBlock: return mGame.mCrackedFloor;
+				case ModelName.PlatformBlockLarge:
+				case ModelName.PlatformBlockLarge2:
+				case ModelName.PlatformBlockLarge3:
+				case ModelName.PlatformBlockMedium:
+				case ModelName.PlatformBlockMedium2:
+				case ModelName.PlatformBlockMedium3:
+				case ModelName.PlatformBlockSmall: return mGame.mPlatformFloor;
+				default: return mGame.mTopBlockTexture;
+			}
+		}
+
+		/// <summary>
+		/// One start-up loading bar step: loads the index-th model of the first load set.
+		/// </summary>
 		public void LoadNextArtAsset(int index, int total)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			mIsGlobalLoad = true;
+			int count = 0;
+			for (int i = 0; i < mModelNameCrossRef.Length; i++)
+			{
+				ModelDefinitions def = mModelNameCrossRef[i];
+				if (def == null || !IsEnumFirstLoaded(def.mModelEnum))
+					continue;
+
+				if (count == index)
+				{
+					LoadModel(def);
+					mModelLoaded[i] = true;
+					return;
+				}
+				count++;
+			}
 		}
 
+		/// <summary>
+		/// Loads the models of the board's pieces into the level cache, the level terrain that
+		/// LoadLevel found, and builds the procedural box pieces once their textures exist.
+		/// </summary>
 		public void LoadPieceModels(GameBoard board)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			mIsGlobalLoad = false;
+
+			LoadPieceModels(board.mArbitraryObjects);
+			if (board.IsInEditor())
+			{
+				LoadPieceModels(board.mArbitraryObjectsSPOnly);
+				LoadPieceModels(board.mArbitraryObjectsMPOnly);
+				LoadPieceModels(board.mArbitraryObjectsHardOnly);
+			}
+
+			// The terrain is loaded here, on the main thread, because LoadLevel runs on the loader
+			// thread while the main thread waits, and must not create GPU resources.
+			List<Object> levelData = mLevelData[board.mMoonNo];
+			if (levelData != null && levelData.Count == 1 && levelData[0] is string)
+			{
+				string name = (string)levelData[0];
+				levelData.Clear();
+				ModelDefinitions def = new ModelDefinitions(ModelName.None, name, ModelDrawType.NormalMap, GetLightType(name, board.mLevelNo % 100));
+				def.mModel = LoadModelContent(name);
+				levelData.Add(def);
+				levelData.Add((int[])CreateIndexedList(def.mModel)[0]);
+				levelData.Add(CreateNormalVertexList(def.mModel.Meshes[0]));
+			}
+
+			for (int i = 0; i < mModelNameCrossRef.Length; i++)
+			{
+				ModelDefinitions def = mModelNameCrossRef[i];
+				if (def != null && def.mModelDrawType == ModelDrawType.Procedural && def.mProceduralList.Count == 0)
+				{
+					AddProceduralHalfBox(0.5f, 1.0f, ref def, null, GetProceduralTopTexture(def.mModelEnum), mGame.mMoveBlockWallTexture);
+				}
+			}
+
+			mIsGlobalLoad = true;
 		}
 
+		private void LoadPieceModels(List<Pieces> pieces)
+		{
+			foreach (Pieces piece in pieces)
+			{
+				ModelDefinitions def = mModelNameCrossRef[(int)piece.mPieceInfoData.mModel];
+				if (def != null && def.mModelDrawType != ModelDrawType.Procedural && def.mModel == null && def.mBlendedVertexList == null)
+				{
+					LoadModel(def);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs on the loader thread: resets the moon's door state and level lists. A terrain
+		/// model for the level is only noted by name; LoadPieceModels loads it on the main thread.
+		/// </summary>
 		public void LoadLevel(int levelNo)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			int moon = levelNo / 100;
+			for (int i = 0; i < mLevelDoorOpened.GetLength(1); i++)
+			{
+				mLevelDoorOpened[moon, i] = false;
+				mLevelDoorOpenable[moon, i] = false;
+				mLevelDoorOpenValue[moon, i] = 0;
+				mLevelDoorOpenableValue[moon, i] = 0;
+				mLevelDoorHeight[moon, i] = 0;
+			}
+
+			mLevelData[moon] = new List<Object>();
+			mSkyboxData[moon] = new List<Object>();
+
+			string name = "Art/levels/level" + levelNo;
+			if (System.IO.File.Exists(System.IO.Path.Combine(mContent.RootDirectory, name + ".xnb")))
+			{
+				mLevelData[moon].Add(name);
+			}
 		}
 
 
@@ -732,17 +982,78 @@ namespace WindowsGame1
 
 		public Vector3 RayCastModel(Vector3 pos)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			Vector3 hit;
+			Vector2 uv;
+			RayCastTerrain(pos, false, out hit, out uv);
+			return hit;
 		}
 
 		public Vector3 RayCastModelHighest(Vector3 pos)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			Vector3 hit;
+			Vector2 uv;
+			RayCastTerrain(pos, true, out hit, out uv);
+			return hit;
 		}
 
 		public Vector2 RayCastModelUV(Vector3 pos)
 		{
-			throw new NotImplementedException("Art manager, models and animation");
+			Vector3 hit;
+			Vector2 uv;
+			RayCastTerrain(pos, false, out hit, out uv);
+			return uv;
+		}
+
+		/// <summary>
+		/// Casts a ray from the centre of the main level out through pos against the terrain
+		/// triangles, and gives the nearest or the farthest hit with its texture coordinate. With
+		/// no terrain or no hit the point is on the unit sphere, height 0.
+		/// </summary>
+		private bool RayCastTerrain(Vector3 pos, bool highest, out Vector3 hit, out Vector2 uv)
+		{
+			Vector3 dir = Vector3.Normalize(pos);
+			hit = dir;
+			uv = Vector2.Zero;
+
+			List<Object> data = mLevelData[0];
+			if (data == null || data.Count < 3)
+				return false;
+
+			int[] indices = (int[])data[1];
+			VertList[] verts = (VertList[])data[2];
+
+			float best = highest ? float.MinValue : float.MaxValue;
+			for (int i = 0; i + 2 < indices.Length; i += 3)
+			{
+				VertList a = verts[indices[i]];
+				VertList b = verts[indices[i + 1]];
+				VertList c = verts[indices[i + 2]];
+
+				// Moller-Trumbore intersection of the ray origin + t * dir with the triangle.
+				Vector3 e1 = b.mPosition - a.mPosition;
+				Vector3 e2 = c.mPosition - a.mPosition;
+				Vector3 p = Vector3.Cross(dir, e2);
+				float det = Vector3.Dot(e1, p);
+				if (Math.Abs(det) < 1e-9f)
+					continue;
+				float inv = 1.0f / det;
+				Vector3 s = -a.mPosition;
+				float u = Vector3.Dot(s, p) * inv;
+				if (u < 0 || u > 1)
+					continue;
+				Vector3 q = Vector3.Cross(s, e1);
+				float v = Vector3.Dot(dir, q) * inv;
+				if (v < 0 || u + v > 1)
+					continue;
+				float t = Vector3.Dot(e2, q) * inv;
+				if (t <= 0 || (highest ? t <= best : t >= best))
+					continue;
+
+				best = t;
+				hit = dir * t;
+				uv = a.mTextCoord * (1 - u - v) + b.mTextCoord * u + c.mTextCoord * v;
+			}
+			return best != float.MinValue && best != float.MaxValue;
 		}
 	}
 }

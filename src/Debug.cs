@@ -1230,7 +1230,7 @@ namespace WindowsGame1
                             if (mDebugMenuItem == mStringList.Count)
                             {
                                 mGame.mGameState = MainGame.GameState.Game;
-                                CameraManager.EnableDebugCam(false);
+                                LightManager.EnableDebugLight(false);
                             }
                         }
                     }
