@@ -50,7 +50,7 @@ namespace WindowsGame1
         /// <summary>
         /// One queued procedural object with the world matrix that was current when it was queued.
         /// </summary>
-        class ProceduralRenderInfo
+        internal class ProceduralRenderInfo
         {
             public ArtManager.CustomGenerateObject mObject;
             public Matrix mWorld;
@@ -70,7 +70,7 @@ namespace WindowsGame1
         /// <summary>
         /// One frame of queued draws. Entries are pooled and reused every frame.
         /// </summary>
-        class FrameQueue
+        internal class FrameQueue
         {
             public List<Render.DeferredRenderInfo> mPool = new List<Render.DeferredRenderInfo>(1024);
             public int mNumPool;
@@ -90,8 +90,8 @@ namespace WindowsGame1
             }
         }
 
-        static FrameQueue sFill = new FrameQueue();
-        static FrameQueue sRender = new FrameQueue();
+        internal static FrameQueue sFill = new FrameQueue();
+        internal static FrameQueue sRender = new FrameQueue();
 
         static MainGame sGame;
         static GraphicsDevice sDevice;
@@ -379,12 +379,12 @@ namespace WindowsGame1
             mNumVertexLights++;
         }
 
-        static bool IsLevelVisible(int levelNo, int view)
+        internal static bool IsLevelVisible(int levelNo, int view)
         {
             return levelNo == -1 || mLevelNo[view] == -1 || levelNo == mLevelNo[view] || levelNo == mLevelNo2[view];
         }
 
-        static bool IsDrawStateVisible(DrawState state)
+        internal static bool IsDrawStateVisible(DrawState state)
         {
             return state == DrawState.Normal || state == DrawState.Both || state == mDrawStateRender;
         }
