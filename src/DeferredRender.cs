@@ -441,6 +441,10 @@ namespace WindowsGame1
             ArtManager art = game.mArtManager;
             Effect effect = render.effect;
 
+            // Every view is drawn into its own targets and then committed to the back buffer, so
+            // the back buffer has to keep the views already committed when targets are switched.
+            sDevice.PresentationParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
+
             for (int n = 0; n < sNumViews; n++)
             {
                 mDrawStateRender = sInParallelWorld[n] ? DrawState.ParallelWorldOnly : DrawState.NonParallelWorldOnly;
@@ -455,6 +459,7 @@ namespace WindowsGame1
                 {
                     Profiler.StartRenderSection(Profiler.MainRenderSection.RenderShadows);
                     render.ShadowMapBegin(n);
+                    sDevice.BlendState = BlendState.Opaque;
                     DrawModels(art, ArtManager.RenderPass.RENDERPASS_SHADOWMAP, n, false, false);
                     DrawProcedurals(art, ArtManager.RenderPass.RENDERPASS_SHADOWMAP, n);
                     render.ShadowMapEnd();
