@@ -110,16 +110,6 @@ namespace WindowsGame1
 			}
 		}
 
-		/// <summary>
-		/// Called by the board's door logic: an openable door glows and wobbles, an opened door
-		/// pops up and fades away.
-		/// </summary>
-		public void SetDoorState(int moonIdx, int doorIdx, bool openable, bool opened)
-		{
-			mLevelDoorOpenable[moonIdx, doorIdx] = openable;
-			mLevelDoorOpened[moonIdx, doorIdx] = opened;
-		}
-
 		private List<Vector3>[,] mSmallTriangleList = new List<Vector3>[25, 25];
 		private List<Vector2>[,] mSmallTriangleListUV = new List<Vector2>[25, 25];
 

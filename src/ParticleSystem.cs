@@ -590,7 +590,8 @@ namespace WindowsGame1
 
                     float t = p.mAge / p.mLife;
                     float size = Math.Max(0.0f, p.mSize * (1.0f + p.mGrow * p.mAge));
-                    Color col = p.mColor * (1.0f - t);
+                    Color col = p.mColor;
+                    col.A = (byte)(p.mColor.A * (1.0f - t));
 
                     Vector3 x = (p.mFlat ? p.mAxisX : side) * size;
                     Vector3 y = (p.mFlat ? p.mAxisY : up) * size;
