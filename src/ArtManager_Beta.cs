@@ -999,7 +999,7 @@ namespace WindowsGame1
 		/// triangles, and gives the nearest or the farthest hit with its texture coordinate. With
 		/// no terrain or no hit the point is on the unit sphere, height 0.
 		/// </summary>
-		private bool RayCastTerrain(Vector3 pos, bool highest, out Vector3 hit, out Vector2 uv)
+		private void RayCastTerrain(Vector3 pos, bool highest, out Vector3 hit, out Vector2 uv)
 		{
 			Vector3 dir = Vector3.Normalize(pos);
 			hit = dir;
@@ -1007,7 +1007,7 @@ namespace WindowsGame1
 
 			List<Object> data = mLevelData[0];
 			if (data == null || data.Count < 3)
-				return false;
+				return;
 
 			int[] indices = (int[])data[1];
 			VertList[] verts = (VertList[])data[2];
@@ -1043,7 +1043,6 @@ namespace WindowsGame1
 				hit = dir * t;
 				uv = a.mTextCoord * (1 - u - v) + b.mTextCoord * u + c.mTextCoord * v;
 			}
-			return best != float.MinValue && best != float.MaxValue;
 		}
 	}
 }
