@@ -1215,7 +1215,7 @@ namespace WindowsGame1
                         if (mDebugMenuItem == mStringList.Count)
                         {
                             // The debug light is allowed only from the Game state, which it swaps
-                            // for DbgPause. Left returns to Game and turns the debug camera off.
+                            // for DbgPause. Left returns to Game and turns the debug light off.
                             if (mGame.mGameState == MainGame.GameState.Game)
                             {
                                 mGame.mGameState = MainGame.GameState.DbgPause;

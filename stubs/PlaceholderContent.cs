@@ -10,6 +10,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using SkinnedModel;
 using GameModel;
 
 namespace WindowsGame1
@@ -206,6 +207,10 @@ namespace WindowsGame1
 
             Model model = new Model(device, new List<ModelBone> { root }, new List<ModelMesh> { mesh });
             model.Root = root;
+            // Animated models read a one-bone skeleton with the clip "Take 001"; the others ignore the tag.
+            List<Keyframe> keyframes = new List<Keyframe> { new Keyframe(0, TimeSpan.Zero, Matrix.Identity) };
+            Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip> { { "Take 001", new AnimationClip(TimeSpan.FromSeconds(1), keyframes) } };
+            model.Tag = new SkinningData(clips, new List<Matrix> { Matrix.Identity }, new List<Matrix> { Matrix.Identity }, new List<int> { -1 });
             return model;
         }
 

@@ -46,14 +46,15 @@ namespace WindowsGame1
             ("NormalMapping NormalMappingReflection NormalMappingWater TextureMapping NormalMappingShadow " +
              "NormalMappingShadowReflection NormalMappingShadowWater TextureMappingShadow", "Model", "Model"),
             ("NormalMappingVertexColor NormalMappingWaterVertexColor NormalMappingShadowVertColor " +
-             "NormalMappingShadowWaterVertexColor", "ModelColor", "Model"),
+             "NormalMappingShadowWaterVertexColor Procedural ProceduralDual ProceduralShadow ProceduralDualShadow", "ModelColor", "Model"),
             ("GouraudShaderTechnique", "Default", "Color"),
             ("TextureTechnique TextureTechniqueColorVertex TextureTechniqueColorVertexSway TextureDialogTechnique", "Default", "Texture"),
             ("TextureTechniqueWrap", "Default", "TextureWrap"),
             ("TextureRenderInstances", "Instances", "Texture"),
             ("ShadowMapRender ShadowMapRenderSkinned ShadowMapRenderBlendshape", "Shadow", "Depth"),
             ("ShadowMapRenderInstanced ShadowMapRenderSkinnedInstanced ShadowMapRenderBlendshapeInstanced", "ShadowInstanced", "Depth"),
-            ("GaussianBlur CopyScreen BlurFullScreen MotionBlur SimpleClip BloomExtract BloomCombine", null, "Sprite"),
+            ("GaussianBlur CopyScreen BlurFullScreen MotionBlur SimpleClip", "Screen", "Sprite"),
+            ("BloomExtract BloomCombine", null, "Sprite"),
         };
 
         // The instance stream (ArtManager.InstanceVertexDeclaration) carries a Matrix per instance, its rows as
@@ -78,6 +79,7 @@ namespace WindowsGame1
               "vec4 r = aUV.x < 0.5 ? aRow0 : aUV.x < 1.5 ? aRow1 : aUV.x < 2.5 ? aRow2 : aRow3;" +
               "gl_Position = vec4(r.xyz, 1.0) * WorldView * Projection; vTexCoord0 = aUV1;" +
               "vFrontColor = vec4(aRow0.w, aRow1.w, aRow2.w, aRow3.w);" },
+            { "Screen", "gl_Position = aPos * MatrixTransform; vTexCoord0 = aUV; vFrontColor = aColor;" },
             { "Model", "gl_Position = aPos * World * View * Projection; vTexCoord0 = aUV; vFrontColor = vec4(vec3(0.8 + 0.2 * aNormal.y), 1.0);" },
             { "ModelColor", "gl_Position = aPos * World * View * Projection; vTexCoord0 = aUV; vFrontColor = aColor * vec4(vec3(0.8 + 0.2 * aNormal.y), 1.0);" },
             { "Shadow", "gl_Position = aPos * g_mWorld * g_mLightView * g_mLightProj; vTexCoord0 = gl_Position.zwzw;" },
