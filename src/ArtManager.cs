@@ -13,6 +13,7 @@ namespace WindowsGame1
         public const int kMaxFloorLevels = 5;
         const int kNumLevelsPerWorld = 4;
         const int kSmallTriangleSubDivide = 25;
+        public const string kLevelArtName = "Art/levels/level";
 
         #region privates
 

@@ -624,8 +624,13 @@ namespace WindowsGame1
 				ModelDefinitions def = new ModelDefinitions(ModelName.None, name, ModelDrawType.NormalMap, GetLightType(name, board.mLevelNo % 100));
 				def.mModel = LoadModelContent(name);
 				levelData.Add(def);
-				levelData.Add((int[])CreateIndexedList(def.mModel)[0]);
-				levelData.Add(CreateNormalVertexList(def.mModel.Meshes[0]));
+				// Missing terrain art is a placeholder planet at height 0, the height the ray casts
+				// give without terrain data, so only real terrain is ray cast.
+				if (System.IO.File.Exists(System.IO.Path.Combine(mContent.RootDirectory, name + ".xnb")))
+				{
+					levelData.Add((int[])CreateIndexedList(def.mModel)[0]);
+					levelData.Add(CreateNormalVertexList(def.mModel.Meshes[0]));
+				}
 			}
 
 			for (int i = 0; i < mModelNameCrossRef.Length; i++)
@@ -653,8 +658,8 @@ namespace WindowsGame1
 		}
 
 		/// <summary>
-		/// Runs on the loader thread: resets the moon's door state and level lists. A terrain
-		/// model for the level is only noted by name; LoadPieceModels loads it on the main thread.
+		/// Runs on the loader thread: resets the moon's door state and level lists. The level's
+		/// terrain model is only noted by name; LoadPieceModels loads it on the main thread.
 		/// </summary>
 		public void LoadLevel(int levelNo)
 		{
@@ -671,11 +676,7 @@ namespace WindowsGame1
 			mLevelData[moon] = new List<Object>();
 			mSkyboxData[moon] = new List<Object>();
 
-			string name = "Art/levels/level" + levelNo;
-			if (System.IO.File.Exists(System.IO.Path.Combine(mContent.RootDirectory, name + ".xnb")))
-			{
-				mLevelData[moon].Add(name);
-			}
+			mLevelData[moon].Add(kLevelArtName + levelNo);
 		}
 
 

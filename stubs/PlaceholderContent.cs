@@ -1,9 +1,9 @@
 // Stand-in for the game's built content (.xnb textures, fonts, effects and models), which does not ship. MainGame
 // installs it as its Content. Load returns the real asset when its .xnb exists; otherwise it makes a placeholder in
 // code: a small blank light grey texture or cube texture, a sprite font from a small built-in bitmap font (ASCII 32 to
-// 126), the placeholder effect (PlaceholderEffect), or a small box model whose vertices use ArtManager's
-// NormalMapTextureFormat and whose parts carry the placeholder effect. It also writes the missing XACT audio files
-// (PlaceholderAudio) before AudioManager opens them.
+// 126), the placeholder effect (PlaceholderEffect), or a small ball model (a planet of radius 1 for a level's
+// terrain) whose vertices use ArtManager's NormalMapTextureFormat and whose parts carry the placeholder effect. It
+// also writes the missing XACT audio files (PlaceholderAudio) before AudioManager opens them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +65,7 @@ namespace WindowsGame1
             }
 
             // Made outside the lock: on the loading thread, making GPU resources waits for the main thread.
-            asset = Make(typeof(T));
+            asset = Make(typeof(T), assetName);
             if (asset == null)
             {
                 return base.Load<T>(assetName);
@@ -80,7 +80,7 @@ namespace WindowsGame1
             }
         }
 
-        object Make(Type type)
+        object Make(Type type, string assetName)
         {
             GraphicsDevice device = ((IGraphicsDeviceService)ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
             if (type == typeof(Texture2D))
@@ -106,13 +106,14 @@ namespace WindowsGame1
             }
             if (type == typeof(Model))
             {
-                return MakeModel(device);
+                // A level's terrain is a planet of radius 1, the surface at height 0; other models are small balls.
+                return assetName.StartsWith(ArtManager.kLevelArtName) ? MakeModel(device, 1.0f, 64) : MakeModel(device, 0.5f, 16);
             }
             if (type == typeof(CustomModel))
             {
                 VertexBuffer vertices;
                 IndexBuffer indices;
-                MakeBox(device, out vertices, out indices);
+                MakeBall(device, 0.5f, 16, out vertices, out indices);
                 CustomModel model = new CustomModel();
                 model.modelParts.Add(new CustomModel.ModelPart { VertexCount = vertices.VertexCount, VertexBuffer = vertices, IndexBuffer = indices, Effect = MakeModelEffect(device) });
                 return model;
@@ -181,11 +182,11 @@ namespace WindowsGame1
             return effect;
         }
 
-        static Model MakeModel(GraphicsDevice device)
+        static Model MakeModel(GraphicsDevice device, float radius, int segments)
         {
             VertexBuffer vertices;
             IndexBuffer indices;
-            MakeBox(device, out vertices, out indices);
+            MakeBall(device, radius, segments, out vertices, out indices);
 #pragma warning disable CS0618
             ModelMeshPart part = new ModelMeshPart();
 #pragma warning restore CS0618
@@ -196,7 +197,7 @@ namespace WindowsGame1
 
             // The part takes its effect once it belongs to a mesh.
             ModelMesh mesh = new ModelMesh(device, new List<ModelMeshPart> { part });
-            mesh.BoundingSphere = new BoundingSphere(Vector3.Zero, 0.87f);
+            mesh.BoundingSphere = new BoundingSphere(Vector3.Zero, radius);
             part.Effect = MakeModelEffect(device);
 
             ModelBone root = new ModelBone();
@@ -214,33 +215,42 @@ namespace WindowsGame1
             return model;
         }
 
-        // A unit box around the origin, four vertices per face so each face has its own normal, tangent and
-        // binormal; faces wind clockwise seen from outside. BufferUsage.None keeps the buffers readable.
-        static void MakeBox(GraphicsDevice device, out VertexBuffer vertices, out IndexBuffer indices)
+        // A ball around the origin, a latitude-longitude grid whose tangents follow the longitude and whose
+        // triangles wind clockwise seen from outside. BufferUsage.None keeps the buffers readable.
+        static void MakeBall(GraphicsDevice device, float radius, int segments, out VertexBuffer vertices, out IndexBuffer indices)
         {
-            var verts = new ArtManager.NormalMapTextureFormat[24];
-            var index = new short[36];
-            Vector3[] normals = { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitY, -Vector3.UnitY, Vector3.UnitZ, -Vector3.UnitZ };
-            Vector2[] uvs = { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
-            for (int f = 0; f < 6; f++)
+            int rings = segments / 2;
+            var verts = new ArtManager.NormalMapTextureFormat[(rings + 1) * (segments + 1)];
+            var index = new short[rings * segments * 6];
+            for (int r = 0; r <= rings; r++)
             {
-                Vector3 n = normals[f];
-                Vector3 t = Vector3.Cross(n.Y == 0 ? Vector3.UnitY : Vector3.UnitZ, n);
-                Vector3 b = Vector3.Cross(n, t);
-                for (int v = 0; v < 4; v++)
+                for (int c = 0; c <= segments; c++)
                 {
-                    float u = uvs[v].X * 2 - 1;
-                    float w = 1 - uvs[v].Y * 2;
-                    verts[f * 4 + v].mPosition = (n + t * u + b * w) * 0.5f;
-                    verts[f * 4 + v].mNormal = n;
-                    verts[f * 4 + v].mTextCoord = uvs[v];
-                    verts[f * 4 + v].mTangent = t;
-                    verts[f * 4 + v].mBinormal = b;
+                    float theta = MathHelper.Pi * r / rings;
+                    float phi = MathHelper.TwoPi * c / segments;
+                    Vector3 n = new Vector3((float)(Math.Sin(theta) * Math.Cos(phi)), (float)Math.Cos(theta), (float)(Math.Sin(theta) * Math.Sin(phi)));
+                    Vector3 t = new Vector3(-(float)Math.Sin(phi), 0, (float)Math.Cos(phi));
+                    int v = r * (segments + 1) + c;
+                    verts[v].mPosition = n * radius;
+                    verts[v].mNormal = n;
+                    verts[v].mTextCoord = new Vector2((float)c / segments, (float)r / rings);
+                    verts[v].mTangent = t;
+                    verts[v].mBinormal = Vector3.Cross(n, t);
                 }
-                short[] face = { 0, 2, 1, 0, 3, 2 };
-                for (int i = 0; i < 6; i++)
+            }
+            int i = 0;
+            for (int r = 0; r < rings; r++)
+            {
+                for (int c = 0; c < segments; c++)
                 {
-                    index[f * 6 + i] = (short)(f * 4 + face[i]);
+                    short a = (short)(r * (segments + 1) + c);
+                    short b = (short)(a + segments + 1);
+                    index[i++] = a;
+                    index[i++] = b;
+                    index[i++] = (short)(a + 1);
+                    index[i++] = (short)(a + 1);
+                    index[i++] = b;
+                    index[i++] = (short)(b + 1);
                 }
             }
             vertices = new VertexBuffer(device, ArtManager.NormalMapTextureFormat.VertexDeclaration, verts.Length, BufferUsage.None);
