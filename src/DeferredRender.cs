@@ -506,6 +506,17 @@ namespace WindowsGame1
                 render.DrawDeferredRenderObjectsPreParticles(sRender.mScene, sRender.mScene.Count, n, game.mStencilState, fade);
                 ResetInstancedFlags(sRender.mScene);
                 render.DrawDeferredRenderObjects(sRender.mScene, sRender.mScene.Count, n, game.mParticleState, fade);
+
+                // The scene's alpha carries the glow mask into the post effects: cleared, then set
+                // where glowing draws left the stencil at one.
+                Profiler.StartRenderSection(Profiler.MainRenderSection.RenderGlow);
+                effect.Parameters["WorldView"].SetValue(Matrix.Identity);
+                sDevice.BlendState = game.mSetAlphaOnlyBlend;
+                sDevice.DepthStencilState = DepthStencilState.None;
+                render.DrawRectangleRender(-1.0f, -1.0f, 1.0f, 1.0f, 0.0f, Color.Transparent, 1.0f);
+                sDevice.DepthStencilState = game.mDrawStencilAtOne;
+                render.DrawRectangleRender(-1.0f, -1.0f, 1.0f, 1.0f, 0.0f, Color.White, 1.0f);
+                sDevice.BlendState = game.mDefaultBlend;
                 Profiler.EndRenderSection();
 
                 render.PostSceneEffects(n, sNumViews);

@@ -773,6 +773,8 @@ namespace WindowsGame1
             graphics.IsFullScreen = false;
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
+            // The glow mask reads the stencil; MonoGame's default depth format has no stencil.
+            graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
 
             //setup stencil state
             mStencilState.DepthBufferEnable = true;
