@@ -2,8 +2,8 @@
 // installs it as its Content. Load returns the real asset when its .xnb exists; otherwise it makes a placeholder in
 // code: a small blank light grey texture or cube texture, a sprite font from a small built-in bitmap font (ASCII 32 to
 // 126), the placeholder effect (PlaceholderEffect), or a small ball model (a planet of radius 1 for a level's
-// terrain) whose vertices use ArtManager's NormalMapTextureFormat and whose parts carry the placeholder effect. It
-// also writes the missing XACT audio files (PlaceholderAudio) before AudioManager opens them.
+// terrain, a large ball for the sky) whose vertices use ArtManager's NormalMapTextureFormat and whose parts carry the
+// placeholder effect. It also writes the missing XACT audio files (PlaceholderAudio) before AudioManager opens them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,8 +106,13 @@ namespace WindowsGame1
             }
             if (type == typeof(Model))
             {
-                // A level's terrain is a planet of radius 1, the surface at height 0; other models are small balls.
-                return assetName.StartsWith(ArtManager.kLevelArtName) ? MakeModel(device, 1.0f, 64) : MakeModel(device, 0.5f, 16);
+                // A level's terrain is a planet of radius 1, the surface at height 0. The sky, drawn round the camera
+                // at its own size, has to clear every near plane the cameras use. Other models are small balls.
+                if (assetName.StartsWith(ArtManager.kLevelArtName))
+                {
+                    return MakeModel(device, 1.0f, 64);
+                }
+                return MakeModel(device, assetName.EndsWith(ArtManager.ModelName.SpaceBox.ToString()) ? 50.0f : 0.5f, 16);
             }
             if (type == typeof(CustomModel))
             {
