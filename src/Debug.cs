@@ -1530,6 +1530,8 @@ namespace WindowsGame1
                         // transition builds the board.
                         mGame.mLevelNo = mGame.mWorldSelect.mLevelNo;
                         mGame.mGameState = MainGame.GameState.Editor;
+                        // The page closes so the arrows move only the editor's cursor.
+                        mDebugMenuOn = -1;
                     }
                 }
                 mStringList.Add("Level Editor");

@@ -57,6 +57,8 @@ namespace WindowsGame1
             mGame = game;
             mGameBoard = board;
             MainGame.sGame = game;
+            // The level art is drawn at mEditorScale in the editor; the editor's board has scale 1.
+            game.mEditorScale = board.mScale;
             mSelected = null;
         }
 

@@ -550,6 +550,19 @@ namespace WindowsGame1
 
             for (int i = 0; i < MainGame.kMaxPlayers; i++)
             {
+                // The old targets are freed here: MonoGame's finalizer of a render target waits
+                // for the main thread, which SetupBoard's WaitForPendingFinalizers would block.
+                if (mShadowMapRenderTarget[i] != null)
+                {
+                    mShadowMapRenderTarget[i].Dispose();
+                }
+                for (int j = 0; j < 3; j++)
+                {
+                    if (mBlurRenderTarget[i, j] != null)
+                    {
+                        mBlurRenderTarget[i, j].Dispose();
+                    }
+                }
                 if (i < mNumPlayers)
                 {
                     // Single is a 32-bit float format: one channel of depth for the shadow map,

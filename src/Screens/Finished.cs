@@ -37,7 +37,14 @@ namespace WindowsGame1.Screens
                     {
                         // Hands the address to the system shell, which opens it in the default
                         // browser. The game window stays open behind it.
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://indiedb.com/games/armillo-the-parallel-universe-mystery") { UseShellExecute = true });
+                        try
+                        {
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://indiedb.com/games/armillo-the-parallel-universe-mystery") { UseShellExecute = true });
+                        }
+                        catch (System.ComponentModel.Win32Exception)
+                        {
+                            // No program to open it with (xdg-open off Windows): the dialog just closes.
+                        }
                     }
                     SetClosing();
                 }

@@ -99,6 +99,8 @@ namespace WindowsGame1.Tests
 
             Assert.Equal(MainGame.GameState.Editor, mGame.mGameState);
             Assert.Equal(3, mGame.mLevelNo);
+            // The page closes, so the arrows go to the editor's cursor only.
+            Assert.Equal(-1, mGame.mDebug.mDebugMenuOn);
             mGame.mGameState = state;
         }
 
