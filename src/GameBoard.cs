@@ -725,6 +725,14 @@ namespace WindowsGame1
             if (mCurrentZoomCameraType != CameraZoomTypes.OnPlayerStart)
             {
                 mPreGameTimer = Math.Min(2, mPreGameTimer + time);
+                // The landing leaves the balls in Start; play (and the clock) begins here.
+                for (int i = 0; i < mNumPlayers; i++)
+                {
+                    if (GetBallAtIndex(i).mState == Ball.BallState.Start)
+                    {
+                        GetBallAtIndex(i).mState = Ball.BallState.Normal;
+                    }
+                }
             }
 
             if (mComboAudioDelay > 0)

@@ -3644,6 +3644,7 @@ namespace WindowsGame1
                                         mAudioManager.StopAll();
 
                                         mMainGameBoard.SetupBoard(this, mLevelNo, 1);
+                                        mMainGameBoard.SetupMusic();
                                         mMainGameBoard.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.None;
 
                                         if (mNumMoons > 1 && mMoonGameBoards[1].mLevelInfo.mInverted == true)

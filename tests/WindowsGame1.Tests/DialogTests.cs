@@ -85,16 +85,27 @@ namespace WindowsGame1.Tests
             return mGame.mPauseMenuDialog;
         }
 
-        [Fact]
-        public void ChoosingExitInThePauseMenuLeavesTheLevel()
+        [Theory]
+        [InlineData(1, PauseMenuDialog.ExitType.Restart, MainGame.GameState.GameRestartTransition)]
+        [InlineData(2, PauseMenuDialog.ExitType.Exit, MainGame.GameState.WorldSelectFromLevel)]
+        public void RestartAndExitInThePauseMenuDoWhatTheySay(int row, PauseMenuDialog.ExitType exitType, MainGame.GameState next)
         {
             PauseMenuDialog pause = OpenPauseMenu();
+            mGame.mCheckPoints[0] = new GameBoard.CheckPointInfo();
 
-            Press(UpdateDialogues, Keys.Down, Keys.Down, Keys.Enter);
+            List<Keys> keys = new List<Keys>();
+            for (int i = 0; i < row; i++)
+            {
+                keys.Add(Keys.Down);
+            }
+            keys.Add(Keys.Enter);
+            Press(UpdateDialogues, keys.ToArray());
 
-            Assert.Equal(PauseMenuDialog.ExitType.Exit, pause.GetExitType());
+            Assert.Equal(exitType, pause.GetExitType());
             Assert.Null(mGame.mPauseMenuDialog);
-            Assert.Equal(MainGame.GameState.WorldSelectFromLevel, mGame.mGameState);
+            Assert.Equal(next, mGame.mGameState);
+            // Both leave the checkpoint behind, so the level starts over from its start.
+            Assert.Null(mGame.mCheckPoints[0]);
         }
 
         [Fact]

@@ -161,6 +161,34 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void PlayAndTheClockBeginOnceTheStartShotEnds()
+        {
+            GameBoard board = NewBoard();
+            MainGame.GameState state = mGame.mGameState;
+            mGame.mGameState = MainGame.GameState.Game;
+            mGame.mGameBoards[0] = board;
+            // The landing leaves the ball in Start while the start shot plays.
+            Ball ball = board.GetBallAtIndex(0);
+            ball.mState = Ball.BallState.Start;
+            board.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.OnPlayerStart;
+            try
+            {
+                board.Update(0.02f);
+                Assert.True(ball.IsPaused());
+
+                board.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.None;
+                board.Update(0.02f);
+                Assert.Equal(Ball.BallState.Normal, ball.mState);
+                Assert.False(ball.IsPaused());
+            }
+            finally
+            {
+                mGame.mGameState = state;
+                mGame.mGameBoards[0] = new GameBoard();
+            }
+        }
+
+        [Fact]
         public void CrittersSentToADoorOpenIt()
         {
             GameBoard board = NewBoard();

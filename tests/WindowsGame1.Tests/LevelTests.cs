@@ -73,11 +73,25 @@ namespace WindowsGame1.Tests
             }
             else
             {
-                Assert.Single(pieces, p => p.mPieceType == PT.EndPoint);
+                // The ball heads along cross(position, heading): the exit lies ahead of the start.
+                Pieces start = pieces.Single(p => p.mPieceType == PT.PlayerStartPoint);
+                Pieces exit = Assert.Single(pieces, p => p.mPieceType == PT.EndPoint);
+                Assert.True(Vector3.Dot(Vector3.Cross(start.mPos, start.mRot), exit.mPos - start.mPos) > 0);
             }
             Assert.All(pieces, p => Assert.Equal(1.0f, p.mPos.Length(), 3));
             Assert.Contains(board.mCurvedSpheres.mCurvedLines, l => l.mPieceType == PT.Wall);
             Assert.Empty(board.mArbitraryObjectsSPOnly.Concat(board.mArbitraryObjectsMPOnly).Concat(board.mArbitraryObjectsHardOnly));
+        }
+
+        [Fact]
+        public void TheFirstTrialLevelHoldsATutorialADialogADoorACheckpointAndAHole()
+        {
+            GameBoard board = LoadBoard(LevelTunables.sSystemDemoOrder[0]);
+
+            Assert.Contains(board.mArbitraryObjects, p => p.mPieceType == PT.Tutorial1);
+            Assert.Contains(board.mArbitraryObjects, p => p.mPieceType == PT.CheckPoint);
+            List<PT> lines = board.mCurvedSpheres.mCurvedLines.Select(l => l.mPieceType).ToList();
+            Assert.All(new[] { PT.TriggerTutorial, PT.Dialog1, PT.Door1, PT.FallReturnLine, PT.Hole }, t => Assert.Contains(t, lines));
         }
 
         [Fact]
