@@ -257,12 +257,14 @@ namespace WindowsGame1
                         // slowly.
                         FaceDirection(time * 0.25f, GetBossDirection(playerPos), false);
                         UpdatePieceCollision(mPos);
-                        Vector3 laserEnd = mPos + mRot * radius * 8.0f;
+                        // The front is across mRot, as FaceDirection leaves it.
+                        Vector3 front = -Vector3.Cross(mPos, mRot);
+                        Vector3 laserEnd = mPos + front * radius * 8.0f;
                         HurtPlayerLine(mPos, laserEnd, radius, radius * 2.0f, 1.0f);
 
                         for (int i = 1; i <= 8; i++)
                         {
-                            Vector3 pos = mPos + mRot * radius * i;
+                            Vector3 pos = mPos + front * radius * i;
                             mGameBoard.mRenderPieceSystem.AddLightParticle(pos * (1 + mHeight + radius * 1.5f) * mGameBoard.mScale + mGameBoard.mCenterPos, 0.04f);
                         }
 

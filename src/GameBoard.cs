@@ -590,17 +590,6 @@ namespace WindowsGame1
             mCameraShakeValue += time;
 
             // Cut-scenes run before anything moves, because the balls read the slowdown.
-            if (mBossNISActivated)
-            {
-                // The smoothed blend folds back after 1, so the shot swings to its target over two
-                // seconds and back over two more.
-                mBossNISTimer = Math.Min(2, mBossNISTimer + time * 0.5f);
-                if (mBossNISTimer >= 2)
-                {
-                    mBossNISActivated = false;
-                    mBossNISDone = true;
-                }
-            }
             if (mNISPieceSequence)
             {
                 mNISSequenceTimer += time * 0.5f;

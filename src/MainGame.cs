@@ -1764,7 +1764,6 @@ namespace WindowsGame1
                     {
                         mFinalBoss = new BossLogic.FinalBoss();
                         mFinalBoss.Initialize(mArtManager, this);
-                        mWorldSelect.mReturnState = mWorldSelect.mState;
                     }
                     mGameState = GameState.WorldSelect;
                     // The state is switched to WorldSelect here and marked as handled, so the
@@ -2750,13 +2749,13 @@ namespace WindowsGame1
         }
 
         /// <summary>
-        /// Runs the final boss stage in place of world select. Destroying the eye scrolls the
-        /// "Game Over" banner (WorldSelect.State.FinalBossDefeated), then the Congratulations
-        /// dialog opens; closing it gives world select back in the state it was left in.
+        /// Runs the final boss stage in place of world select, which waits meanwhile in
+        /// WorldSelect.State.FinalBossDefeated. Destroying the eye scrolls the "Game Over" banner,
+        /// then the Congratulations dialog opens; closing it gives world select its return state.
         /// </summary>
         void UpdateFinalBoss(float time)
         {
-            if (mWorldSelect.mState != WorldSelect.State.FinalBossDefeated)
+            if (mFinalBoss.GetBossState() != 2)
             {
                 mFinalBoss.Update(time);
                 if (mFinalBoss.GetBossState() == 2)
@@ -4221,7 +4220,12 @@ namespace WindowsGame1
                     Profiler.StartMainSection(Profiler.MainGameSection.DrawWorld);
                     this.mWorldSelect.Draw(mRender, mArtManager);
                     if (mFinalBoss != null)
+                    {
+                        // The stage is drawn in the world-select camera's space, under the front-end HUD.
+                        mRender.mCameraView = true;
                         mFinalBoss.Draw(CameraManager.GetCamera(0).CameraPosition, CameraManager.GetCamera(0).CameraTarget, CameraManager.GetCamera(0).CameraUp);
+                        mRender.mCameraView = false;
+                    }
                     Profiler.EndMainSection();
                     break;
 

@@ -726,10 +726,10 @@ namespace WindowsGame1
         protected void DropPiece(PieceType ptype, Vector3 pos)
         {
             Pieces piece = new Pieces();
-            piece.Setup(mGame, mGameBoard);
             piece.mPos = pos;
             piece.mRot = mRot;
             piece.mPieceType = ptype;
+            piece.Setup(mGame, mGameBoard);
             piece.SetupPieceCollision();
 
             mGameBoard.mArbitraryObjects.Add(piece);

@@ -399,8 +399,9 @@ namespace WindowsGame1
             art.DrawSkyObject(ArtManager.ModelName.SpaceBox, 0.0f);
             art.SetColor(Vector3.One);
 
+            // While the final boss runs and its game-over banner scrolls, only the space box is drawn.
             bool planetView = mState == State.PlanetSelect || mState == State.OptionsWait || mState == State.CongratulationsWait ||
-                mState == State.LevelStart || mState == State.FinalBossDefeated;
+                mState == State.LevelStart;
 
             if (planetView)
             {

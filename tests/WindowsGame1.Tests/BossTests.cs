@@ -85,12 +85,14 @@ namespace WindowsGame1.Tests
             Assert.Equal(Boss1Piece.Boss1State.WaitNIS, boss.mEnemyBoss1Info.mState);
 
             // The Boss_TriggerNIS line starts the introduction; the boss swings every camera onto
-            // itself and hands back.
+            // itself and hands back, with the board running its frames as in the game.
             mBoard.ActivateBossTrigger(Pieces.PieceType.Boss_TriggerNIS, 0);
             boss.Update(0.1f);
             Assert.Equal(boss.GetAbsolutePosition(), mBoard.mBossNISLookAtTarget[0]);
+            mBoard.mInitialized = true;
             for (int i = 0; i < 100 && boss.mEnemyBoss1Info.mState == Boss1Piece.Boss1State.WaitNIS; i++)
-                boss.Update(0.1f);
+                mBoard.Update(0.1f);
+            mBoard.mInitialized = false;
             Assert.Equal(Boss1Piece.Boss1State.Moving, boss.mEnemyBoss1Info.mState);
             Assert.True(mBoard.mBossNISDone && !mBoard.mBossNISActivated);
 
@@ -105,6 +107,21 @@ namespace WindowsGame1.Tests
                 Assert.Equal(5 - hit, boss.mLifeBarValue);
             }
             Assert.Equal(Boss1Piece.Boss1State.Dying, boss.mEnemyBoss1Info.mState);
+        }
+
+        [Fact]
+        public void RotoLaserHurtsAPlayerInFrontOfIt()
+        {
+            Boss1Piece boss = StartPiece<Boss1Piece>(Pieces.PieceType.Enemy_Boss1, Vector3.UnitZ);
+            Ball ball = mBoard.GetBallAtIndex(0);
+            // A piece faces across its mRot (as the shooter fires).
+            ball.mPlayerPosition = Vector3.Normalize(boss.mPos - Vector3.Cross(boss.mPos, boss.mRot) * mBoard.mBallRadius * 5.0f);
+            ball.mState = Ball.BallState.Normal;
+            boss.mEnemyBoss1Info.mState = Boss1Piece.Boss1State.IceAttack;
+            boss.mEnemyBoss1Info.mTimer = 2.0f;
+
+            boss.Update(0.1f);
+            Assert.True(ball.mPlayerHurt > 0);
         }
 
         [Fact]
@@ -248,12 +265,15 @@ namespace WindowsGame1.Tests
             Pieces.EnemyBoss4Info info = (Pieces.EnemyBoss4Info)boss.mCustomPieces[0];
             info.mState = Pieces.Boss4State.FinalBattleDone;
             boss.mCustomPieces[0] = info;
+            mBoard.mAllowHeightMaps = true;
 
             boss.Update(0.1f);
             Pieces exit = mBoard.mArbitraryObjects[mBoard.mArbitraryObjects.Count - 1];
             Assert.True(mBoard.mBossDefeated);
             Assert.Equal(Pieces.PieceType.EndPoint, exit.mPieceType);
             Assert.Equal(Vector3.UnitZ, exit.mPos);
+            // It is fitted to the ground where it lands, so a ball on the floor can touch it.
+            Assert.Equal(0.0f, exit.mRayCastHeight);
             Assert.Equal(Pieces.Boss4State.Ending, ((Pieces.EnemyBoss4Info)boss.mCustomPieces[0]).mState);
         }
 

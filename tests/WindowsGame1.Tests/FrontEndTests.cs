@@ -212,6 +212,26 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void CrittersSavedInTheTrialLevelsOpenTheTrialBoss()
+        {
+            NewSlot();
+            Press(Keys.Escape);
+            int[] order = LevelTunables.sSystemDemoOrder;
+            int boss = order[order.Length - 1];
+
+            // Each level before the boss is finished with an even share of the target, rounded up.
+            for (int i = 0; i < order.Length - 1; i++)
+            {
+                Assert.True(mGame.mProfile.IsLevelLocked(boss));
+                mGame.mNumCritters = (LevelTunables.sDemoLevelCritterTarget + order.Length - 2) / (order.Length - 1);
+                mWorld.Setup(mGame, order[i], false, true);
+                Run(1);
+            }
+            Assert.False(mGame.mProfile.IsLevelLocked(boss));
+            Assert.Equal(1, Reload().mBossBarrierDefeated[0]);
+        }
+
+        [Fact]
         public void BeatingTheFirstBossPlaysItsCutSceneThenTheFirstCompletionIsCongratulated()
         {
             NewSlot();
@@ -247,6 +267,65 @@ namespace WindowsGame1.Tests
             Assert.Equal(WorldSelect.State.FinalBossDefeated, mWorld.mState);
             mGame.mGameOver = false;
             Run(1);
+            Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
+        }
+
+        [Fact]
+        public void FinishingTheLastLevelRunsTheFinalBossThenItsBannerAndCongratulations()
+        {
+            NewSlot();
+            Press(Keys.Escape);
+            Profile.mDemo = false;
+            int[] order = LevelTunables.sSystemRetailOrder4;
+            // The stage loads its art and the transition remakes the shadow maps: this needs a device,
+            // the viewport size and the model table, as LoadContent gives them.
+            if (mGame.GraphicsDevice == null)
+            {
+                ((IGraphicsDeviceManager)mGame.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
+                mGame.mArtManager.LoadContent(mGame.GraphicsDevice);
+            }
+            Render.sViewPortWidth = mGame.GraphicsDevice.Viewport.Width;
+            Render.sViewPortHeight = mGame.GraphicsDevice.Viewport.Height;
+            FieldInfo finalBoss = typeof(MainGame).GetField("mFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo update = typeof(MainGame).GetMethod("UpdateFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action<int, Keys[]> frames = (n, keys) =>
+            {
+                mKeys.Clear();
+                mKeys.AddRange(keys);
+                // MainGame runs the stage for as long as it is there.
+                for (int i = 0; i < n && finalBoss.GetValue(mGame) != null; i++)
+                {
+                    update.Invoke(mGame, new object[] { 0.1f });
+                }
+                mKeys.Clear();
+            };
+
+            mGame.mLevelNo = order[order.Length - 1];
+            mGame.mGameFinished = true;
+            mGame.mGameState = MainGame.GameState.WorldSelectFromLevelDone;
+            // The transition lets go of the level's boards; other tests use the game's own.
+            GameBoard[] boards = (GameBoard[])mGame.mGameBoards.Clone();
+            mGame.PerformStateTransitions();
+            boards.CopyTo(mGame.mGameBoards, 0);
+            object boss = finalBoss.GetValue(mGame);
+            Assert.NotNull(boss);
+            Assert.Equal(MainGame.GameState.WorldSelect, mGame.mGameState);
+
+            // The eye down to its last hit with the laser on: the held trigger's shots finish it.
+            boss.GetType().GetField("mFinalBossLife", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boss, 1);
+            boss.GetType().GetField("mLaserOn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boss, true);
+            frames(5, new[] { Keys.Space });
+            Assert.False(mGame.mGameOver);
+            frames(20, new[] { Keys.Space });
+            Assert.Equal(WorldSelect.State.FinalBossDefeated, mWorld.mState);
+            Assert.True(mGame.mGameOver);
+
+            // Once the banner has scrolled, Congratulations opens; closing it gives back the level list.
+            mGame.mGameOver = false;
+            frames(5, new Keys[0]);
+            frames(1, new[] { Keys.Enter });
+            frames(5, new Keys[0]);
+            Assert.Null(finalBoss.GetValue(mGame));
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
         }
 
