@@ -601,7 +601,11 @@ namespace WindowsGame1
             ModelDefinitions def = mModelNameCrossRef[(int)model];
             if (def == null)
                 return null;
+            return RecordModel(def, blendValue, glow, levelNo, castShadow, anim);
+        }
 
+        ModelRenderInfo RecordModel(ModelDefinitions def, float blendValue, bool glow, int levelNo, bool castShadow, AnimationPlayer anim)
+        {
             ModelRenderInfo info = new ModelRenderInfo();
             info.mModelDef = def;
             info.mWorld = mWorld;
@@ -671,43 +675,28 @@ namespace WindowsGame1
             int moon = board.mMoonNo;
             Matrix world = mWorld;
 
-            if (mLevelData[moon] != null)
-            {
-                foreach (Object obj in mLevelData[moon])
-                {
-                    ModelDefinitions def = obj as ModelDefinitions;
-                    if (def != null)
-                        RecordModel(def, board.mLevelNo, false);
-                }
-            }
-
-            if (moon == 0 && mSkyboxData[0] != null)
-            {
-                foreach (Object obj in mSkyboxData[0])
-                {
-                    ModelDefinitions def = obj as ModelDefinitions;
-                    if (def != null)
-                        RecordModel(def, board.mLevelNo, true);
-                }
-            }
+            RecordModels(mLevelData[moon], board.mLevelNo, false);
+            if (moon == 0)
+                RecordModels(mSkyboxData[0], board.mLevelNo, true);
 
             DrawLevelGenerate(board, moon, board.mProceduralArt, board.mBallRadius);
 
             mWorld = world;
         }
 
-        void RecordModel(ModelDefinitions def, int levelNo, bool sky)
+        /// <summary>
+        /// Records the model definitions of a level or sky list; sky models cast no shadow.
+        /// </summary>
+        void RecordModels(System.Collections.Generic.List<Object> data, int levelNo, bool sky)
         {
-            ModelRenderInfo info = new ModelRenderInfo();
-            info.mModelDef = def;
-            info.mWorld = mWorld;
-            info.mAlpha = mAlpha;
-            info.mColor = mColor;
-            info.mLevelNo = levelNo;
-            info.mCastShadow = !sky;
-            info.mSky = sky;
-            info.mDrawState = DeferredRender.mDrawState;
-            DeferredRender.AddModelObject(info);
+            if (data == null)
+                return;
+            foreach (Object obj in data)
+            {
+                ModelDefinitions def = obj as ModelDefinitions;
+                if (def != null)
+                    RecordModel(def, 0.0f, false, levelNo, !sky, null).mSky = sky;
+            }
         }
 
         /// <summary>

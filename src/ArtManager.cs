@@ -1453,13 +1453,10 @@ namespace WindowsGame1
             }
         }
 
-        public class MoveDefinitions
+        public class MoveDefinitions : LevelDefinitions
         {
-            public string[] mNames;
-
-            public MoveDefinitions(string[] names)
+            public MoveDefinitions(string[] names) : base(names)
             {
-                mNames = names;
             }
         }
 

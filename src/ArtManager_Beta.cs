@@ -983,42 +983,37 @@ namespace WindowsGame1
 
 		public Vector3 RayCastModel(Vector3 pos)
 		{
-			Vector3 hit;
 			Vector2 uv;
-			RayCastTerrain(pos, false, out hit, out uv);
-			return hit;
+			return RayCastTerrain(pos, false, out uv);
 		}
 
 		public Vector3 RayCastModelHighest(Vector3 pos)
 		{
-			Vector3 hit;
 			Vector2 uv;
-			RayCastTerrain(pos, true, out hit, out uv);
-			return hit;
+			return RayCastTerrain(pos, true, out uv);
 		}
 
 		public Vector2 RayCastModelUV(Vector3 pos)
 		{
-			Vector3 hit;
 			Vector2 uv;
-			RayCastTerrain(pos, false, out hit, out uv);
+			RayCastTerrain(pos, false, out uv);
 			return uv;
 		}
 
 		/// <summary>
 		/// Casts a ray from the centre of the main level out through pos against the terrain
-		/// triangles, and gives the nearest or the farthest hit with its texture coordinate. With
+		/// triangles, and returns the nearest or the farthest hit with its texture coordinate. With
 		/// no terrain or no hit the point is on the unit sphere, height 0.
 		/// </summary>
-		private void RayCastTerrain(Vector3 pos, bool highest, out Vector3 hit, out Vector2 uv)
+		private Vector3 RayCastTerrain(Vector3 pos, bool highest, out Vector2 uv)
 		{
 			Vector3 dir = Vector3.Normalize(pos);
-			hit = dir;
+			Vector3 hit = dir;
 			uv = Vector2.Zero;
 
 			List<Object> data = mLevelData[0];
 			if (data == null || data.Count < 3)
-				return;
+				return hit;
 
 			int[] indices = (int[])data[1];
 			VertList[] verts = (VertList[])data[2];
@@ -1054,6 +1049,7 @@ namespace WindowsGame1
 				hit = dir * t;
 				uv = a.mTextCoord * (1 - u - v) + b.mTextCoord * u + c.mTextCoord * v;
 			}
+			return hit;
 		}
 	}
 }

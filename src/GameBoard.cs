@@ -887,25 +887,21 @@ namespace WindowsGame1
             {
                 return;
             }
-            for (int i = 0; i < mArbitraryObjects.Count; i++)
-            {
-                mArbitraryObjects[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
-            }
+            DrawPieces(mArbitraryObjects, playerIndex, render);
             // The editor keeps the mode lists apart, so each is drawn on its own.
             if (IsInEditor())
             {
-                for (int i = 0; i < mArbitraryObjectsSPOnly.Count; i++)
-                {
-                    mArbitraryObjectsSPOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
-                }
-                for (int i = 0; i < mArbitraryObjectsMPOnly.Count; i++)
-                {
-                    mArbitraryObjectsMPOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
-                }
-                for (int i = 0; i < mArbitraryObjectsHardOnly.Count; i++)
-                {
-                    mArbitraryObjectsHardOnly[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
-                }
+                DrawPieces(mArbitraryObjectsSPOnly, playerIndex, render);
+                DrawPieces(mArbitraryObjectsMPOnly, playerIndex, render);
+                DrawPieces(mArbitraryObjectsHardOnly, playerIndex, render);
+            }
+        }
+
+        void DrawPieces(List<Pieces> pieces, int playerIndex, Render render)
+        {
+            for (int i = 0; i < pieces.Count; i++)
+            {
+                pieces[i].DrawPiece(render, mPieceAlpha, playerIndex, i);
             }
         }
 
@@ -989,10 +985,7 @@ namespace WindowsGame1
             mCheckpointRot[playerNo] = ball.mPlayerRotation;
             mCheckpointCamRot[playerNo] = ball.GetCameraRotationDestination();
             mCheckPointNo++;
-            mCheckPointFade = 1;
-            mCheckPointPosition = checkpoint.mPos;
-            int[] times = mLevelInfo.mCheckPointTimes;
-            mGame.mTimeRemaining += times[Math.Min(mCheckPointNo, times.Length - 1)];
+            AddCheckpointTime(checkpoint, mLevelInfo.mCheckPointTimes, mCheckPointNo);
 
             CheckPointInfo info = new CheckPointInfo();
             info.mLevelNo = mLevelNo;
@@ -1067,11 +1060,19 @@ namespace WindowsGame1
             mCheckpointMPTimer[playerNo] = 0;
             if (prevStatus == 0)
             {
-                mCheckPointFade = 1;
-                mCheckPointPosition = checkpoint.mPos;
-                int[] times = mLevelInfo.mMPCheckPointTimes;
-                mGame.mTimeRemaining += times[Math.Min(mCheckpointMPNo[playerNo], times.Length - 1)];
+                AddCheckpointTime(checkpoint, mLevelInfo.mMPCheckPointTimes, mCheckpointMPNo[playerNo]);
             }
+        }
+
+        /// <summary>
+        /// Shows the checkpoint mark and adds the count-th checkpoint's time; past the end of the
+        /// table every checkpoint adds the last time.
+        /// </summary>
+        void AddCheckpointTime(Pieces checkpoint, int[] times, int count)
+        {
+            mCheckPointFade = 1;
+            mCheckPointPosition = checkpoint.mPos;
+            mGame.mTimeRemaining += times[Math.Min(count, times.Length - 1)];
         }
 
         /// <summary>
@@ -1485,18 +1486,13 @@ namespace WindowsGame1
             // Inside an instruction area a "press A" bubble floats over the ball.
             if (mInstructionsOn[playerNo])
             {
-                Camera cam = CameraManager.GetCamera(playerNo);
-                Vector3 toBall = cam.CameraTarget - cam.CameraPosition;
-                toBall.Normalize();
-                Vector3 camUp = cam.CameraUp;
-                camUp.Normalize();
-                Vector3 right = Vector3.Cross(toBall, camUp);
+                Vector3 right, camUp;
+                GetCameraAxes(playerNo, out right, out camUp);
                 float size = mBallRadius * mScale * 1.5f;
                 Vector3 pos = GetBallAtIndex(playerNo).GetCalculatedPositionWithZ() + camUp * size * 2.5f;
                 for (int i = 0; i < 2; i++)
                 {
-                    mGame.mRender.DrawTexture(mGame.mInstructionTextures[i], pos - right * size - camUp * size, pos - right * size + camUp * size,
-                        pos + right * size - camUp * size, pos + right * size + camUp * size, 0xFFFFFFFF);
+                    DrawFacingTexture(mGame.mInstructionTextures[i], pos, right, camUp, size, 0xFFFFFFFF);
                     size *= 0.6f;
                 }
                 mInstructionsOn[playerNo] = false;
@@ -1523,8 +1519,7 @@ namespace WindowsGame1
             float size = dist * 0.75f;
             Vector3 pos = cam.CameraPosition + toBall * dist * 0.5f + right * (float)Math.Sin(mGenericTimer * 0.05f) * size * 0.25f;
             Texture2D cloud = mGame.mInParallelWorld[playerNo] ? mGame.mEnviroTextures[1] : mGame.mEnviroTextures[0];
-            mGame.mRender.DrawTexture(cloud, pos - right * size - camUp * size, pos - right * size + camUp * size,
-                pos + right * size - camUp * size, pos + right * size + camUp * size, AlphaColor(mEnviroEffectValue[playerNo] * 0.3f));
+            DrawFacingTexture(cloud, pos, right, camUp, size, AlphaColor(mEnviroEffectValue[playerNo] * 0.3f));
         }
 
         /// <summary>
@@ -1559,21 +1554,37 @@ namespace WindowsGame1
         /// </summary>
         public void DrawNumber(int playerNo, int value, Vector3 pos, float size, int minDigits, uint color)
         {
-            Camera cam = CameraManager.GetCamera(playerNo);
-            Vector3 toCam = cam.CameraTarget - cam.CameraPosition;
-            toCam.Normalize();
-            Vector3 camUp = cam.CameraUp;
-            camUp.Normalize();
-            Vector3 right = Vector3.Cross(toCam, camUp);
+            Vector3 right, camUp;
+            GetCameraAxes(playerNo, out right, out camUp);
             float halfSize = mBallRadius * mScale * size * 0.5f;
             string digits = Math.Max(0, value).ToString().PadLeft(minDigits, '0');
             Vector3 start = pos - right * halfSize * 1.2f * (digits.Length - 1);
             for (int i = 0; i < digits.Length; i++)
             {
-                Vector3 center = start + right * halfSize * 2.4f * i;
-                mGame.mRender.DrawTexture(mGame.mFontNumWhite[digits[i] - '0'], center - right * halfSize - camUp * halfSize, center - right * halfSize + camUp * halfSize,
-                    center + right * halfSize - camUp * halfSize, center + right * halfSize + camUp * halfSize, color);
+                DrawFacingTexture(mGame.mFontNumWhite[digits[i] - '0'], start + right * halfSize * 2.4f * i, right, camUp, halfSize, color);
             }
+        }
+
+        /// <summary>
+        /// The screen's right and up directions in the player's view.
+        /// </summary>
+        static void GetCameraAxes(int playerNo, out Vector3 right, out Vector3 up)
+        {
+            Camera cam = CameraManager.GetCamera(playerNo);
+            Vector3 toTarget = cam.CameraTarget - cam.CameraPosition;
+            toTarget.Normalize();
+            up = cam.CameraUp;
+            up.Normalize();
+            right = Vector3.Cross(toTarget, up);
+        }
+
+        /// <summary>
+        /// A square facing the camera (right and up from GetCameraAxes), halfSize from pos to each side.
+        /// </summary>
+        void DrawFacingTexture(Texture2D texture, Vector3 pos, Vector3 right, Vector3 up, float halfSize, uint color)
+        {
+            mGame.mRender.DrawTexture(texture, pos - right * halfSize - up * halfSize, pos - right * halfSize + up * halfSize,
+                pos + right * halfSize - up * halfSize, pos + right * halfSize + up * halfSize, color);
         }
 
         #region Camera
@@ -2168,36 +2179,28 @@ namespace WindowsGame1
         /// </summary>
         public Pieces FindClosestPiece(Vector3 pos, Pieces.PieceType from, Pieces.PieceType to)
         {
-            Pieces closest = null;
-            float bestDist = float.MaxValue;
-            foreach (Pieces piece in mArbitraryObjects)
-            {
-                if (piece.mPieceType >= from && piece.mPieceType <= to)
-                {
-                    float dist = (piece.mPos - pos).LengthSquared();
-                    if (dist < bestDist)
-                    {
-                        bestDist = dist;
-                        closest = piece;
-                    }
-                }
-            }
-            return closest;
+            return FindClosest(mArbitraryObjects, pos, (int)from, (int)to, piece => (int)piece.mPieceType, piece => piece.mPos);
         }
 
         public RenderPieces FindClosestRenderPiece(Vector3 pos, RenderPieces.RenderPieceType from, RenderPieces.RenderPieceType to)
         {
-            RenderPieces closest = null;
+            return FindClosest(mRenderPieceSystem.mRenderPieces, pos, (int)from, (int)to, piece => (int)piece.mPieceType, piece => piece.mPos);
+        }
+
+        static T FindClosest<T>(List<T> items, Vector3 pos, int from, int to, Func<T, int> type, Func<T, Vector3> position) where T : class
+        {
+            T closest = null;
             float bestDist = float.MaxValue;
-            foreach (RenderPieces piece in mRenderPieceSystem.mRenderPieces)
+            foreach (T item in items)
             {
-                if (piece.mPieceType >= from && piece.mPieceType <= to)
+                int itemType = type(item);
+                if (itemType >= from && itemType <= to)
                 {
-                    float dist = (piece.mPos - pos).LengthSquared();
+                    float dist = (position(item) - pos).LengthSquared();
                     if (dist < bestDist)
                     {
                         bestDist = dist;
-                        closest = piece;
+                        closest = item;
                     }
                 }
             }

@@ -318,14 +318,9 @@ namespace WindowsGame1
 
         static void SetBurst(Emitter e, int count, float life, float speed, float size, float gravity, Texture2D texture, Texture2D texture2)
         {
+            SetPersistent(e, 0.0f, life, speed, size, gravity, texture);
             e.mBurst = count;
-            e.mRate = 0.0f;
             e.mEmitLife = 0.0f;
-            e.mParticleLife = life;
-            e.mSpeed = speed;
-            e.mParticleSize = size;
-            e.mGravity = gravity;
-            e.mTexture = texture;
             e.mTexture2 = texture2;
         }
 
@@ -423,12 +418,6 @@ namespace WindowsGame1
             else if (e.mFlat)
             {
                 p.mVelocity = Vector3.Zero;
-                if (e.mType == ParticleTypes.SpeedArrow)
-                {
-                    Vector3 along = e.mRot - up * Vector3.Dot(e.mRot, up);
-                    along = (along.LengthSquared() > 1e-6f) ? Vector3.Normalize(along) : GameMath.GetPerpendicularVector(up);
-                    p.mVelocity = along * e.mSpeed * e.mSize;
-                }
             }
             else
             {
@@ -444,6 +433,9 @@ namespace WindowsGame1
                 p.mAxisX = (along.LengthSquared() > 1e-6f) ? Vector3.Normalize(along) : GameMath.GetPerpendicularVector(up);
                 p.mAxisY = Vector3.Cross(up, p.mAxisX);
                 p.mPos += up * e.mSize * 0.05f;
+                // A speed arrow slides along the way it points.
+                if (e.mType == ParticleTypes.SpeedArrow)
+                    p.mVelocity = p.mAxisX * e.mSpeed * e.mSize;
             }
 
             mParticles.Add(p);

@@ -94,13 +94,7 @@ namespace WindowsGame1
             int namesOffset = variablesOffset + 13 * variables.Count;
 
             var file = new MemoryStream();
-            var writer = new BinaryWriter(file);
-            writer.Write(0x46534758);
-            writer.Write((ushort)45);
-            writer.Write((ushort)42);
-            writer.Write((ushort)0);
-            writer.Write(0L);
-            writer.Write((byte)1);
+            var writer = WriteHeader(file, 0x46534758, 45, 42);
             writer.Write((ushort)categories.Length);
             writer.Write((ushort)variables.Count);
             writer.Write(new byte[10]);
@@ -156,13 +150,7 @@ namespace WindowsGame1
             int waveBanksOffset = namesOffset + (int)names.Length;
 
             var file = new MemoryStream();
-            var writer = new BinaryWriter(file);
-            writer.Write(0x4B424453);
-            writer.Write((ushort)46);
-            writer.Write((ushort)43);
-            writer.Write((ushort)0);
-            writer.Write(0L);
-            writer.Write((byte)1);
+            var writer = WriteHeader(file, 0x4B424453, 46, 43);
             writer.Write((ushort)cues.Count);
             writer.Write((ushort)0);
             writer.Write((ushort)0);
@@ -198,6 +186,20 @@ namespace WindowsGame1
             writer.Write(names.ToArray());
             writer.Write(Padded(waveBank));
             return file.ToArray();
+        }
+
+        // The header the settings file and the sound banks share: magic, tool and format versions, no CRC, no time
+        // stamp, and the Windows platform.
+        static BinaryWriter WriteHeader(MemoryStream file, int magic, ushort toolVersion, ushort formatVersion)
+        {
+            var writer = new BinaryWriter(file);
+            writer.Write(magic);
+            writer.Write(toolVersion);
+            writer.Write(formatVersion);
+            writer.Write((ushort)0);
+            writer.Write(0L);
+            writer.Write((byte)1);
+            return writer;
         }
 
         static byte[] WaveBankFile(string bankName)
