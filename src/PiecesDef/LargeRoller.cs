@@ -18,6 +18,13 @@ namespace WindowsGame1.PiecesDef
         public RollerInfo mBallInfo = new RollerInfo();
         public float mAudioSpeed;
 
+        // The small roller (SmallRoller) differs from this one only in these.
+        protected virtual float IdleTime { get { return 2.0f; } }
+        protected virtual float StationSize { get { return 3.0f; } }
+        protected virtual float BallSize { get { return 2.0f; } }
+        protected virtual AudioManager.SoundName RollSound { get { return AudioManager.SoundName.EnemyRoller; } }
+        protected virtual bool[] SpawnFlags { get { return mGameBoard.mLargeBallSpawn; } }
+
         public override void InitCustomPiece(int idx)
         {
             if (mGameBoard.IsInEditor())
@@ -25,7 +32,7 @@ namespace WindowsGame1.PiecesDef
 
             mBallInfo.mBall = null;
             mBallInfo.mRollingAudio = null;
-            mBallInfo.mIdleTimeLeft = 2.0f;
+            mBallInfo.mIdleTimeLeft = IdleTime;
             mAudioSpeed = 0;
 
             mPieceStatus = 0.0f;
@@ -42,7 +49,7 @@ namespace WindowsGame1.PiecesDef
 
             // The ball draws itself; the piece is the station it rolls out of.
             mGame.mArtManager.SetAlpha(alpha);
-            mGame.mArtManager.SetWorld(Matrix.CreateScale(3, 0.5f, 3) * mMatrix);
+            mGame.mArtManager.SetWorld(Matrix.CreateScale(StationSize, 0.5f, StationSize) * mMatrix);
             mGame.mArtManager.DrawPieceObject(ArtManager.ModelName.EnemyBlockerStation, mPos, 0, false, mGameBoard.mLevelNo, true, mHeight);
         }
 
@@ -56,14 +63,14 @@ namespace WindowsGame1.PiecesDef
                 {
                     mGameBoard.mBallSystem.RemoveEnemyBall(mBallInfo.mBall);
                     mBallInfo.mBall = null;
-                    mBallInfo.mIdleTimeLeft = 2.0f;
+                    mBallInfo.mIdleTimeLeft = IdleTime;
 
                     return;
                 }
 
                 if (mBallInfo.mRollingAudio == null)
                 {
-                    mBallInfo.mRollingAudio = PlaySound(AudioManager.SoundName.EnemyRoller);
+                    mBallInfo.mRollingAudio = PlaySound(RollSound);
                     mGame.mAudioManager.SetLocal(mBallInfo.mRollingAudio, "Roller Speed", 0.0f);
                     mAudioSpeed = 0;
                 }
@@ -103,7 +110,7 @@ namespace WindowsGame1.PiecesDef
             bool spawn = false;
             for (int i = 0; i < mGameBoard.mNumPlayers; i++)
             {
-                if (mGameBoard.mLargeBallSpawn[i])
+                if (SpawnFlags[i])
                     spawn = true;
             }
             if (!spawn)
@@ -116,9 +123,9 @@ namespace WindowsGame1.PiecesDef
                 return;
             }
 
-            CreateParticles(ParticleSystem.ParticleTypes.ObjectAppear, 0.5f, 3.0f);
+            CreateParticles(ParticleSystem.ParticleTypes.ObjectAppear, 0.5f, StationSize);
 
-            mBallInfo.mBall = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * 2.0f, mPieceType);
+            mBallInfo.mBall = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * BallSize, mPieceType);
             mBallInfo.mBall.mFloorPosition = mHeight;
             mBallInfo.mBall.mFloorClampPosition = mHeight;
             mBallInfo.mBall.mPlayerPosition = mPos;
