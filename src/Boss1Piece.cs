@@ -219,12 +219,10 @@ namespace WindowsGame1
                 case Boss1State.Moving:
                     {
                         Vector3 target = GetBossTarget(info.mTargetIdx);
-                        Vector3 dir = GetBossDirection(target);
 
                         // Speeds up over two seconds to six radii a second.
                         info.mSpeed = Math.Min(1.0f, info.mSpeed + time * 0.5f);
-                        mPos = Vector3.Normalize(mPos + dir * Math.Min(radius * 6.0f * info.mSpeed * time, (target - mPos).Length()));
-                        FaceDirection(time, dir, false);
+                        MoveBoss1(time, target, radius * 6.0f * info.mSpeed);
                         UpdatePieceCollision(mPos);
 
                         if ((target - mPos).LengthSquared() < radius * radius * 0.25f)
@@ -242,11 +240,9 @@ namespace WindowsGame1
                     // Turns to face the nearest player while it charges.
                     FaceDirection(time, GetBossDirection(playerPos), false);
                     UpdatePieceCollision(mPos);
-                    info.mTimer -= time;
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time, 2.0f))
                     {
                         PlaySound(AudioManager.SoundName.IceBossLaser);
-                        info.mTimer = 2.0f;
                         info.mState = Boss1State.IceAttack;
                     }
                     break;
@@ -268,8 +264,7 @@ namespace WindowsGame1
                             mGameBoard.mRenderPieceSystem.AddLightParticle(pos * (1 + mHeight + radius * 1.5f) * mGameBoard.mScale + mGameBoard.mCenterPos, 0.04f);
                         }
 
-                        info.mTimer -= time;
-                        if (info.mTimer <= 0)
+                        if (BossTimerDone(ref info.mTimer, time))
                         {
                             info.mState = Boss1State.Moving;
                         }
@@ -277,17 +272,15 @@ namespace WindowsGame1
                     break;
 
                 case Boss1State.Hurt:
-                    info.mTimer -= time;
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time))
                     {
                         info.mState = Boss1State.Moving;
                     }
                     break;
 
                 case Boss1State.Dying:
-                    info.mTimer -= time;
                     mGameBoard.AddCameraShake(mPos, time);
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time))
                     {
                         PlaySound(AudioManager.SoundName.IceBossImpactExplodes);
                         PlaySound(AudioManager.SoundName.BossDestroyed);
@@ -348,10 +341,8 @@ namespace WindowsGame1
             switch (info.mState)
             {
                 case MiniBoss1State.Idle:
-                    info.mTimer -= time;
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time, 3.0f))
                     {
-                        info.mTimer = 3.0f;
                         info.mState = MiniBoss1State.Chase;
                     }
                     break;
@@ -363,10 +354,9 @@ namespace WindowsGame1
                         if (fromOrigin.Length() > radius * 10.0f)
                             info.mTarget = info.mOrigin + Vector3.Normalize(fromOrigin) * radius * 10.0f;
 
-                        MoveMiniBoss1(time, info.mTarget, radius * 5.0f);
+                        MoveBoss1(time, info.mTarget, radius * 5.0f);
 
-                        info.mTimer -= time;
-                        if (info.mTimer <= 0 || (playerPos - mPos).LengthSquared() < radius * radius * 9.0f)
+                        if (BossTimerDone(ref info.mTimer, time) || (playerPos - mPos).LengthSquared() < radius * radius * 9.0f)
                         {
                             PlaySound(AudioManager.SoundName.IceBossThruster);
                             info.mTimer = 0;
@@ -379,7 +369,7 @@ namespace WindowsGame1
                     // Jumps six radii high in 0.6 s and drifts over the player it was chasing.
                     info.mTimer += time / 0.6f;
                     info.mHeight = (float)Math.Sin(Math.Min(1.0f, info.mTimer) * MathHelper.PiOver2) * radius * 6.0f;
-                    MoveMiniBoss1(time, info.mTarget, radius * 8.0f);
+                    MoveBoss1(time, info.mTarget, radius * 8.0f);
                     if (info.mTimer >= 1.0f)
                     {
                         info.mState = MiniBoss1State.StompDown;
@@ -391,27 +381,21 @@ namespace WindowsGame1
                     PreventBallClip(info.mHeight, 6.0f, 2.0f, true);
                     if (info.mHeight <= 0)
                     {
-                        HurtPlayerRing(radius * 3.0f);
-                        mGameBoard.AddCameraShake(mPos, 1.0f);
-                        PlaySound(AudioManager.SoundName.Bomb_Lands);
-                        CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 3.0f);
+                        BossStompLands(3.0f, 3.0f);
                         info.mTimer = 2.0f;
                         info.mState = MiniBoss1State.StompStuck;
                     }
                     break;
 
                 case MiniBoss1State.StompStuck:
-                    info.mTimer -= time;
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time, 1.0f))
                     {
-                        info.mTimer = 1.0f;
                         info.mState = MiniBoss1State.Idle;
                     }
                     break;
 
                 case MiniBoss1State.Dying:
-                    info.mTimer -= time;
-                    if (info.mTimer <= 0)
+                    if (BossTimerDone(ref info.mTimer, time))
                     {
                         PlaySound(AudioManager.SoundName.IceBossImpactExplodes);
                         CreateParticles(ParticleSystem.ParticleTypes.Explosion, 1.5f, 2.0f);
@@ -436,7 +420,7 @@ namespace WindowsGame1
             mEnemyMiniBoss1Info = info;
         }
 
-        void MoveMiniBoss1(float time, Vector3 target, float speed)
+        void MoveBoss1(float time, Vector3 target, float speed)
         {
             Vector3 dir = GetBossDirection(target);
             mPos = Vector3.Normalize(mPos + dir * Math.Min(speed * time, (target - mPos).Length()));

@@ -239,6 +239,52 @@ namespace WindowsGame1
         }
 
         /// <summary>
+        /// Runs down a hit boss's flash (it blinks while the timer lasts) and, while fighting, keeps
+        /// the boss camera on it.
+        /// </summary>
+        void UpdateBossFlashAndCamera(float time, ref float flashTimer, ref int flashing, bool fighting)
+        {
+            if (flashTimer > 0)
+            {
+                flashTimer -= time;
+                flashing++;
+            }
+
+            if (fighting)
+                UpdateBossCamera(time);
+        }
+
+        /// <summary>
+        /// Counts a boss's transition up; returns true once it has lasted length seconds.
+        /// </summary>
+        protected static bool BossTimePassed(ref float transition, float time, float length)
+        {
+            transition += time;
+            return transition >= length;
+        }
+
+        /// <summary>
+        /// Counts a boss's timer down; returns true once it has run out.
+        /// </summary>
+        protected static bool BossTimerDone(ref float timer, float time)
+        {
+            timer -= time;
+            return timer <= 0;
+        }
+
+        /// <summary>
+        /// As above; a timer that has run out starts again at next.
+        /// </summary>
+        protected static bool BossTimerDone(ref float timer, float time, float next)
+        {
+            if (!BossTimerDone(ref timer, time))
+                return false;
+
+            timer = next;
+            return true;
+        }
+
+        /// <summary>
         /// The last phase of a beaten boss. The first call tells the board and drops the level's
         /// exit at exitPos; the next one lights the exit and takes the boss out of play.
         /// </summary>
@@ -356,6 +402,21 @@ namespace WindowsGame1
             return list;
         }
 
+        /// <summary>
+        /// A hidden enemy ball of size ball radii for a boss's body, on the boss's floor.
+        /// </summary>
+        Ball AddBossBall(float size, PieceType type)
+        {
+            Ball ball = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * size, type);
+            ball.mBossBall = true;
+            ball.mFloorPosition = mHeight;
+            ball.mFloorClampPosition = mHeight;
+            ball.mPlayerPosition = mPos;
+            ball.mPlayerRotation = mRot;
+            ball.mEnabled = false;
+            return ball;
+        }
+
         void FireBossProjectile(Pieces[] projectiles, ref int index, Vector3 dir)
         {
             Pieces bullet = projectiles[index % projectiles.Length];
@@ -377,6 +438,80 @@ namespace WindowsGame1
             bomb.mCustomPieces[1] = 0f;
             bomb.SetupPieceCollision();
             bomb.AddHeightToCollisions(bomb.mPieceStatus);
+        }
+
+        /// <summary>
+        /// A stomp's landing: hurts the players on a ring of ringRadius ball radii round the boss,
+        /// shakes the camera and sends out rings of ringSize.
+        /// </summary>
+        protected void BossStompLands(float ringRadius, float ringSize)
+        {
+            HurtPlayerRing(mGameBoard.mBallRadius * ringRadius);
+            mGameBoard.AddCameraShake(mPos, 1.0f);
+            CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, ringSize);
+            PlaySound(AudioManager.SoundName.Bomb_Lands);
+        }
+
+        /// <summary>
+        /// Final battle: climbs to eight radii and glides over target; true after a second and a half.
+        /// </summary>
+        bool UpdateBossFlyUp(float time, Vector3 target, ref float height, ref float transition)
+        {
+            float radius = mGameBoard.mBallRadius;
+            height = Math.Min(radius * 8.0f, height + time * radius * 8.0f);
+            mPos = Vector3.Normalize(mPos + (target - mPos) * Math.Min(1.0f, time * 3.0f));
+            FaceDirection(time, GetBossDirection(target), false);
+            ApplyBossHeight(height);
+            return BossTimePassed(ref transition, time, 1.5f);
+        }
+
+        /// <summary>
+        /// Final battle: drops onto the floor; on landing (then it returns true) every bomb is thrown
+        /// out at once, evenly round the boss.
+        /// </summary>
+        bool UpdateBossStomp(float time, ref float height, Pieces[] bombs, float clipWidth, float ringRadius, float ringSize)
+        {
+            height = Math.Max(0.0f, height - time * mGameBoard.mBallRadius * 32.0f);
+            PreventBallClip(height, 8.0f, clipWidth, true);
+            ApplyBossHeight(height);
+            if (height > 0)
+                return false;
+
+            BossStompLands(ringRadius, ringSize);
+            Vector3 side = Vector3.Cross(mPos, mRot);
+            for (int i = 0; i < bombs.Length; i++)
+            {
+                float angle = i * MathHelper.TwoPi / bombs.Length;
+                FireBossBomb(bombs[i], mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Final battle: fires at the nearest player every interval seconds; true after three seconds.
+        /// </summary>
+        bool UpdateBossFire(float time, ref float transition, ref float timer, float interval, Pieces[] projectiles, ref int index)
+        {
+            if (BossTimerDone(ref timer, time, interval))
+            {
+                Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
+                FireBossProjectile(projectiles, ref index, GetBossDirection(playerPos));
+            }
+            return BossTimePassed(ref transition, time, 3.0f);
+        }
+
+        /// <summary>
+        /// A beaten boss blows up: an explosion and a camera shake every 0.4 s; true after two and
+        /// a half seconds.
+        /// </summary>
+        bool UpdateBossExplosions(float time, ref float transition, ref float timer, float height, float scale)
+        {
+            if (BossTimerDone(ref timer, time, 0.4f))
+            {
+                CreateParticles(ParticleSystem.ParticleTypes.Explosion, height, scale);
+                mGameBoard.AddCameraShake(mPos, 0.5f);
+            }
+            return BossTimePassed(ref transition, time, 2.5f);
         }
 
         /// <summary>
@@ -427,14 +562,7 @@ namespace WindowsGame1
                 info.mWormPieces[i].mCurvedLine = null;
                 info.mWormPieces[i].mInitCurvedLine = false;
 
-                Ball ball = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * 1.75f, PieceType.Enemy_Boss2);
-                ball.mBossBall = true;
-                ball.mFloorPosition = mHeight;
-                ball.mFloorClampPosition = mHeight;
-                ball.mPlayerPosition = mPos;
-                ball.mPlayerRotation = mRot;
-                ball.mEnabled = false;
-                info.mWormPieces[i].mBall = ball;
+                info.mWormPieces[i].mBall = AddBossBall(1.75f, PieceType.Enemy_Boss2);
             }
 
             mCustomPieces = new List<Object>();
@@ -449,14 +577,8 @@ namespace WindowsGame1
             EnemyBoss2Info info = (EnemyBoss2Info)mCustomPieces[0];
             float radius = mGameBoard.mBallRadius;
 
-            if (info.mFlashTimer > 0)
-            {
-                info.mFlashTimer -= time;
-                info.mBossFlashing++;
-            }
-
-            if (info.mState != Boss2State.WaitNIS && info.mState < Boss2State.FinalBattleDone)
-                UpdateBossCamera(time);
+            UpdateBossFlashAndCamera(time, ref info.mFlashTimer, ref info.mBossFlashing,
+                info.mState != Boss2State.WaitNIS && info.mState < Boss2State.FinalBattleDone);
 
             // Only the machine can be hit, and only while it fires (Ball.UpdateBallFire).
             if (info.mHitByFire)
@@ -526,8 +648,7 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.WormComeOut:
-                    info.mTransition += time;
-                    if (info.mTransition >= 1.0f)
+                    if (BossTimePassed(ref info.mTransition, time, 1.0f))
                     {
                         info.mState = Boss2State.WormBreakApartInit;
                     }
@@ -587,8 +708,7 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.SpikyMovingWait:
-                    info.mTransition += time;
-                    if (info.mTransition >= 1.0f)
+                    if (BossTimePassed(ref info.mTransition, time, 1.0f))
                     {
                         info.mState = Boss2State.SpikyMovingNormal;
                     }
@@ -620,8 +740,7 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.SpikyMovingAwayTransition:
-                    info.mTransition += time;
-                    if (info.mTransition >= 1.5f)
+                    if (BossTimePassed(ref info.mTransition, time, 1.5f))
                     {
                         info.mState = Boss2State.FinalBattleStart;
                     }
@@ -637,37 +756,15 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.FinalBattleFlyUp:
-                    // Climbs to eight radii and glides over the stomp target.
-                    info.mTransition += time;
-                    info.mHeight = Math.Min(radius * 8.0f, info.mHeight + time * radius * 8.0f);
-                    mPos = Vector3.Normalize(mPos + (info.mTarget - mPos) * Math.Min(1.0f, time * 3.0f));
-                    FaceDirection(time, GetBossDirection(info.mTarget), false);
-                    ApplyBossHeight(info.mHeight);
-                    if (info.mTransition >= 1.5f)
+                    if (UpdateBossFlyUp(time, info.mTarget, ref info.mHeight, ref info.mTransition))
                     {
                         info.mState = Boss2State.FinalBattleStomp;
                     }
                     break;
 
                 case Boss2State.FinalBattleStomp:
-                    info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 32.0f);
-                    PreventBallClip(info.mHeight, 8.0f, 2.5f, true);
-                    ApplyBossHeight(info.mHeight);
-                    if (info.mHeight <= 0)
+                    if (UpdateBossStomp(time, ref info.mHeight, info.mBombPieces, 2.5f, 3.5f, 3.0f))
                     {
-                        HurtPlayerRing(radius * 3.5f);
-                        mGameBoard.AddCameraShake(mPos, 1.0f);
-                        CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 3.0f);
-                        PlaySound(AudioManager.SoundName.Bomb_Lands);
-
-                        // Every bomb is thrown out at once, a quarter turn apart.
-                        Vector3 side = Vector3.Cross(mPos, mRot);
-                        for (int i = 0; i < info.mBombPieces.Length; i++)
-                        {
-                            float angle = i * MathHelper.TwoPi / info.mBombPieces.Length;
-                            FireBossBomb(info.mBombPieces[i], mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle));
-                        }
-
                         info.mTransition = 0;
                         info.mTransition2 = 0;
                         info.mState = Boss2State.FinalBattleFire;
@@ -675,15 +772,7 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.FinalBattleFire:
-                    info.mTransition += time;
-                    info.mTransition2 -= time;
-                    if (info.mTransition2 <= 0)
-                    {
-                        info.mTransition2 = 0.5f;
-                        Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
-                        FireBossProjectile(info.mProjectilePieces, ref info.mIndex, GetBossDirection(playerPos));
-                    }
-                    if (info.mTransition >= 3.0f)
+                    if (UpdateBossFire(time, ref info.mTransition, ref info.mTransition2, 0.5f, info.mProjectilePieces, ref info.mIndex))
                     {
                         info.mStompIndex++;
                         info.mState = Boss2State.FinalBattleStart;
@@ -691,29 +780,18 @@ namespace WindowsGame1
                     break;
 
                 case Boss2State.FinalBattleDestroyMachine:
-                    info.mTransition += time;
-                    info.mTransition2 -= time;
                     info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 16.0f);
                     ApplyBossHeight(info.mHeight);
-                    if (info.mTransition2 <= 0)
-                    {
-                        info.mTransition2 = 0.4f;
-                        CreateParticles(ParticleSystem.ParticleTypes.Explosion, 1.5f, 2.5f);
-                        mGameBoard.AddCameraShake(mPos, 0.5f);
-                    }
-                    if (info.mTransition >= 2.5f)
+                    if (UpdateBossExplosions(time, ref info.mTransition, ref info.mTransition2, 1.5f, 2.5f))
                     {
                         info.mState = Boss2State.FinalBattleDone;
                     }
                     break;
 
                 case Boss2State.FinalBattleDone:
-                    UpdateBossEnding(info.mOrigin);
-                    info.mState = Boss2State.Ending;
-                    break;
-
                 case Boss2State.Ending:
                     UpdateBossEnding(info.mOrigin);
+                    info.mState = Boss2State.Ending;
                     break;
             }
 

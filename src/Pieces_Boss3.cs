@@ -152,13 +152,7 @@ namespace WindowsGame1 {
 
 				// The boss's body is an enemy ball; it stays hidden (and the piece draws the boss) until
 				// the boss is let loose in the arena.
-				info.mBall = mGameBoard.mBallSystem.AddEnemyBall(mGameBoard.mBallRadius * 1.5f, PieceType.Enemy_Boss3);
-				info.mBall.mBossBall = true;
-				info.mBall.mFloorPosition = mHeight;
-				info.mBall.mFloorClampPosition = mHeight;
-				info.mBall.mPlayerPosition = mPos;
-				info.mBall.mPlayerRotation = mRot;
-				info.mBall.mEnabled = false;
+				info.mBall = AddBossBall(1.5f, PieceType.Enemy_Boss3);
 
 				mLifeBarTotal = mLifeBarValue = info.mAttackLife;
 
@@ -186,14 +180,8 @@ namespace WindowsGame1 {
 				Ball ball = info.mBall;
 				float radius = mGameBoard.mBallRadius;
 
-				if (info.mFlashTimer > 0)
-				{
-					info.mFlashTimer -= time;
-					info.mBossFlashing++;
-				}
-
-				if (info.mState != Boss3State.SpawnFirstBoss && info.mState < Boss3State.FinalBattleDone)
-					UpdateBossCamera(time);
+				UpdateBossFlashAndCamera(time, ref info.mFlashTimer, ref info.mBossFlashing,
+					info.mState != Boss3State.SpawnFirstBoss && info.mState < Boss3State.FinalBattleDone);
 
 				// In the arena a fire hit on the ball knocks the boss back along the shot; that is the
 				// only way to hurt it while it is small.
@@ -261,8 +249,7 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss3State.GrowState1:
-						info.mTransition += time;
-						if (info.mTransition >= 1.5f)
+						if (BossTimePassed(ref info.mTransition, time, 1.5f))
 						{
 							info.mState = Boss3State.TransitionState1;
 						}
@@ -283,12 +270,10 @@ namespace WindowsGame1 {
 
 					case Boss3State.ArenaWait:
 						ball.mHeldDistance = Vector2.Zero;
-						info.mGenericTimer -= time;
-						if (info.mGenericTimer <= 0)
+						if (BossTimerDone(ref info.mGenericTimer, time, 2.5f))
 						{
 							// Charges at where the player is now, a little past it.
 							info.mTarget = Vector3.Normalize(playerPos + (playerPos - ball.mPlayerPosition));
-							info.mGenericTimer = 2.5f;
 							PlaySound(AudioManager.SoundName.RollerImpacts);
 							info.mState = Boss3State.ArenaCharging;
 						}
@@ -333,30 +318,24 @@ namespace WindowsGame1 {
 					case Boss3State.ArenaCrush:
 					case Boss3State.ArenaStuck:
 						ball.mHeldDistance = Vector2.Zero;
-						info.mGenericTimer -= time;
-						if (info.mGenericTimer <= 0)
+						if (BossTimerDone(ref info.mGenericTimer, time, 1.0f))
 						{
-							info.mGenericTimer = 1.0f;
 							info.mState = Boss3State.ArenaWait;
 						}
 						break;
 
 					case Boss3State.KnockOutState:
-						info.mGenericTimer -= time;
-						if (info.mGenericTimer <= 0)
+						if (BossTimerDone(ref info.mGenericTimer, time, 1.0f))
 						{
-							info.mGenericTimer = 1.0f;
 							info.mState = Boss3State.KnockOutRecovery;
 						}
 						break;
 
 					case Boss3State.KnockOutRecovery:
 						ball.mHeldDistance = Vector2.Zero;
-						info.mGenericTimer -= time;
-						if (info.mGenericTimer <= 0)
+						if (BossTimerDone(ref info.mGenericTimer, time, 1.0f))
 						{
 							info.mTransition = 0;
-							info.mGenericTimer = 1.0f;
 							info.mState = info.mAttackLife <= 0 ? Boss3State.TransitionGrowState2 : Boss3State.ArenaWait;
 						}
 						break;
@@ -381,8 +360,7 @@ namespace WindowsGame1 {
 
 					case Boss3State.GrowState2:
 					case Boss3State.GrowState3:
-						info.mTransition += time;
-						if (info.mTransition >= 1.0f)
+						if (BossTimePassed(ref info.mTransition, time, 1.0f))
 						{
 							info.mTransition = 0;
 							info.mState = info.mState == Boss3State.GrowState2 ? Boss3State.TransitionState2 : Boss3State.TransitionState3;
@@ -443,21 +421,14 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss3State.FinalBattleDestroyMachine:
-						info.mTransition += time;
-						info.mGenericTimer -= time;
-						if (info.mGenericTimer <= 0)
-						{
-							info.mGenericTimer = 0.4f;
-							CreateParticles(ParticleSystem.ParticleTypes.Explosion, 1.5f, 2.0f * info.mEnemySize);
-							mGameBoard.AddCameraShake(mPos, 0.5f);
-						}
-						if (info.mTransition >= 2.5f)
+						if (UpdateBossExplosions(time, ref info.mTransition, ref info.mGenericTimer, 1.5f, 2.0f * info.mEnemySize))
 						{
 							info.mState = Boss3State.FinalBattleDone;
 						}
 						break;
 
 					case Boss3State.FinalBattleDone:
+					case Boss3State.Ending:
 						if (ball != null)
 						{
 							mGameBoard.mBallSystem.RemoveEnemyBall(ball);
@@ -465,10 +436,6 @@ namespace WindowsGame1 {
 						}
 						UpdateBossEnding(info.mOrigin);
 						info.mState = Boss3State.Ending;
-						break;
-
-					case Boss3State.Ending:
-						UpdateBossEnding(info.mOrigin);
 						break;
 				}
 
@@ -571,14 +538,8 @@ namespace WindowsGame1 {
 				EnemyBoss4Info info = (EnemyBoss4Info)mCustomPieces[0];
 				float radius = mGameBoard.mBallRadius;
 
-				if (info.mFlashTimer > 0)
-				{
-					info.mFlashTimer -= time;
-					info.mBossFlashing++;
-				}
-
-				if (info.mState != Boss4State.WaitNIS && info.mState < Boss4State.FinalBattleDone)
-					UpdateBossCamera(time);
+				UpdateBossFlashAndCamera(time, ref info.mFlashTimer, ref info.mBossFlashing,
+					info.mState != Boss4State.WaitNIS && info.mState < Boss4State.FinalBattleDone);
 
 				// Hits only arrive in the fire, squash and final fire stages (Ball.UpdateBallFire); the
 				// last one of a stage moves the boss on to the next.
@@ -604,8 +565,6 @@ namespace WindowsGame1 {
 						}
 					}
 				}
-
-				Vector3 playerPos = mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
 
 				switch (info.mState)
 				{
@@ -638,8 +597,7 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss4State.TransitionFireToSquish:
-						info.mTransition += time;
-						if (info.mTransition >= 1.5f)
+						if (BossTimePassed(ref info.mTransition, time, 1.5f))
 						{
 							info.mState = Boss4State.SquishStageInit;
 						}
@@ -681,17 +639,13 @@ namespace WindowsGame1 {
 
 							if (info.mHeight <= 0)
 							{
-								HurtPlayerRing(radius * 6.5f);
-								mGameBoard.AddCameraShake(mPos, 1.0f);
-								CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 5.0f);
-								PlaySound(AudioManager.SoundName.Bomb_Lands);
+								BossStompLands(6.5f, 5.0f);
 							}
 						}
 						else
 						{
 							// Then it sits on the floor for two seconds, open to fire.
-							info.mTransition += time;
-							if (info.mTransition >= 2.0f)
+							if (BossTimePassed(ref info.mTransition, time, 2.0f))
 							{
 								info.mIndex++;
 								info.mTarget = GetBossTarget(info.mIndex);
@@ -721,36 +675,15 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss4State.FinalBattleFlyUp:
-						info.mTransition += time;
-						info.mHeight = Math.Min(radius * 8.0f, info.mHeight + time * radius * 8.0f);
-						mPos = Vector3.Normalize(mPos + (info.mTarget - mPos) * Math.Min(1.0f, time * 3.0f));
-						FaceDirection(time, GetBossDirection(info.mTarget), false);
-						ApplyBossHeight(info.mHeight);
-						if (info.mTransition >= 1.5f)
+						if (UpdateBossFlyUp(time, info.mTarget, ref info.mHeight, ref info.mTransition))
 						{
 							info.mState = Boss4State.FinalBattleStomp;
 						}
 						break;
 
 					case Boss4State.FinalBattleStomp:
-						info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 32.0f);
-						PreventBallClip(info.mHeight, 8.0f, 6.0f, true);
-						ApplyBossHeight(info.mHeight);
-						if (info.mHeight <= 0)
+						if (UpdateBossStomp(time, ref info.mHeight, info.mBombPieces, 6.0f, 6.5f, 5.0f))
 						{
-							HurtPlayerRing(radius * 6.5f);
-							mGameBoard.AddCameraShake(mPos, 1.0f);
-							CreateParticles(ParticleSystem.ParticleTypes.StompRings, 0.25f, 5.0f);
-							PlaySound(AudioManager.SoundName.Bomb_Lands);
-
-							// Every bomb is thrown out at once, evenly round the boss.
-							Vector3 side = Vector3.Cross(mPos, mRot);
-							for (int i = 0; i < info.mBombPieces.Length; i++)
-							{
-								float angle = i * MathHelper.TwoPi / info.mBombPieces.Length;
-								FireBossBomb(info.mBombPieces[i], mRot * (float)Math.Cos(angle) + side * (float)Math.Sin(angle));
-							}
-
 							info.mTransition = 0;
 							info.mTransition2 = 0;
 							info.mState = Boss4State.FinalBattleFire;
@@ -758,14 +691,7 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss4State.FinalBattleFire:
-						info.mTransition += time;
-						info.mTransition2 -= time;
-						if (info.mTransition2 <= 0)
-						{
-							info.mTransition2 = 0.4f;
-							FireBossProjectile(info.mProjectilePieces, ref info.mIndex2, GetBossDirection(playerPos));
-						}
-						if (info.mTransition >= 3.0f)
+						if (UpdateBossFire(time, ref info.mTransition, ref info.mTransition2, 0.4f, info.mProjectilePieces, ref info.mIndex2))
 						{
 							info.mStompIndex++;
 							info.mTarget = GetBossTarget(info.mStompIndex);
@@ -775,29 +701,18 @@ namespace WindowsGame1 {
 						break;
 
 					case Boss4State.FinalBattleDestroyMachine:
-						info.mTransition += time;
-						info.mTransition2 -= time;
 						info.mHeight = Math.Max(0.0f, info.mHeight - time * radius * 16.0f);
 						ApplyBossHeight(info.mHeight);
-						if (info.mTransition2 <= 0)
-						{
-							info.mTransition2 = 0.4f;
-							CreateParticles(ParticleSystem.ParticleTypes.Explosion, 2.0f, 4.0f);
-							mGameBoard.AddCameraShake(mPos, 0.5f);
-						}
-						if (info.mTransition >= 2.5f)
+						if (UpdateBossExplosions(time, ref info.mTransition, ref info.mTransition2, 2.0f, 4.0f))
 						{
 							info.mState = Boss4State.FinalBattleDone;
 						}
 						break;
 
 					case Boss4State.FinalBattleDone:
-						UpdateBossEnding(info.mOriginPos);
-						info.mState = Boss4State.Ending;
-						break;
-
 					case Boss4State.Ending:
 						UpdateBossEnding(info.mOriginPos);
+						info.mState = Boss4State.Ending;
 						break;
 				}
 
