@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using WindowsGame1.PiecesDef;
 using Xunit;
@@ -8,43 +7,26 @@ namespace WindowsGame1.Tests
 {
     /// <summary>
     /// Boss and roller pieces on a board built the way SetupBoard builds one (Setup and collision for
-    /// every piece, then InitCustomPiece, then the checkpoint restore). No sound banks are loaded
-    /// in tests, so every cue name is blanked for the duration (SetupSound then hands back no
-    /// instance, as it does for a cue without a name).
+    /// every piece, then InitCustomPiece, then the checkpoint restore), with no sound definitions.
     /// </summary>
     [Collection("Game")]
     public class BossTests : IDisposable
     {
         readonly MainGame mGame;
-        readonly string[] mCueNames;
+        readonly NoSounds mNoSounds = new NoSounds();
         readonly GameBoard mBoard;
 
         public BossTests(GameFixture fixture)
         {
             mGame = fixture.mGame;
-            mCueNames = new string[AudioManager.mSoundDef.Length];
-            for (int i = 0; i < mCueNames.Length; i++)
-            {
-                mCueNames[i] = AudioManager.mSoundDef[i].mSoundName;
-                AudioManager.mSoundDef[i].mSoundName = "";
-            }
-
-            mBoard = new GameBoard();
-            mBoard.mGame = mGame;
-            mBoard.mScale = 1.0f;
-            mBoard.mLevelInfo = LevelTunables.sLevelInfo[0, 0];
-            mBoard.mNumPlayers = 1;
-            mBoard.mCollisionOptimizer = new List<Pieces.LineCollision>[10, 10, 10];
-            mBoard.mBallSystem.SetupSystem(mBoard.mBallRadius, mBoard);
-            mBoard.mBallSystem.AddBall(0);
+            mBoard = TestBoards.Setup(new GameBoard(), mGame);
             mBoard.GetBallAtIndex(0).mPlayerPosition = Vector3.Normalize(new Vector3(0.3f, 0, 1));
             mBoard.GetBallAtIndex(0).mPlayerRotation = Vector3.UnitY;
         }
 
         public void Dispose()
         {
-            for (int i = 0; i < mCueNames.Length; i++)
-                AudioManager.mSoundDef[i].mSoundName = mCueNames[i];
+            mNoSounds.Dispose();
         }
 
         T AddPiece<T>(Pieces.PieceType type, Vector3 pos) where T : Pieces, new()

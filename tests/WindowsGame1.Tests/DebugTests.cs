@@ -13,48 +13,33 @@ namespace WindowsGame1.Tests
     [Collection("Game")]
     public class DebugTests
     {
-        static readonly MethodInfo sSetKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static);
-
         readonly MainGame mGame;
+        readonly TestInput mInput;
 
         public DebugTests(GameFixture fixture)
         {
             mGame = fixture.mGame;
+            mInput = new TestInput(() => mGame.mDebug.Update(1.0f / 60.0f));
         }
 
-        void Frame(params Keys[] keys)
-        {
-            sSetKeys.Invoke(null, new object[] { new List<Keys>(keys) });
-            mGame.mDebug.Update(1.0f / 60.0f);
-        }
-
-        void Tap(Keys key, int times = 1)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Frame(key);
-                Frame();
-            }
-        }
-
-        void Open(Keys page)
+        void Open(Keys page, MainGame.DebugMenus menu)
         {
             mGame.mDebug.mDebugMenuOn = -1;
-            Frame();
-            Tap(page);
+            mInput.Run(1);
+            mInput.Tap(page);
+            Assert.Equal((int)menu, mGame.mDebug.mDebugMenuOn);
         }
 
         [Fact]
         public void AudioPageSetsTheMusicIntensityOverride()
         {
-            Open(Keys.F1);
-            Assert.Equal((int)MainGame.DebugMenus.Audio, mGame.mDebug.mDebugMenuOn);
+            Open(Keys.F1, MainGame.DebugMenus.Audio);
 
             // Row 7 is "[+] Music Intensity"; once open, row 9 is "Intensity Override 0".
-            Tap(Keys.Down, 7);
-            Tap(Keys.Enter);
-            Tap(Keys.Down, 2);
-            Tap(Keys.Enter);
+            mInput.Tap(Keys.Down, 7);
+            mInput.Tap(Keys.Enter);
+            mInput.Tap(Keys.Down, 2);
+            mInput.Tap(Keys.Enter);
 
             Assert.Equal(0, mGame.mMusicIntensityOverride);
             mGame.mMusicIntensityOverride = -1;
@@ -64,11 +49,10 @@ namespace WindowsGame1.Tests
         public void GraphicsPageDisablesTheHud()
         {
             mGame.mDisableHUDDebug = false;
-            Open(Keys.F2);
-            Assert.Equal((int)MainGame.DebugMenus.Graphics, mGame.mDebug.mDebugMenuOn);
+            Open(Keys.F2, MainGame.DebugMenus.Graphics);
 
-            Tap(Keys.Down, 3);
-            Tap(Keys.Enter);
+            mInput.Tap(Keys.Down, 3);
+            mInput.Tap(Keys.Enter);
 
             Assert.True(mGame.mDisableHUDDebug);
             mGame.mDisableHUDDebug = false;
@@ -79,10 +63,9 @@ namespace WindowsGame1.Tests
         {
             GameBoard board = mGame.mGameBoards[0];
             board.mBlueKeyGet = board.mRedKeyGet = board.mGreenKeyGet = false;
-            Open(Keys.F3);
-            Assert.Equal((int)MainGame.DebugMenus.Gameplay, mGame.mDebug.mDebugMenuOn);
+            Open(Keys.F3, MainGame.DebugMenus.Gameplay);
 
-            Tap(Keys.Enter);
+            mInput.Tap(Keys.Enter);
 
             Assert.True(board.mBlueKeyGet && board.mRedKeyGet && board.mGreenKeyGet);
         }
@@ -92,10 +75,10 @@ namespace WindowsGame1.Tests
         {
             MainGame.GameState state = mGame.mGameState;
             mGame.mWorldSelect.mLevelNo = 3;
-            Open(Keys.F3);
+            Open(Keys.F3, MainGame.DebugMenus.Gameplay);
 
-            Tap(Keys.Down, 9);
-            Tap(Keys.Enter);
+            mInput.Tap(Keys.Down, 9);
+            mInput.Tap(Keys.Enter);
 
             Assert.Equal(MainGame.GameState.Editor, mGame.mGameState);
             Assert.Equal(3, mGame.mLevelNo);
@@ -108,11 +91,10 @@ namespace WindowsGame1.Tests
         public void DuckerPageStepsTheMediumGemTimeScalar()
         {
             float scalar = mGame.mAudioManager.mMediumGemTimeScalar;
-            Open(Keys.F4);
-            Assert.Equal((int)MainGame.DebugMenus.AudioDuckers, mGame.mDebug.mDebugMenuOn);
+            Open(Keys.F4, MainGame.DebugMenus.AudioDuckers);
 
-            Tap(Keys.Down);
-            Tap(Keys.Right);
+            mInput.Tap(Keys.Down);
+            mInput.Tap(Keys.Right);
 
             Assert.Equal(scalar + 0.05f, mGame.mAudioManager.mMediumGemTimeScalar, 4);
             mGame.mAudioManager.mMediumGemTimeScalar = scalar;
@@ -123,10 +105,9 @@ namespace WindowsGame1.Tests
         {
             mGame.mMainGameBoard = new GameBoard();
             mGame.mMainGameBoard.mArbitraryObjects.Add(new PiecesDef.LargeRoller { mPieceType = Pieces.PieceType.BigBallSpawner, mAudioSpeed = 42 });
-            Open(Keys.F5);
-            Assert.Equal((int)MainGame.DebugMenus.AudioSpeeds, mGame.mDebug.mDebugMenuOn);
+            Open(Keys.F5, MainGame.DebugMenus.AudioSpeeds);
 
-            Tap(Keys.Enter);
+            mInput.Tap(Keys.Enter);
 
             List<string> rows = (List<string>)typeof(Debug).GetField("mStringList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mGame.mDebug);
             Assert.Equal(new[] { "[-] Audio Speeds", "    Big Rollers  Speed: 42" }, rows);
@@ -136,8 +117,8 @@ namespace WindowsGame1.Tests
         [Fact]
         public void AnyPageKeyClosesTheOpenPage()
         {
-            Open(Keys.F2);
-            Tap(Keys.F5);
+            Open(Keys.F2, MainGame.DebugMenus.Graphics);
+            mInput.Tap(Keys.F5);
 
             Assert.Equal(-1, mGame.mDebug.mDebugMenuOn);
         }

@@ -23,9 +23,9 @@ namespace WindowsGame1.Tests
         {
             mGame = fixture.mGame;
             // Player one claims the keyboard with Enter, as on the title screen.
-            Hold(Keys.Enter);
+            TestInput.Hold(Keys.Enter);
             Input.WaitStartInput(0);
-            Hold();
+            TestInput.Hold();
         }
 
         /// <summary>
@@ -39,13 +39,6 @@ namespace WindowsGame1.Tests
             }
         }
 
-        private static void Hold(params Keys[] keys)
-        {
-            List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            held.Clear();
-            held.AddRange(keys);
-        }
-
         private void UpdateDialogues()
         {
             typeof(MainGame).GetMethod("UpdateDialogues", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mGame, new object[] { kFrame });
@@ -57,22 +50,13 @@ namespace WindowsGame1.Tests
         /// </summary>
         private static void Press(System.Action frame, params Keys[] keys)
         {
-            Hold();
-            for (int i = 0; i < 6; i++)
-            {
-                frame();
-            }
+            TestInput input = new TestInput(frame);
+            input.Run(6);
             foreach (Keys key in keys)
             {
-                Hold(key);
-                frame();
-                Hold();
-                frame();
+                input.Tap(key);
             }
-            for (int i = 0; i < 6; i++)
-            {
-                frame();
-            }
+            input.Run(6);
         }
 
         private PauseMenuDialog OpenPauseMenu()
@@ -126,8 +110,7 @@ namespace WindowsGame1.Tests
         public void ATutorialTriggerOpensTheNearestTutorialOnceAndAClosesIt()
         {
             LoadSounds();
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
+            GameBoard board = new GameBoard { mGame = mGame };
             board.mArbitraryObjects.Add(new Pieces { mPieceType = Pieces.PieceType.Tutorial5, mPos = Vector3.UnitY });
             FieldInfo tutorialField = typeof(MainGame).GetField("mTutorialDialog", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -146,8 +129,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void TutorialCardLinesShowEachCardOncePerLevel()
         {
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
+            GameBoard board = new GameBoard { mGame = mGame };
 
             board.TriggerTutorialDialog(Vector3.UnitX, 0, Pieces.PieceType.Tut_Jump_Imm);
             Assert.True(board.mTutorialOn);
@@ -169,8 +151,7 @@ namespace WindowsGame1.Tests
         public void ACharacterDialogClosesOnStartAndIsNotPlayedTwice()
         {
             LoadSounds();
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
+            GameBoard board = new GameBoard { mGame = mGame };
 
             board.StartPlayingDialog(5);
             InGameDialog dialog = board.mCharacterDialog;

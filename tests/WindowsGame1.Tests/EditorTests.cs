@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SceneEditor;
@@ -18,47 +17,26 @@ namespace WindowsGame1.Tests
     [Collection("Game")]
     public class EditorTests : IDisposable
     {
-        static readonly MethodInfo sSetKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static);
-
         readonly MainGame mGame;
-        readonly string mRoot;
-        readonly string mOldRoot;
+        readonly TempContent mContent;
+        readonly TestInput mInput;
         readonly Editor mEditor = new Editor();
 
         public EditorTests(GameFixture fixture)
         {
             mGame = fixture.mGame;
-            mRoot = Path.Combine(Path.GetTempPath(), "editortests" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(mRoot, "leveldata"));
-            File.Copy(Path.Combine("Content", "leveldata", "gamelevel0.dat"), LevelFile(0));
-            mOldRoot = mGame.Content.RootDirectory;
-            mGame.Content.RootDirectory = mRoot;
-            LevelCache.ClearCache();
+            mContent = new TempContent(mGame);
+            File.Copy(Path.Combine("Content", "leveldata", "gamelevel0.dat"), mContent.LevelFile(0));
+            mInput = new TestInput(() => mEditor.Update(0.1f));
             mGame.mGameState = mGame.mPrevGameState = MainGame.GameState.Editor;
-            Frame();
+            TestInput.Hold();
         }
 
         public void Dispose()
         {
-            sSetKeys.Invoke(null, new object[] { new List<Keys>() });
+            TestInput.Hold();
             mGame.mGameState = mGame.mPrevGameState = MainGame.GameState.WorldSelect;
-            mGame.Content.RootDirectory = mOldRoot;
-            LevelCache.ClearCache();
-            Directory.Delete(mRoot, true);
-        }
-
-        string LevelFile(int levelNo)
-        {
-            return Path.Combine(mRoot, "leveldata", "gamelevel" + levelNo + ".dat");
-        }
-
-        GameBoard LoadBoard(int levelNo)
-        {
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
-            board.mLevelNo = levelNo;
-            board.Load();
-            return board;
+            mContent.Dispose();
         }
 
         /// <summary>
@@ -67,13 +45,7 @@ namespace WindowsGame1.Tests
         /// </summary>
         GameBoard Open(int levelNo)
         {
-            GameBoard board = File.Exists(LevelFile(levelNo)) ? LoadBoard(levelNo) : new GameBoard();
-            board.mGame = mGame;
-            board.mLevelNo = levelNo;
-            board.mScale = 1;
-            board.mLevelInfo = LevelTunables.sLevelInfo[0, levelNo];
-            board.mBallSystem.SetupSystem(board.mBallRadius, board);
-            board.mBallSystem.AddBall(0);
+            GameBoard board = TestBoards.Setup(File.Exists(mContent.LevelFile(levelNo)) ? TestBoards.Load(mGame, levelNo) : new GameBoard(), mGame, levelNo);
             foreach (Pieces piece in board.mArbitraryObjects.Concat(board.mArbitraryObjectsSPOnly).Concat(board.mArbitraryObjectsMPOnly).Concat(board.mArbitraryObjectsHardOnly))
             {
                 piece.Setup(mGame, board);
@@ -89,39 +61,21 @@ namespace WindowsGame1.Tests
             return board;
         }
 
-        void Frame(params Keys[] keys)
-        {
-            sSetKeys.Invoke(null, new object[] { new List<Keys>(keys) });
-            if (mEditor.mGameBoard != null)
-            {
-                mEditor.Update(0.1f);
-            }
-        }
-
-        void Tap(Keys key, int times = 1)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Frame(key);
-                Frame();
-            }
-        }
-
         [Fact]
         public void ACrystalPlacedInTheSinglePlayerListIsSavedAndLoadsBackThere()
         {
             GameBoard board = Open(0);
             int numAll = board.mArbitraryObjects.Count;
             int numCurves = board.mCurvedSpheres.mCurvedLines.Count;
-            Tap(Keys.Right, 3);
+            mInput.Tap(Keys.Right, 3);
             Vector3 cursor = board.GetBallAtIndex(0).mPlayerPosition;
 
-            Tap(Keys.Tab);
-            Tap(Keys.E, Array.FindIndex(Pieces.mPlaceInfo, p => p.mType == PT.Crystal_Blue));
-            Tap(Keys.Space);
-            Tap(Keys.F9);
+            mInput.Tap(Keys.Tab);
+            mInput.Tap(Keys.E, Array.FindIndex(Pieces.mPlaceInfo, p => p.mType == PT.Crystal_Blue));
+            mInput.Tap(Keys.Space);
+            mInput.Tap(Keys.F9);
 
-            GameBoard loaded = LoadBoard(0);
+            GameBoard loaded = TestBoards.Load(mGame, 0);
             Pieces crystal = Assert.Single(loaded.mArbitraryObjectsSPOnly);
             Assert.Equal(PT.Crystal_Blue, crystal.mPieceType);
             Assert.True((crystal.mPos - cursor).Length() < 0.0001f);
@@ -138,12 +92,12 @@ namespace WindowsGame1.Tests
             int numCrystals = board.mArbitraryObjects.Count(p => p.mPieceType == PT.Crystal_Blue);
             board.GetBallAtIndex(0).mPlayerPosition = crystal.mPos;
 
-            Frame();
+            mInput.Run(1);
             Assert.Same(crystal, mEditor.mSelected);
-            Tap(Keys.Back);
-            Tap(Keys.F9);
+            mInput.Tap(Keys.Back);
+            mInput.Tap(Keys.F9);
 
-            List<Pieces> loaded = LoadBoard(0).mArbitraryObjects;
+            List<Pieces> loaded = TestBoards.Load(mGame, 0).mArbitraryObjects;
             Assert.Equal(numCrystals - 1, loaded.Count(p => p.mPieceType == PT.Crystal_Blue));
             Assert.DoesNotContain(loaded, p => (p.mPos - crystal.mPos).Length() < 0.0001f);
         }
@@ -154,21 +108,21 @@ namespace WindowsGame1.Tests
             GameBoard board = Open(0);
             Pieces exit = board.mArbitraryObjects.Single(p => p.mPieceType == PT.EndPoint);
             board.GetBallAtIndex(0).mPlayerPosition = exit.mPos;
-            Frame();
+            mInput.Run(1);
             Vector3 rot = exit.mRot;
 
-            Frame(Keys.M, Keys.Up);
-            Frame(Keys.M, Keys.Up);
-            Frame();
-            Tap(Keys.R);
+            mInput.Run(1, Keys.M, Keys.Up);
+            mInput.Run(1, Keys.M, Keys.Up);
+            mInput.Run(1);
+            mInput.Tap(Keys.R);
 
             Vector3 pos = board.GetBallAtIndex(0).mPlayerPosition;
             Assert.Equal(pos, exit.mPos);
             Assert.Same(exit, mEditor.mSelected);
             Assert.Equal(0.0f, Vector3.Dot(exit.mRot, pos), 4);
             Assert.True(exit.mLineCollisions.All(l => (l.mPos - pos).Length() < 0.1f));
-            Tap(Keys.F9);
-            Pieces saved = LoadBoard(0).mArbitraryObjects.Single(p => p.mPieceType == PT.EndPoint);
+            mInput.Tap(Keys.F9);
+            Pieces saved = TestBoards.Load(mGame, 0).mArbitraryObjects.Single(p => p.mPieceType == PT.EndPoint);
             Assert.True((saved.mPos - pos).Length() < 0.0001f);
             Assert.True((saved.mRot - exit.mRot).Length() < 0.0001f);
             Assert.NotEqual(rot, saved.mRot);
@@ -178,17 +132,17 @@ namespace WindowsGame1.Tests
         public void LevelKeysStepTheLevelWithinTheTableAndEscapeReturnsToTheWorldSelect()
         {
             Open(0);
-            Tap(Keys.PageDown);
+            mInput.Tap(Keys.PageDown);
             Assert.Equal(0, mGame.mLevelNo);
-            Tap(Keys.PageUp);
+            mInput.Tap(Keys.PageUp);
             Assert.Equal(1, mGame.mLevelNo);
 
             int last = LevelTunables.sLevelInfo.GetLength(1) - 1;
             mGame.mLevelNo = last;
-            Tap(Keys.PageUp);
+            mInput.Tap(Keys.PageUp);
             Assert.Equal(last, mGame.mLevelNo);
 
-            Tap(Keys.Escape);
+            mInput.Tap(Keys.Escape);
             Assert.Equal(MainGame.GameState.WorldSelectFromLevelDone, mGame.mGameState);
         }
 
@@ -203,29 +157,29 @@ namespace WindowsGame1.Tests
             Vector3 right = ball.mPlayerCameraRotation;
             Vector3 pos = ball.mPlayerPosition;
 
-            Frame(Keys.Up);
+            mInput.Run(1, Keys.Up);
             Assert.True(Vector3.Dot(ball.mPlayerPosition - pos, up) > 0.03f);
             Assert.Equal(0.0f, Vector3.Dot(ball.mPlayerPosition - pos, right), 3);
 
             pos = ball.mPlayerPosition;
             right = ball.mPlayerCameraRotation;
-            Frame(Keys.Right);
+            mInput.Run(1, Keys.Right);
             Assert.True(Vector3.Dot(ball.mPlayerPosition - pos, right) > 0.03f);
 
             // [ turns the view to the left: the heading swings towards the old left.
             right = ball.mPlayerCameraRotation;
-            Frame(Keys.OemOpenBrackets);
+            mInput.Run(1, Keys.OemOpenBrackets);
             Assert.True(Vector3.Dot(ball.GetUpCameraVector(), -right) > 0.1f);
         }
 
         [Fact]
         public void SaveKeepsCurvesAndTrailingBytesRestoresTypesAndHeightsAndStartsANewFile()
         {
-            byte[] original = File.ReadAllBytes(LevelFile(0)).Concat(new byte[] { 7, 8, 9 }).ToArray();
-            File.WriteAllBytes(LevelFile(0), original);
+            byte[] original = File.ReadAllBytes(mContent.LevelFile(0)).Concat(new byte[] { 7, 8, 9 }).ToArray();
+            File.WriteAllBytes(mContent.LevelFile(0), original);
             GameBoard board = Open(0);
             mEditor.Save();
-            Assert.Equal(original, File.ReadAllBytes(LevelFile(0)));
+            Assert.Equal(original, File.ReadAllBytes(mContent.LevelFile(0)));
 
             Pieces raised = board.mArbitraryObjects[0];
             Vector3 pos = raised.mPos;
@@ -234,18 +188,18 @@ namespace WindowsGame1.Tests
             board.mArbitraryObjects[1].mPieceType = (PT)150;
             mEditor.Save();
             Assert.Equal(pos, raised.mPos);
-            GameBoard loaded = LoadBoard(0);
+            GameBoard loaded = TestBoards.Load(mGame, 0);
             Assert.Equal(0.2f, loaded.mArbitraryObjects[0].mHeight, 4);
             Assert.Equal((PT)150, loaded.mArbitraryObjects[1].mPieceType);
-            Assert.Equal(original.Skip(original.Length - 3), File.ReadAllBytes(LevelFile(0)).Skip(original.Length - 3));
+            Assert.Equal(original.Skip(original.Length - 3), File.ReadAllBytes(mContent.LevelFile(0)).Skip(original.Length - 3));
 
             // A level with no file yet: no curves, the four lists and no render pieces.
             Open(3);
             mEditor.mListNo = 3;
             mEditor.PlacePiece(PT.Crystal_Red, Vector3.UnitY, Vector3.UnitZ);
             mEditor.Save();
-            Assert.Equal(4 + 4 * 4 + 28 + 4, File.ReadAllBytes(LevelFile(3)).Length);
-            loaded = LoadBoard(3);
+            Assert.Equal(4 + 4 * 4 + 28 + 4, File.ReadAllBytes(mContent.LevelFile(3)).Length);
+            loaded = TestBoards.Load(mGame, 3);
             Assert.Empty(loaded.mCurvedSpheres.mCurvedLines);
             Assert.Equal(PT.Crystal_Red, Assert.Single(loaded.mArbitraryObjectsHardOnly).mPieceType);
         }

@@ -19,8 +19,8 @@ namespace WindowsGame1.Tests
     {
         readonly MainGame mGame;
         readonly WorldSelect mWorld;
-        readonly List<Keys> mKeys;
-        readonly AudioManager.SoundDefinitions[] mSounds;
+        readonly TestInput mInput;
+        readonly NoSounds mNoSounds = new NoSounds();
         readonly bool mDemo;
         readonly string mFolder;
         readonly string mRootFolder;
@@ -29,10 +29,7 @@ namespace WindowsGame1.Tests
         {
             mGame = fixture.mGame;
             mWorld = mGame.mWorldSelect;
-            mKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            // No sound banks are loaded here; with no sound definitions every cue comes back null.
-            mSounds = AudioManager.mSoundDef;
-            AudioManager.mSoundDef = new AudioManager.SoundDefinitions[0];
+            mInput = new TestInput(() => mWorld.Update(0.1f, true));
             mDemo = Profile.mDemo;
             mFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             mRootFolder = StorageDevice.sRootFolder;
@@ -44,8 +41,8 @@ namespace WindowsGame1.Tests
 
         public void Dispose()
         {
-            mKeys.Clear();
-            AudioManager.mSoundDef = mSounds;
+            TestInput.Hold();
+            mNoSounds.Dispose();
             Profile.mDemo = mDemo;
             mGame.mGameState = MainGame.GameState.WorldSelect;
             mGame.mForceExit = false;
@@ -58,22 +55,11 @@ namespace WindowsGame1.Tests
             }
         }
 
-        void Run(int frames, params Keys[] keys)
-        {
-            mKeys.Clear();
-            mKeys.AddRange(keys);
-            for (int i = 0; i < frames; i++)
-            {
-                mWorld.Update(0.1f, true);
-            }
-            mKeys.Clear();
-        }
-
         // Every screen ignores a key until everything has been let go once after it opened.
         void Press(Keys key)
         {
-            Run(2);
-            Run(1, key);
+            mInput.Run(2);
+            mInput.Run(1, key);
         }
 
         // Title, save slot 0, Normal (or a move on the difficulty list first): ends in the intro.
@@ -81,13 +67,24 @@ namespace WindowsGame1.Tests
         {
             Press(Keys.Enter);
             Press(Keys.Enter);
-            Run(5);
+            mInput.Run(5);
             foreach (Keys key in difficultyKeys)
             {
                 Press(key);
             }
             Press(Keys.Enter);
-            Run(5);
+            mInput.Run(5);
+        }
+
+        // A new slot with its intro skipped (of the full game, or of the trial): ends on the level list.
+        void LevelList(bool fullGame = false)
+        {
+            NewSlot();
+            Press(Keys.Escape);
+            if (fullGame)
+            {
+                Profile.mDemo = false;
+            }
         }
 
         Profile.SlotData Reload()
@@ -122,31 +119,29 @@ namespace WindowsGame1.Tests
         [Fact]
         public void CutScenePagesTurnByThemselvesUntilTheTextRunsOut()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
             mWorld.mCutScene.StartCutScene(CutScene.CutSceneType.AfterBoss1Fight, mGame);
             mWorld.mReturnState = mWorld.mState;
             mWorld.mState = WorldSelect.State.CutScene;
 
             // Three lines, six seconds each.
-            Run(175);
+            mInput.Run(175);
             Assert.Equal(WorldSelect.State.CutScene, mWorld.mState);
-            Run(10);
+            mInput.Run(10);
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
         }
 
         [Fact]
         public void StartingALevelHandsTheChosenLevelToTheGame()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
             Press(Keys.Right);
             Press(Keys.Enter);
 
             int level = LevelTunables.sSystemDemoOrder[1];
             Assert.Equal(level, mGame.mLevelNo);
             Assert.Equal(1.0f, mGame.mFETipsShown);
-            Run(1);
+            mInput.Run(1);
             Assert.Equal(MainGame.GameState.GamePreTransition, mGame.mGameState);
             Assert.Equal(level, Reload().mLastLevelPlayed[0]);
         }
@@ -154,8 +149,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void TrialProfileOffersTheDemoListOnly()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
 
             List<int> seen = new List<int> { mWorld.mLevelNo };
             foreach (int level in LevelTunables.sSystemDemoOrder)
@@ -174,14 +168,12 @@ namespace WindowsGame1.Tests
         [Fact]
         public void LockedLevelRefusesToStart()
         {
-            NewSlot();
-            Press(Keys.Escape);
-            Profile.mDemo = false;
+            LevelList(true);
             int[] order = LevelTunables.sSystemRetailOrder1;
             mWorld.Setup(mGame, order[order.Length - 1], false, false);
 
             Press(Keys.Enter);
-            Run(1);
+            mInput.Run(1);
 
             Assert.True(mGame.mProfile.IsLevelLocked(mWorld.mLevelNo));
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
@@ -191,9 +183,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void CompletedLevelRaisesItsMedalAndOpensTheNextLevel()
         {
-            NewSlot();
-            Press(Keys.Escape);
-            Profile.mDemo = false;
+            LevelList(true);
             int[] order = LevelTunables.sSystemRetailOrder1;
             int level = order[order.Length - 2];
             int boss = order[order.Length - 1];
@@ -206,7 +196,7 @@ namespace WindowsGame1.Tests
             Assert.Equal(boss, mWorld.mLevelNo);
             Assert.True(mGame.mProfile.IsLevelLocked(boss));
             // Enough critters are saved on the system, so the boss barrier gives way.
-            Run(1);
+            mInput.Run(1);
             Assert.False(mGame.mProfile.IsLevelLocked(boss));
             Assert.Equal(1, Reload().mBossBarrierDefeated[0]);
         }
@@ -214,8 +204,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void CrittersSavedInTheTrialLevelsOpenTheTrialBoss()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
             int[] order = LevelTunables.sSystemDemoOrder;
             int boss = order[order.Length - 1];
 
@@ -225,7 +214,7 @@ namespace WindowsGame1.Tests
                 Assert.True(mGame.mProfile.IsLevelLocked(boss));
                 mGame.mNumCritters = (LevelTunables.sDemoLevelCritterTarget + order.Length - 2) / (order.Length - 1);
                 mWorld.Setup(mGame, order[i], false, true);
-                Run(1);
+                mInput.Run(1);
             }
             Assert.False(mGame.mProfile.IsLevelLocked(boss));
             Assert.Equal(1, Reload().mBossBarrierDefeated[0]);
@@ -234,9 +223,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void BeatingTheFirstBossPlaysItsCutSceneThenTheFirstCompletionIsCongratulated()
         {
-            NewSlot();
-            Press(Keys.Escape);
-            Profile.mDemo = false;
+            LevelList(true);
             mGame.mProfile.CheatHack();
             int[] order = LevelTunables.sSystemRetailOrder1;
 
@@ -247,35 +234,31 @@ namespace WindowsGame1.Tests
             Assert.Equal(1, mGame.mProfile.mNewGamePlusUnlocked);
             Press(Keys.Escape);
             Assert.Equal(WorldSelect.State.CongratulationsWait, mWorld.mState);
-            Run(5);
+            mInput.Run(5);
             Press(Keys.Enter);
-            Run(5);
+            mInput.Run(5);
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
         }
 
         [Fact]
         public void LastLevelWaitsForTheGameOverScroll()
         {
-            NewSlot();
-            Press(Keys.Escape);
-            Profile.mDemo = false;
+            LevelList(true);
             int[] order = LevelTunables.sSystemRetailOrder4;
             mGame.mGameOver = true;
 
             mWorld.Setup(mGame, order[order.Length - 1], false, false);
-            Run(3);
+            mInput.Run(3);
             Assert.Equal(WorldSelect.State.FinalBossDefeated, mWorld.mState);
             mGame.mGameOver = false;
-            Run(1);
+            mInput.Run(1);
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
         }
 
         [Fact]
         public void FinishingTheLastLevelRunsTheFinalBossThenItsBannerAndCongratulations()
         {
-            NewSlot();
-            Press(Keys.Escape);
-            Profile.mDemo = false;
+            LevelList(true);
             int[] order = LevelTunables.sSystemRetailOrder4;
             // The stage loads its art and the transition remakes the shadow maps: this needs a device,
             // the viewport size and the model table, as LoadContent gives them.
@@ -288,17 +271,14 @@ namespace WindowsGame1.Tests
             Render.sViewPortHeight = mGame.GraphicsDevice.Viewport.Height;
             FieldInfo finalBoss = typeof(MainGame).GetField("mFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo update = typeof(MainGame).GetMethod("UpdateFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
-            Action<int, Keys[]> frames = (n, keys) =>
+            TestInput input = new TestInput(() =>
             {
-                mKeys.Clear();
-                mKeys.AddRange(keys);
                 // MainGame runs the stage for as long as it is there.
-                for (int i = 0; i < n && finalBoss.GetValue(mGame) != null; i++)
+                if (finalBoss.GetValue(mGame) != null)
                 {
                     update.Invoke(mGame, new object[] { 0.1f });
                 }
-                mKeys.Clear();
-            };
+            });
 
             mGame.mLevelNo = order[order.Length - 1];
             mGame.mGameFinished = true;
@@ -314,17 +294,17 @@ namespace WindowsGame1.Tests
             // The eye down to its last hit with the laser on: the held trigger's shots finish it.
             boss.GetType().GetField("mFinalBossLife", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boss, 1);
             boss.GetType().GetField("mLaserOn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boss, true);
-            frames(5, new[] { Keys.Space });
+            input.Run(5, Keys.Space);
             Assert.False(mGame.mGameOver);
-            frames(20, new[] { Keys.Space });
+            input.Run(20, Keys.Space);
             Assert.Equal(WorldSelect.State.FinalBossDefeated, mWorld.mState);
             Assert.True(mGame.mGameOver);
 
             // Once the banner has scrolled, Congratulations opens; closing it gives back the level list.
             mGame.mGameOver = false;
-            frames(5, new Keys[0]);
-            frames(1, new[] { Keys.Enter });
-            frames(5, new Keys[0]);
+            input.Run(5);
+            input.Run(1, Keys.Enter);
+            input.Run(5);
             Assert.Null(finalBoss.GetValue(mGame));
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
         }
@@ -332,13 +312,12 @@ namespace WindowsGame1.Tests
         [Fact]
         public void OptionsChangesAreSaved()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
             Press(Keys.RightShift);
-            Run(5);
+            mInput.Run(5);
             Press(Keys.Left);
             Press(Keys.Enter);
-            Run(5);
+            mInput.Run(5);
 
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
             Assert.Equal(90, Reload().mSoundEffectsVolume);
@@ -347,12 +326,11 @@ namespace WindowsGame1.Tests
         [Fact]
         public void DeletingASlotEmptiesIt()
         {
-            NewSlot();
-            Press(Keys.Escape);
+            LevelList();
             Press(Keys.Escape);
             Assert.Equal(WorldSelect.State.ProfileSlotSelect, mWorld.mState);
             Press(Keys.Delete);
-            Run(20);
+            mInput.Run(20);
 
             Assert.Equal(WorldSelect.State.ProfileSlotSelect, mWorld.mState);
             Assert.Equal(-1, Reload().mDifficulty);
@@ -362,7 +340,7 @@ namespace WindowsGame1.Tests
         public void EscapeBacksOutToTheTitleAndQuitsFromThere()
         {
             Press(Keys.Enter);
-            Run(1);
+            mInput.Run(1);
             Press(Keys.Escape);
             Assert.Equal(WorldSelect.State.PressStart, mWorld.mState);
             Assert.False(mGame.mForceExit);

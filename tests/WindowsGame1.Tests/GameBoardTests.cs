@@ -7,9 +7,11 @@ using Xunit;
 namespace WindowsGame1.Tests
 {
     [Collection("Game")]
-    public class GameBoardTests
+    public class GameBoardTests : IDisposable
     {
         readonly MainGame mGame;
+        readonly MainGame.GameState mState;
+        readonly GameBoard[] mBoards;
 
         public GameBoardTests(GameFixture fixture)
         {
@@ -23,6 +25,14 @@ namespace WindowsGame1.Tests
             {
                 mGame.mCheckPoints[i] = null;
             }
+            mState = mGame.mGameState;
+            mBoards = (GameBoard[])mGame.mGameBoards.Clone();
+        }
+
+        public void Dispose()
+        {
+            mGame.mGameState = mState;
+            mBoards.CopyTo(mGame.mGameBoards, 0);
         }
 
         /// <summary>
@@ -30,28 +40,22 @@ namespace WindowsGame1.Tests
         /// </summary>
         GameBoard NewBoard(int numPlayers = 1)
         {
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
-            board.mLevelInfo = LevelTunables.sLevelInfo[0, 0];
-            board.mScale = 1;
-            board.mNumPlayers = numPlayers;
-            board.mBoardRandom = new Random(828);
-            board.mParticleRandom = new Random(1);
-            board.mBallSystem.SetupSystem(board.mBallRadius, board);
-            for (int i = 0; i < numPlayers; i++)
-            {
-                board.mBallSystem.AddBall(i);
-                board.GetBallAtIndex(i).mPlayerPosition = Vector3.UnitY;
-                board.GetBallAtIndex(i).mPlayerRotation = Vector3.UnitZ;
-                board.mCameraZoomValue[i] = board.mCameraZoomTarget[i] = board.mCameraZoomOrigin[i] = 1;
-            }
-            for (int i = 0; i < board.mArbitrarySpawnObjects.Length; i++)
-            {
-                board.mArbitrarySpawnObjects[i] = new List<Pieces>();
-            }
-            board.mCollisionOptimizer = new List<Pieces.LineCollision>[1, 1, 1];
+            GameBoard board = TestBoards.Setup(new GameBoard(), mGame, 0, numPlayers);
             board.mInitialized = true;
             return board;
+        }
+
+        /// <summary>
+        /// Puts the board in play as the running game has it: the Game state, every player on the board.
+        /// </summary>
+        void Play(GameBoard board)
+        {
+            mGame.mGameState = MainGame.GameState.Game;
+            mGame.mNumPlayers = board.mNumPlayers;
+            for (int i = 0; i < board.mNumPlayers; i++)
+            {
+                mGame.mGameBoards[i] = board;
+            }
         }
 
         static Pieces NewPiece(Pieces.PieceType type, Vector3 pos)
@@ -76,23 +80,17 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void CollectingACrystalRaisesTheCountAndTheScore()
+        public void CrystalsRaiseTheCountAndTheScoreAndEveryFifthInAComboTheMultiplier()
         {
             GameBoard board = NewBoard();
 
             board.IncrementCrystalCollected(GameBoard.CrystalTypes.Blue, 0, Vector3.UnitY);
-
             Assert.Equal(1, board.GetNumCrystalsCollected());
             Assert.Equal(10, mGame.mTotalScore);
             Assert.Equal(1, board.mFloatingNumberTimer[0]);
             Assert.Equal(10, board.mFloatingNumberValue[0]);
-        }
 
-        [Fact]
-        public void EveryFifthCrystalInAComboRaisesTheMultiplier()
-        {
-            GameBoard board = NewBoard();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 4; i++)
             {
                 board.IncrementCrystalCollected(GameBoard.CrystalTypes.Blue, 0, Vector3.UnitY);
             }
@@ -136,56 +134,38 @@ namespace WindowsGame1.Tests
         public void RunningOutOfTimeTakesThePlayersLastHearts()
         {
             GameBoard board = NewBoard();
-            MainGame.GameState state = mGame.mGameState;
-            mGame.mGameState = MainGame.GameState.Game;
-            mGame.mGameBoards[0] = board;
+            Play(board);
             mGame.mPlayerHearts[0] = 6;
             mGame.mTimeRemaining = 0;
-            try
-            {
-                board.Update(0.02f);
-                Assert.Equal(0, mGame.mPlayerHearts[0]);
-                Assert.Equal(1, board.mHeartFlash[0]);
 
-                // The first moon is the bonus stage, whose clock ends the level instead.
-                mGame.mPlayerHearts[0] = 6;
-                board.mMoonNo = 1;
-                board.Update(0.02f);
-                Assert.Equal(6, mGame.mPlayerHearts[0]);
-            }
-            finally
-            {
-                mGame.mGameState = state;
-                mGame.mGameBoards[0] = new GameBoard();
-            }
+            board.Update(0.02f);
+            Assert.Equal(0, mGame.mPlayerHearts[0]);
+            Assert.Equal(1, board.mHeartFlash[0]);
+
+            // The first moon is the bonus stage, whose clock ends the level instead.
+            mGame.mPlayerHearts[0] = 6;
+            board.mMoonNo = 1;
+            board.Update(0.02f);
+            Assert.Equal(6, mGame.mPlayerHearts[0]);
         }
 
         [Fact]
         public void PlayAndTheClockBeginOnceTheStartShotEnds()
         {
             GameBoard board = NewBoard();
-            MainGame.GameState state = mGame.mGameState;
-            mGame.mGameState = MainGame.GameState.Game;
-            mGame.mGameBoards[0] = board;
+            Play(board);
             // The landing leaves the ball in Start while the start shot plays.
             Ball ball = board.GetBallAtIndex(0);
             ball.mState = Ball.BallState.Start;
             board.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.OnPlayerStart;
-            try
-            {
-                board.Update(0.02f);
-                Assert.True(ball.IsPaused());
 
-                board.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.None;
-                board.Update(0.02f);
-                Assert.Equal(Ball.BallState.Normal, ball.mState);
-                Assert.False(ball.IsPaused());
-            }
-            finally
-            {
-                mGame.mGameState = state;
-                mGame.mGameBoards[0] = new GameBoard();
-            }
+            board.Update(0.02f);
+            Assert.True(ball.IsPaused());
+
+            board.mCurrentZoomCameraType = GameBoard.CameraZoomTypes.None;
+            board.Update(0.02f);
+            Assert.Equal(Ball.BallState.Normal, ball.mState);
+            Assert.False(ball.IsPaused());
         }
 
         [Fact]
@@ -248,23 +228,15 @@ namespace WindowsGame1.Tests
         public void PlayersFinishTogetherAndTheFirstWaits()
         {
             GameBoard board = NewBoard(2);
-            mGame.mNumPlayers = 2;
-            mGame.mGameBoards[0] = mGame.mGameBoards[1] = board;
-            try
-            {
-                board.GetBallAtIndex(0).mState = Ball.BallState.EndWaitForOtherPlayer;
-                board.GetBallAtIndex(1).mState = Ball.BallState.Normal;
-                Assert.False(board.IsAllPlayersFinished());
-                Assert.True(board.IsPlayerWaitingForFinish());
+            Play(board);
 
-                board.GetBallAtIndex(1).mState = Ball.BallState.EndStart;
-                Assert.True(board.IsAllPlayersFinished());
-            }
-            finally
-            {
-                mGame.mGameBoards[0] = new GameBoard();
-                mGame.mGameBoards[1] = new GameBoard();
-            }
+            board.GetBallAtIndex(0).mState = Ball.BallState.EndWaitForOtherPlayer;
+            board.GetBallAtIndex(1).mState = Ball.BallState.Normal;
+            Assert.False(board.IsAllPlayersFinished());
+            Assert.True(board.IsPlayerWaitingForFinish());
+
+            board.GetBallAtIndex(1).mState = Ball.BallState.EndStart;
+            Assert.True(board.IsAllPlayersFinished());
         }
 
         [Fact]

@@ -18,15 +18,6 @@ namespace WindowsGame1.Tests
             mGame = fixture.mGame;
         }
 
-        GameBoard LoadBoard(int levelNo)
-        {
-            GameBoard board = new GameBoard();
-            board.mGame = mGame;
-            board.mLevelNo = levelNo;
-            board.Load();
-            return board;
-        }
-
         static Vector3 P(float a, float b)
         {
             return new Vector3((float)Math.Sin(b), (float)(Math.Cos(b) * Math.Cos(a)), (float)(Math.Cos(b) * Math.Sin(a)));
@@ -51,42 +42,39 @@ namespace WindowsGame1.Tests
             return board;
         }
 
-        public static IEnumerable<object[]> DemoLevels()
+        [Fact]
+        public void EveryTrialLevelLoadsItsStartCrystalsWallsAndExitOrBoss()
         {
-            return LevelTunables.sSystemDemoOrder.Select(n => new object[] { n });
-        }
-
-        [Theory]
-        [MemberData(nameof(DemoLevels))]
-        public void EveryTrialLevelLoadsItsStartCrystalsWallsAndExitOrBoss(int levelNo)
-        {
-            GameBoard board = LoadBoard(levelNo);
-
-            List<Pieces> pieces = board.mArbitraryObjects;
-            Assert.Single(pieces, p => p.mPieceType == PT.PlayerStartPoint);
-            Assert.True(pieces.Count(p => p.mPieceType == PT.Crystal_Blue) >= 10);
-            if (new Profile().IsBossLevel(levelNo))
+            foreach (int levelNo in LevelTunables.sSystemDemoOrder)
             {
-                Assert.IsType<Boss1Piece>(Assert.Single(pieces, p => p.mPieceType == PT.Enemy_Boss1));
-                Assert.Contains(pieces, p => p.mPieceType == PT.BossTarget);
-                Assert.Contains(board.mCurvedSpheres.mCurvedLines, l => l.mPieceType == PT.Boss_TriggerNIS);
+                GameBoard board = TestBoards.Load(mGame, levelNo);
+
+                List<Pieces> pieces = board.mArbitraryObjects;
+                Assert.Single(pieces, p => p.mPieceType == PT.PlayerStartPoint);
+                Assert.True(pieces.Count(p => p.mPieceType == PT.Crystal_Blue) >= 10);
+                if (new Profile().IsBossLevel(levelNo))
+                {
+                    Assert.IsType<Boss1Piece>(Assert.Single(pieces, p => p.mPieceType == PT.Enemy_Boss1));
+                    Assert.Contains(pieces, p => p.mPieceType == PT.BossTarget);
+                    Assert.Contains(board.mCurvedSpheres.mCurvedLines, l => l.mPieceType == PT.Boss_TriggerNIS);
+                }
+                else
+                {
+                    // The ball heads along cross(position, heading): the exit lies ahead of the start.
+                    Pieces start = pieces.Single(p => p.mPieceType == PT.PlayerStartPoint);
+                    Pieces exit = Assert.Single(pieces, p => p.mPieceType == PT.EndPoint);
+                    Assert.True(Vector3.Dot(Vector3.Cross(start.mPos, start.mRot), exit.mPos - start.mPos) > 0);
+                }
+                Assert.All(pieces, p => Assert.Equal(1.0f, p.mPos.Length(), 3));
+                Assert.Contains(board.mCurvedSpheres.mCurvedLines, l => l.mPieceType == PT.Wall);
+                Assert.Empty(board.mArbitraryObjectsSPOnly.Concat(board.mArbitraryObjectsMPOnly).Concat(board.mArbitraryObjectsHardOnly));
             }
-            else
-            {
-                // The ball heads along cross(position, heading): the exit lies ahead of the start.
-                Pieces start = pieces.Single(p => p.mPieceType == PT.PlayerStartPoint);
-                Pieces exit = Assert.Single(pieces, p => p.mPieceType == PT.EndPoint);
-                Assert.True(Vector3.Dot(Vector3.Cross(start.mPos, start.mRot), exit.mPos - start.mPos) > 0);
-            }
-            Assert.All(pieces, p => Assert.Equal(1.0f, p.mPos.Length(), 3));
-            Assert.Contains(board.mCurvedSpheres.mCurvedLines, l => l.mPieceType == PT.Wall);
-            Assert.Empty(board.mArbitraryObjectsSPOnly.Concat(board.mArbitraryObjectsMPOnly).Concat(board.mArbitraryObjectsHardOnly));
         }
 
         [Fact]
         public void TheFirstTrialLevelHoldsATutorialADialogADoorACheckpointAndAHole()
         {
-            GameBoard board = LoadBoard(LevelTunables.sSystemDemoOrder[0]);
+            GameBoard board = TestBoards.Load(mGame, LevelTunables.sSystemDemoOrder[0]);
 
             Assert.Contains(board.mArbitraryObjects, p => p.mPieceType == PT.Tutorial1);
             Assert.Contains(board.mArbitraryObjects, p => p.mPieceType == PT.CheckPoint);
@@ -99,7 +87,7 @@ namespace WindowsGame1.Tests
         {
             Profile profile = new Profile();
             int critters = LevelTunables.sSystemDemoOrder.Where(n => !profile.IsBossLevel(n))
-                .Sum(n => LoadBoard(n).mArbitraryObjects.Count(p => p.mPieceType == PT.Crystal_Blue) / 5);
+                .Sum(n => TestBoards.Load(mGame, n).mArbitraryObjects.Count(p => p.mPieceType == PT.Crystal_Blue) / 5);
             Assert.True(critters >= LevelTunables.sDemoLevelCritterTarget);
 
             int[][] systems = { LevelTunables.sSystemRetailOrder1, LevelTunables.sSystemRetailOrder2, LevelTunables.sSystemRetailOrder3, LevelTunables.sSystemRetailOrder4, LevelTunables.sSystemDemoOrder };
@@ -112,8 +100,6 @@ namespace WindowsGame1.Tests
         [Fact]
         public void LoadSplitsTheFourPieceListsRemapsOldTypesAndReadsRenderPieces()
         {
-            string root = Path.Combine(Path.GetTempPath(), "leveltests" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(root, "leveldata"));
             List<byte> data = new List<byte>();
             Action<int> i32 = v => data.AddRange(BitConverter.GetBytes(v));
             Action<Vector3> v3 = v => { data.AddRange(BitConverter.GetBytes(v.X)); data.AddRange(BitConverter.GetBytes(v.Y)); data.AddRange(BitConverter.GetBytes(v.Z)); };
@@ -127,22 +113,12 @@ namespace WindowsGame1.Tests
             }
             i32(1);
             i32((int)RenderPieces.RenderPieceType.TreeProp); v3(P(0.3f, 0)); v3(Vector3.UnitZ);
-            File.WriteAllBytes(Path.Combine(root, "leveldata", "gamelevel49.dat"), data.ToArray());
-
-            string oldRoot = mGame.Content.RootDirectory;
-            mGame.Content.RootDirectory = root;
-            LevelCache.ClearCache();
             GameBoard board;
-            try
+            using (TempContent content = new TempContent(mGame))
             {
-                board = LoadBoard(49);
-                Assert.Throws<FileNotFoundException>(() => LoadBoard(48));
-            }
-            finally
-            {
-                mGame.Content.RootDirectory = oldRoot;
-                LevelCache.ClearCache();
-                Directory.Delete(root, true);
+                File.WriteAllBytes(content.LevelFile(49), data.ToArray());
+                board = TestBoards.Load(mGame, 49);
+                Assert.Throws<FileNotFoundException>(() => TestBoards.Load(mGame, 48));
             }
 
             CurvedSpheres.CurvedLine line = Assert.Single(board.mCurvedSpheres.mCurvedLines);

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace WindowsGame1.Tests
+{
+    /// <summary>
+    /// Feeds keys into MonoGame's own keyboard list, as the platform does for typed keys, and runs frames of the
+    /// code under test with them held.
+    /// </summary>
+    public sealed class TestInput
+    {
+        static readonly MethodInfo sSetKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static);
+
+        readonly Action mFrame;
+
+        public TestInput(Action frame)
+        {
+            mFrame = frame;
+        }
+
+        // Holds exactly these keys (none: all let go) until the next call.
+        public static void Hold(params Keys[] keys)
+        {
+            sSetKeys.Invoke(null, new object[] { new List<Keys>(keys) });
+        }
+
+        // Runs the frames with these keys held, then lets them go.
+        public void Run(int frames, params Keys[] keys)
+        {
+            Hold(keys);
+            for (int i = 0; i < frames; i++)
+            {
+                mFrame();
+            }
+            Hold();
+        }
+
+        // Presses the key for one frame and lets it go for one, as many times as asked.
+        public void Tap(Keys key, int times = 1)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Run(1, key);
+                Run(1);
+            }
+        }
+    }
+
+    public static class TestBoards
+    {
+        // Reads a level's file into a board, as SetupBoard does before it sets the pieces up.
+        public static GameBoard Load(MainGame game, int levelNo)
+        {
+            GameBoard board = new GameBoard { mGame = game, mLevelNo = levelNo };
+            board.Load();
+            return board;
+        }
+
+        // What SetupBoard gives a board besides its pieces, at unit scale: the level's tunables, the random sources,
+        // an empty collision grid and one ball a player on the north pole facing +Z.
+        public static GameBoard Setup(GameBoard board, MainGame game, int levelNo = 0, int numPlayers = 1)
+        {
+            board.mGame = game;
+            board.mLevelNo = levelNo;
+            board.mLevelInfo = LevelTunables.sLevelInfo[0, levelNo];
+            board.mScale = 1;
+            board.mNumPlayers = numPlayers;
+            board.mBoardRandom = new Random(828);
+            board.mParticleRandom = new Random(1);
+            board.mCollisionOptimizer = new List<Pieces.LineCollision>[board.mCollisionSubDivide, board.mCollisionSubDivide, board.mCollisionSubDivide];
+            for (int i = 0; i < board.mArbitrarySpawnObjects.Length; i++)
+            {
+                board.mArbitrarySpawnObjects[i] = new List<Pieces>();
+            }
+            board.mBallSystem.SetupSystem(board.mBallRadius, board);
+            for (int i = 0; i < numPlayers; i++)
+            {
+                board.mBallSystem.AddBall(i);
+                board.GetBallAtIndex(i).mPlayerPosition = Vector3.UnitY;
+                board.GetBallAtIndex(i).mPlayerRotation = Vector3.UnitZ;
+                board.mCameraZoomValue[i] = board.mCameraZoomTarget[i] = board.mCameraZoomOrigin[i] = 1;
+            }
+            return board;
+        }
+    }
+
+    /// <summary>
+    /// No sound banks are loaded here: with no sound definitions every cue comes back null (SetupSound hands back no
+    /// instance). Dispose puts the definitions back.
+    /// </summary>
+    public sealed class NoSounds : IDisposable
+    {
+        readonly AudioManager.SoundDefinitions[] mSounds = AudioManager.mSoundDef;
+
+        public NoSounds()
+        {
+            AudioManager.mSoundDef = new AudioManager.SoundDefinitions[0];
+        }
+
+        public void Dispose()
+        {
+            AudioManager.mSoundDef = mSounds;
+        }
+    }
+
+    /// <summary>
+    /// Points the game's content root at a fresh temp folder with an empty leveldata folder; Dispose points it back
+    /// and deletes the folder.
+    /// </summary>
+    public sealed class TempContent : IDisposable
+    {
+        readonly MainGame mGame;
+        readonly string mRoot = Path.Combine(Path.GetTempPath(), "tests" + Guid.NewGuid().ToString("N"));
+        readonly string mOldRoot;
+
+        public TempContent(MainGame game)
+        {
+            mGame = game;
+            Directory.CreateDirectory(Path.Combine(mRoot, "leveldata"));
+            mOldRoot = game.Content.RootDirectory;
+            game.Content.RootDirectory = mRoot;
+            LevelCache.ClearCache();
+        }
+
+        public string LevelFile(int levelNo)
+        {
+            return Path.Combine(mRoot, "leveldata", "gamelevel" + levelNo + ".dat");
+        }
+
+        public void Dispose()
+        {
+            mGame.Content.RootDirectory = mOldRoot;
+            LevelCache.ClearCache();
+            Directory.Delete(mRoot, true);
+        }
+    }
+}
