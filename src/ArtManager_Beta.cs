@@ -176,8 +176,9 @@ namespace WindowsGame1
 		}
 
 		/// <summary>
-		/// Builds one bevelled panel standing on the door segment, height high. The bevel shrinks
-		/// to nothing as openShape falls from 3.5 to 0.
+		/// Builds one bevelled panel on the door segment: it stands openShape ball radii high
+		/// (3.5 when closed, falling to 0 as the door finishes opening) with its foot lifted
+		/// height above the ground, so an opening door pops up and shrinks away.
 		/// </summary>
 		void GenerateAreaMeshDoor(GameBoard board, ArtManager.DoorAreaInfo info, float openShape, float textureScale, float thickness, ref int lastIdx, ref List<int> idx, ref List<ArtManager.ProceduralMapDualTextureFormat> verts, float height)
 		{
@@ -185,9 +186,10 @@ namespace WindowsGame1
 			Vector3 nVert = Vector3.Normalize(info.avgPos);
 			Vector3 nDoor = Vector3.Normalize(Vector3.Cross(nHoriz, nVert));
 			float width = Math.Min(thickness, info.lineLen / 4.0f) * openShape / 3.5f;
+			float top = height + board.mBallRadius * openShape;
 
-			AddDoorPoly(info.from, info.from * (1 + height), info.to, info.to * (1 + height), nDoor, nHoriz, nVert,
-				width, height / 4.0f, ref lastIdx, ref idx, ref verts, board);
+			AddDoorPoly(info.from * (1 + height), info.from * (1 + top), info.to * (1 + height), info.to * (1 + top), nDoor, nHoriz, nVert,
+				width, (top - height) / 4.0f, ref lastIdx, ref idx, ref verts, board);
 		}
 
 

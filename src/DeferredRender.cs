@@ -419,7 +419,8 @@ namespace WindowsGame1
                 {
                     sDevice.DepthStencilState = info.mGlow ? sGame.mStencilStateWrite : sGame.mStencilState;
                 }
-                sDevice.RasterizerState = info.mCullingEnabled ? RasterizerState.CullCounterClockwise : RasterizerState.CullNone;
+                // Only doors clear the 9th flag; their panels (AddDoorPoly) mix both windings.
+                sDevice.RasterizerState = info.mCullingEnabled && info.mFlag9 ? RasterizerState.CullCounterClockwise : RasterizerState.CullNone;
                 art.SetRenderState(info.mWorld, info.mAlpha * GetFloorFade(info.mLevelNo, info.mFloorFadeSet, view), Vector3.One);
                 art.DrawProceduralModel(info.mObject, pass, info.mGlow, false);
             }
