@@ -95,6 +95,24 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void TheSecondTrialLevelRampsUpAndDownBetweenItsStartAndExit()
+        {
+            GameBoard board = LoadBoard(LevelTunables.sSystemDemoOrder[1]);
+            board.mCurvedSpheres.Setup(board);
+            board.mCurvedSpheres.GenerateCollisionData();
+
+            Vector3 start = board.mArbitraryObjects.Single(p => p.mPieceType == PT.PlayerStartPoint).mPos;
+            Vector3 exit = board.mArbitraryObjects.Single(p => p.mPieceType == PT.EndPoint).mPos;
+            Assert.Equal(2, board.mHeightAreaList.Count);
+            foreach (float t in new[] { 0.3f, 0.7f })
+            {
+                Vector3 pos = Vector3.Normalize(Vector3.Lerp(start, exit, t));
+                GameBoard.HeightChangeArea area = board.mHeightAreaList.SelectMany(c => c.mHeightAreas).Single(a => board.mCurvedSpheres.IsPointInCollisionList(pos, Vector3.UnitX, a.mCurveList));
+                Assert.Equal(new[] { 0.0f, CurvedSpheres.mHeightMapping[1] }, new[] { area.mPoint1Height, area.mPoint2Height }.OrderBy(h => h));
+            }
+        }
+
+        [Fact]
         public void TrialLevelsGiveEnoughCrittersToOpenTheBossAndEverySystemEndsWithItsBoss()
         {
             Profile profile = new Profile();
