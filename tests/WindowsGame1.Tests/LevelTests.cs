@@ -85,7 +85,7 @@ namespace WindowsGame1.Tests
         [Fact]
         public void TheSecondTrialLevelRampsUpAndDownBetweenItsStartAndExit()
         {
-            GameBoard board = LoadBoard(LevelTunables.sSystemDemoOrder[1]);
+            GameBoard board = TestBoards.Load(mGame, LevelTunables.sSystemDemoOrder[1]);
             board.mCurvedSpheres.Setup(board);
             board.mCurvedSpheres.GenerateCollisionData();
 
