@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework.Input;
@@ -98,6 +100,42 @@ namespace WindowsGame1.Tests
 
             Assert.Equal(scalar + 0.05f, mGame.mAudioManager.mMediumGemTimeScalar, 4);
             mGame.mAudioManager.mMediumGemTimeScalar = scalar;
+        }
+
+        [Fact]
+        public void DuckerRowChangeIsWrittenIntoTheTableFileFourFoldersUp()
+        {
+            // The game runs in <project>/bin/<configuration>/<framework>; here a temp tree stands in for that layout.
+            string root = Path.Combine(Path.GetTempPath(), "duckers" + Guid.NewGuid().ToString("N"));
+            string run = Path.Combine(root, "WindowsGame1", "bin", "Debug", "net10.0");
+            Directory.CreateDirectory(run);
+            string folder = Directory.GetCurrentDirectory();
+            AudioManager.GenericDuckers row = AudioManager.mMusicDuckers[0];
+            AudioManager.DuckerType type = row.mDuckerType;
+            try
+            {
+                Directory.SetCurrentDirectory(run);
+                Open(Keys.F4, MainGame.DebugMenus.AudioDuckers);
+
+                // Row 4 is "[+] Music"; once open, row 5 is its first sound, Barrel_Break (Short).
+                mInput.Tap(Keys.Down, 4);
+                mInput.Tap(Keys.Enter);
+                mInput.Tap(Keys.Down);
+                mInput.Tap(Keys.Enter);
+                mInput.Tap(Keys.Up);
+                mInput.Tap(Keys.Enter);
+
+                string table = File.ReadAllText(Path.Combine(root, "WindowsGame1", "AudioGenerated.cs"));
+                Assert.Contains("public partial class AudioManager", table);
+                Assert.Contains("new GenericDuckers(SoundName.Barrel_Break, DuckerType.Medium, DuckerDistanceType.Max250),", table);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+                row.mDuckerType = type;
+                mGame.mAudioManager.UpdateDuckerReferences();
+                Directory.Delete(root, true);
+            }
         }
 
         [Fact]
