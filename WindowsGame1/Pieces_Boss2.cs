@@ -366,13 +366,13 @@ namespace WindowsGame1
         /// </summary>
         protected Vector3 GetBossTarget(int index)
         {
-            Pieces target = GetObjectAtIndex(PieceType.BossTarget, index);
-            if (target == null)
-                target = GetObjectAtIndex(PieceType.BossTarget, 0);
-            if (target == null)
+            int count = 0;
+            while (GetObjectAtIndex(PieceType.BossTarget, count) != null)
+                count++;
+            if (count == 0)
                 return mGameBoard.GetBallAtIndex(GetClosestPlayerIdx(mPos)).mPlayerPosition;
 
-            return target.mPos;
+            return GetObjectAtIndex(PieceType.BossTarget, index % count).mPos;
         }
 
         /// <summary>

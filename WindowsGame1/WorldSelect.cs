@@ -199,6 +199,7 @@ namespace WindowsGame1
                         }
                         else if (mPressB)
                         {
+                            profile.SaveGame();
                             mGame.mForceExit = true;
                         }
                         break;
@@ -341,6 +342,7 @@ namespace WindowsGame1
                         else if (mPressB)
                         {
                             PlaySound(AudioManager.SoundName.FE_Back);
+                            profile.SaveGame();
                             SetState(State.ProfileSlotSelect);
                         }
 

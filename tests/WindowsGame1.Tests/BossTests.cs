@@ -92,6 +92,25 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void RotoTravelsItsTargetsRoundAgainAfterTheLastOne()
+        {
+            Vector3 first = Vector3.Normalize(new Vector3(0.04f, 0, 1)), second = Vector3.Normalize(new Vector3(0, 0.04f, 1));
+            AddPiece<Pieces>(Pieces.PieceType.BossTarget, first);
+            AddPiece<Pieces>(Pieces.PieceType.BossTarget, second);
+            Boss1Piece boss = StartPiece<Boss1Piece>(Pieces.PieceType.Enemy_Boss1, Vector3.UnitZ);
+            boss.mEnemyBoss1Info.mState = Boss1Piece.Boss1State.Moving;
+
+            foreach (Vector3 target in new[] { first, second, first, second })
+            {
+                for (int i = 0; i < 100 && boss.mEnemyBoss1Info.mState != Boss1Piece.Boss1State.IceAttackWait; i++)
+                    boss.Update(0.1f);
+                Assert.True((boss.mPos - target).Length() < mBoard.mBallRadius);
+                for (int i = 0; i < 100 && boss.mEnemyBoss1Info.mState != Boss1Piece.Boss1State.Moving; i++)
+                    boss.Update(0.1f);
+            }
+        }
+
+        [Fact]
         public void RotoLaserHurtsAPlayerInFrontOfIt()
         {
             Boss1Piece boss = StartPiece<Boss1Piece>(Pieces.PieceType.Enemy_Boss1, Vector3.UnitZ);

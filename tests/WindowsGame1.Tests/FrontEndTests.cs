@@ -350,6 +350,24 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void PlayTimeIsSavedOnLeavingTheLevelListAndOnQuittingFromTheTitle()
+        {
+            LevelList();
+            mGame.mProfile.UpdateTimer(100);
+            float played = mGame.mProfile.GetDataAtSlot(0).mTimeElapsed;
+            Press(Keys.Escape);
+            Assert.Equal(played, Reload().mTimeElapsed);
+
+            Press(Keys.Escape);
+            Assert.Equal(WorldSelect.State.PressStart, mWorld.mState);
+            // Play time not saved yet when the title is reached.
+            mGame.mProfile.GetDataAtSlot(0).mTimeElapsed += 10;
+            Press(Keys.Escape);
+            Assert.True(mGame.mForceExit);
+            Assert.Equal(played + 10, Reload().mTimeElapsed);
+        }
+
+        [Fact]
         public void FadeColorAndSlerpKeepTheirRanges()
         {
             Assert.Equal(0x7F402010u, WorldSelect.FadeColor(0xFF804020, 0.5f));
