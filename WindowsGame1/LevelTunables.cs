@@ -86,6 +86,13 @@ namespace WindowsGame1
                     {
                         info.mInverted = true;
                     }
+                    // The third trial level has both moons: its critter target earns the
+                    // bonus moon, and a teleport hole leads to the underground moon.
+                    if (row == 0 && levelNo == 2)
+                    {
+                        info.mCrittersToFinish = 5;
+                        info.mNumMoons = 2;
+                    }
                     sLevelInfo[row, levelNo] = info;
                 }
             }
