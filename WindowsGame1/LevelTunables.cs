@@ -42,14 +42,14 @@ namespace WindowsGame1
 
         public static LevelInfo[,] sLevelInfo;
 
-        public static int[] sSystemRetailOrder1 = { 0, 1, 2, 4, 5, 6, 25 };
+        public static int[] sSystemRetailOrder1 = { 0, 1, 2, 4, 5, 6, 3 };
         public static int[] sSystemRetailOrder2 = { 7, 8, 9, 10, 11, 12, 20 };
         public static int[] sSystemRetailOrder3 = { 13, 14, 15, 16, 17, 18, 26 };
-        public static int[] sSystemRetailOrder4 = { 19, 21, 22, 23, 3 };
+        public static int[] sSystemRetailOrder4 = { 19, 21, 22, 23, 25 };
         public static int[] sSystemRetailOrder5 = { 24, 27, 28, 29 };
         // The trial plays the start of the first system and ends, as every system does, with its
         // boss level; the demo critter target opens that boss.
-        public static int[] sSystemDemoOrder = { 0, 1, 2, 25 };
+        public static int[] sSystemDemoOrder = { 0, 1, 2, 3 };
 
         public static int[] sBossLevelCritterTarget = { 10, 20, 30, 40, 0 };
         public static int sDemoLevelCritterTarget = 10;

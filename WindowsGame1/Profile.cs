@@ -862,12 +862,12 @@ namespace WindowsGame1
         }
 
         /// <summary>
-        /// Maps boss levels to barrier slots: 25 uses barrier 0, 20 uses 1, 26 uses 2, and 3 uses
+        /// Maps boss levels to barrier slots: 3 uses barrier 0, 20 uses 1, 26 uses 2, and 25 uses
         /// 3. Any other level returns false.
         /// </summary>
         public bool IsBossUnlocked(int levelNo)
         {
-            if (levelNo == 3)
+            if (levelNo == 25)
             {
                 return (GetData().mBossBarrierDefeated[3] > 0);
             }
@@ -879,7 +879,7 @@ namespace WindowsGame1
             {
                 return (GetData().mBossBarrierDefeated[1] > 0);
             }
-            else if (levelNo == 25)
+            else if (levelNo == 3)
             {
                 return (GetData().mBossBarrierDefeated[0] > 0);
             }

@@ -221,6 +221,44 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void BeatingRotosLairEndsTheTrialWithTheFirstBossCutSceneAndTheFinishedDialog()
+        {
+            LevelList();
+            int[] order = LevelTunables.sSystemDemoOrder;
+            int boss = order[order.Length - 1];
+            Assert.Equal("Roto's Lair", Localization.GetWorldString(boss + 1));
+            for (int i = 0; i < order.Length - 1; i++)
+            {
+                mGame.mNumCritters = LevelTunables.sDemoLevelCritterTarget;
+                mWorld.Setup(mGame, order[i], false, true);
+            }
+            mInput.Run(1);
+            Assert.False(mGame.mProfile.IsLevelLocked(boss));
+            // The way back from a finished level remakes the shadow maps: this needs a device and the viewport size.
+            if (mGame.GraphicsDevice == null)
+            {
+                ((IGraphicsDeviceManager)mGame.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
+                mGame.mArtManager.LoadContent(mGame.GraphicsDevice);
+            }
+            Render.sViewPortWidth = mGame.GraphicsDevice.Viewport.Width;
+            Render.sViewPortHeight = mGame.GraphicsDevice.Viewport.Height;
+            FieldInfo finished = typeof(MainGame).GetField("mFinishedDialog", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            mGame.mLevelNo = boss;
+            mGame.mGameFinished = true;
+            mGame.mGameState = MainGame.GameState.WorldSelectFromLevelDone;
+            GameBoard[] boards = (GameBoard[])mGame.mGameBoards.Clone();
+            mGame.PerformStateTransitions();
+            boards.CopyTo(mGame.mGameBoards, 0);
+            object dialog = finished.GetValue(mGame);
+            finished.SetValue(mGame, null);
+
+            Assert.Equal(WorldSelect.State.CutScene, mWorld.mState);
+            Assert.Equal(CutScene.CutSceneType.AfterBoss1Fight, mWorld.mCutScene.GetCutSceneType());
+            Assert.NotNull(dialog);
+        }
+
+        [Fact]
         public void BeatingTheFirstBossPlaysItsCutSceneThenTheFirstCompletionIsCongratulated()
         {
             LevelList(true);
