@@ -21,7 +21,7 @@ namespace WindowsGame1.PiecesDef
         // The small roller (SmallRoller) differs from this one only in these.
         protected virtual float IdleTime { get { return 2.0f; } }
         protected virtual float StationSize { get { return 3.0f; } }
-        protected virtual float BallSize { get { return 2.0f; } }
+        protected virtual float BallSize { get { return 2.5f; } }
         protected virtual AudioManager.SoundName RollSound { get { return AudioManager.SoundName.EnemyRoller; } }
         protected virtual bool[] SpawnFlags { get { return mGameBoard.mLargeBallSpawn; } }
 
