@@ -54,6 +54,16 @@ namespace WindowsGame1
         public static int[] sBossLevelCritterTarget = { 10, 20, 30, 40, 0 };
         public static int sDemoLevelCritterTarget = 10;
 
+        // Bronze, silver, gold and platinum of the trial's levels 0 to 3, at ten points a crystal
+        // times the combo: most of the crystals, all of them, and all of them in quick combos.
+        static int[][] sTrialScoreTargets =
+        {
+            new int[] { 150, 250, 350, 500 },
+            new int[] { 150, 250, 315, 380 },
+            new int[] { 180, 400, 700, 1000 },
+            new int[] { 60, 100, 135, 170 },
+        };
+
         /// Fills sLevelInfo with one entry per moon row and level.
         public static void SetLevelInfo()
         {
@@ -73,6 +83,10 @@ namespace WindowsGame1
                     info.mCheckPointTimes = new int[] { 60 };
                     info.mMPCheckPointTimes = new int[] { 60 };
                     info.mScoreTargets = new int[] { 5000, 10000, 20000, 40000 };
+                    if (row == 0 && levelNo < sTrialScoreTargets.Length)
+                    {
+                        info.mScoreTargets = sTrialScoreTargets[levelNo];
+                    }
                     info.mCrittersToFinish = 0;
                     info.mNumMoons = 0;
                     info.mSpecialWorld = ProceduralWorldType.None;

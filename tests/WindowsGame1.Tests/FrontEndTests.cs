@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -199,6 +200,52 @@ namespace WindowsGame1.Tests
             mInput.Run(1);
             Assert.False(mGame.mProfile.IsLevelLocked(boss));
             Assert.Equal(1, Reload().mBossBarrierDefeated[0]);
+        }
+
+        // Takes the crystals of a board in order; a slow run lets the combo drop before each one.
+        void TakeCrystals(GameBoard board, int count, bool quick)
+        {
+            mGame.mComboValue = 0;
+            mGame.mComboMultiplier = 1;
+            foreach (Pieces crystal in board.mArbitraryObjects.FindAll(p => p.mPieceType == Pieces.PieceType.Crystal_Blue).GetRange(0, count))
+            {
+                board.IncrementCrystalCollected(GameBoard.CrystalTypes.Blue, 0, crystal.mPos);
+                if (!quick)
+                {
+                    mGame.mComboValue = 0;
+                    mGame.mComboMultiplier = 1;
+                }
+            }
+        }
+
+        [Fact]
+        public void TrialLevelsCrystalsEarnRisingMedalsThatStayAfterARestart()
+        {
+            LevelList();
+            foreach (int levelNo in LevelTunables.sSystemDemoOrder)
+            {
+                int[] targets = LevelTunables.sLevelInfo[0, levelNo].mScoreTargets;
+                Assert.True(targets[0] < targets[1] && targets[1] < targets[2] && targets[2] < targets[3]);
+                List<GameBoard> boards = new List<GameBoard>();
+                for (int n = 0; n <= LevelTunables.sLevelInfo[0, levelNo].mNumMoons; n++)
+                {
+                    boards.Add(TestBoards.Setup(TestBoards.Load(mGame, levelNo + n * 100), mGame, levelNo));
+                }
+
+                // Most of the planet's crystals, slowly, earn the first medal.
+                mGame.mTotalScore = 0;
+                int total = boards[0].mArbitraryObjects.Count(p => p.mPieceType == Pieces.PieceType.Crystal_Blue);
+                TakeCrystals(boards[0], total * 6 / 10, false);
+                Assert.True(mGame.mProfile.GetMedal(new Profile.LevelInfo { mLevelCompleted = 1, mMaxScore = (int)mGame.mTotalScore }, levelNo) >= 1);
+
+                // Every crystal, quickly, earns the top one as the level ends.
+                mGame.mTotalScore = 0;
+                boards.ForEach(b => TakeCrystals(b, b.mArbitraryObjects.Count(p => p.mPieceType == Pieces.PieceType.Crystal_Blue), true));
+                mWorld.Setup(mGame, levelNo, false, true);
+                Assert.Equal(4, mGame.mProfile.GetMedalType(levelNo));
+            }
+            Reload();
+            Assert.All(LevelTunables.sSystemDemoOrder, levelNo => Assert.Equal(4, mGame.mProfile.GetMedalType(levelNo)));
         }
 
         [Fact]
