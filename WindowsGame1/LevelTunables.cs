@@ -58,10 +58,10 @@ namespace WindowsGame1
         // times the combo: most of the crystals, all of them, and all of them in quick combos.
         static int[][] sTrialScoreTargets =
         {
-            new int[] { 150, 250, 350, 500 },
-            new int[] { 150, 250, 315, 380 },
+            new int[] { 150, 250, 320, 400 },
+            new int[] { 150, 250, 300, 350 },
             new int[] { 180, 400, 700, 1000 },
-            new int[] { 60, 100, 135, 170 },
+            new int[] { 60, 100, 130, 150 },
         };
 
         /// Fills sLevelInfo with one entry per moon row and level.
