@@ -282,13 +282,7 @@ namespace WindowsGame1.Tests
             mInput.Run(1);
             Assert.False(mGame.mProfile.IsLevelLocked(boss));
             // The way back from a finished level remakes the shadow maps: this needs a device and the viewport size.
-            if (mGame.GraphicsDevice == null)
-            {
-                ((IGraphicsDeviceManager)mGame.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
-                mGame.mArtManager.LoadContent(mGame.GraphicsDevice);
-            }
-            Render.sViewPortWidth = mGame.GraphicsDevice.Viewport.Width;
-            Render.sViewPortHeight = mGame.GraphicsDevice.Viewport.Height;
+            TestDevice.Create(mGame);
             FieldInfo finished = typeof(MainGame).GetField("mFinishedDialog", BindingFlags.NonPublic | BindingFlags.Instance);
 
             mGame.mLevelNo = boss;
@@ -347,13 +341,7 @@ namespace WindowsGame1.Tests
             int[] order = LevelTunables.sSystemRetailOrder4;
             // The stage loads its art and the transition remakes the shadow maps: this needs a device,
             // the viewport size and the model table, as LoadContent gives them.
-            if (mGame.GraphicsDevice == null)
-            {
-                ((IGraphicsDeviceManager)mGame.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
-                mGame.mArtManager.LoadContent(mGame.GraphicsDevice);
-            }
-            Render.sViewPortWidth = mGame.GraphicsDevice.Viewport.Width;
-            Render.sViewPortHeight = mGame.GraphicsDevice.Viewport.Height;
+            TestDevice.Create(mGame);
             FieldInfo finalBoss = typeof(MainGame).GetField("mFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo update = typeof(MainGame).GetMethod("UpdateFinalBoss", BindingFlags.NonPublic | BindingFlags.Instance);
             TestInput input = new TestInput(() =>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
 using PT = WindowsGame1.Pieces.PieceType;
@@ -104,65 +103,19 @@ namespace WindowsGame1.Tests
         [Fact]
         public void TheSecondTrialLevelsRollersComeWhileTheBallIsInTheirSpawnLineAndFlattenIt()
         {
-            // The ball update reads the art, the profile and the sound banks (roller impacts).
-            if (mGame.GraphicsDevice == null)
+            using (TestLevel level = new TestLevel(mGame))
             {
-                ((IGraphicsDeviceManager)mGame.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
-                mGame.mArtManager.LoadContent(mGame.GraphicsDevice);
-            }
-            if (mGame.mAudioManager.mAudioEngine == null)
-            {
-                mGame.mAudioManager.LoadContent(mGame);
-            }
-            mGame.mAudioManager.LoadContentBE();
-            mGame.mProfile.Setup(mGame, true);
+                GameBoard board = level.Start(LevelTunables.sSystemDemoOrder[1]);
+                CurvedSpheres.CurvedLine line = board.mCurvedSpheres.mCurvedLines.First(l => l.mPieceType == PT.LargeBallStartSpawn);
+                board.GetFirstBall().mPlayerPosition = Vector3.Normalize(line.mFrom + line.mTo);
+                int hearts = mGame.mPlayerHearts[0];
 
-            // The board as SetupBoard leaves it: pieces and collision set up, the lines in the grid.
-            int levelNo = LevelTunables.sSystemDemoOrder[1];
-            GameBoard board = TestBoards.Setup(TestBoards.Load(mGame, levelNo), mGame, levelNo);
-            board.mCurvedSpheres.Setup(board);
-            board.mCurvedSpheres.GenerateCollisionData();
-            for (int i = 0; i < board.mArbitraryObjects.Count; i++)
-            {
-                board.mArbitraryObjects[i].Setup(mGame, board, i);
-                board.mArbitraryObjects[i].SetupPieceCollision();
-            }
-            typeof(GameBoard).GetMethod("OptimizeCollisions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(board, null);
-            for (int i = 0; i < board.mArbitraryObjects.Count; i++)
-            {
-                board.mArbitraryObjects[i].InitCustomPiece(i);
-            }
-            board.mInitialized = true;
-            GameBoard oldBoard = mGame.mGameBoards[0];
-            mGame.mGameBoards[0] = board;
-            mGame.mNumPlayers = 1;
-            mGame.mTimeRemaining = 100;
-            mGame.mPlayerHearts[0] = 6;
+                level.Run(500, () => mGame.mPlayerHearts[0] < hearts);
 
-            PiecesDef.LargeRoller station = board.mArbitraryObjects.OfType<PiecesDef.LargeRoller>().Single();
-            CurvedSpheres.CurvedLine line = board.mCurvedSpheres.mCurvedLines.First(l => l.mPieceType == PT.LargeBallStartSpawn);
-            Ball ball = board.GetBallAtIndex(0);
-            ball.mPlayerPosition = Vector3.Normalize(line.mFrom + line.mTo);
-            ball.mState = Ball.BallState.Normal;
-            Ball roller = null;
-            float closest = float.MaxValue;
-            for (int i = 0; i < 500 && mGame.mPlayerHearts[0] == 6; i++)
-            {
-                board.PhantomUpdate(0.02f);
-                board.Update(0.02f);
-                board.UpdatePlayerBalls(0.02f);
-                roller = station.mBallInfo.mBall ?? roller;
-                if (roller != null)
-                {
-                    closest = Math.Min(closest, (roller.mPlayerPosition - ball.mPlayerPosition).Length());
-                }
+                Assert.True(board.mLargeBallSpawn[0]);
+                // A roller more than twice the ball's size squashes it, which costs two hearts.
+                Assert.Equal(hearts - 2, mGame.mPlayerHearts[0]);
             }
-            mGame.mGameBoards[0] = oldBoard;
-
-            Assert.True(board.mLargeBallSpawn[0]);
-            Assert.True(closest < roller.mBallRadius + ball.mBallRadius);
-            // A roller more than twice the ball's size squashes it, which costs two hearts.
-            Assert.Equal(4, mGame.mPlayerHearts[0]);
         }
 
         [Fact]

@@ -138,4 +138,97 @@ namespace WindowsGame1.Tests
             Directory.Delete(mRoot, true);
         }
     }
+
+    /// <summary>
+    /// What LoadContent gives the running game and some tests need: the device, the art's model table and the
+    /// viewport size.
+    /// </summary>
+    public static class TestDevice
+    {
+        public static void Create(MainGame game)
+        {
+            if (game.GraphicsDevice == null)
+            {
+                ((IGraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager))).CreateDevice();
+                game.mArtManager.LoadContent(game.GraphicsDevice);
+            }
+            Render.sViewPortWidth = game.GraphicsDevice.Viewport.Width;
+            Render.sViewPortHeight = game.GraphicsDevice.Viewport.Height;
+        }
+    }
+
+    /// <summary>
+    /// A shipped level played as the game joins it: GamePreTransition sets up the planet and its moons from the
+    /// level files, then each frame runs the state step, MainUpdate and the deferred ball step that Draw runs.
+    /// No loader thread runs here: the level is marked as loaded, so its art stays the placeholder. Dispose
+    /// gives the world select back.
+    /// </summary>
+    public sealed class TestLevel : IDisposable
+    {
+        const float kFrame = 0.05f;
+        static readonly MethodInfo sMainUpdate = typeof(MainGame).GetMethod("MainUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        readonly MainGame mGame;
+        readonly NoSounds mNoSounds = new NoSounds();
+        readonly GameBoard[] mBoards;
+
+        public TestLevel(MainGame game)
+        {
+            mGame = game;
+            mBoards = (GameBoard[])mGame.mGameBoards.Clone();
+            // What the running game has before a level: the device and art, the sound engine, a profile, the
+            // world select and the player's animations.
+            TestDevice.Create(mGame);
+            if (mGame.mAudioManager.mAudioEngine == null)
+            {
+                mGame.mAudioManager.LoadContent(mGame);
+            }
+            mGame.mProfile.Setup(mGame, true);
+            mGame.mWorldSelect.Setup(mGame, 0, true, false);
+            mGame.SetupGenericAnimations();
+            TestInput.Hold();
+        }
+
+        public void Dispose()
+        {
+            mNoSounds.Dispose();
+            mGame.mGameState = mGame.mPrevGameState = MainGame.GameState.WorldSelect;
+            mGame.mNumMoons = 0;
+            mGame.mMainGameBoard = null;
+            mBoards.CopyTo(mGame.mGameBoards, 0);
+        }
+
+        public void Run(int frames, Func<bool> until = null)
+        {
+            for (int i = 0; i < frames && (until == null || !until()); i++)
+            {
+                mGame.NonThreadedUpdate(kFrame);
+                sMainUpdate.Invoke(mGame, new object[] { kFrame });
+                mGame.LogicUpdateCamera(kFrame);
+                if (mGame.mUpdatePlayerPending)
+                {
+                    mGame.mMainGameBoard?.UpdatePlayerBalls(kFrame);
+                    for (int n = 0; n < mGame.mNumMoons; n++)
+                    {
+                        mGame.mMoonGameBoards[n].UpdatePlayerBalls(kFrame);
+                    }
+                    mGame.mUpdatePlayerPending = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts the level as the world select's Play does, lands on it and lets the start shot end.
+        /// </summary>
+        public GameBoard Start(int levelNo)
+        {
+            mGame.mLevelNo = levelNo;
+            typeof(MainGame).GetField("mLoadLevelNo", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, levelNo);
+            mGame.mGameState = MainGame.GameState.GamePreTransition;
+            Run(200, () => mGame.mGameState == MainGame.GameState.Game);
+            Run(100, () => mGame.mMainGameBoard.GetFirstBall().mState == Ball.BallState.Normal);
+            Xunit.Assert.Equal(Ball.BallState.Normal, mGame.mMainGameBoard.GetFirstBall().mState);
+            return mGame.mMainGameBoard;
+        }
+    }
 }
