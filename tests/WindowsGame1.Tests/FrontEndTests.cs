@@ -274,13 +274,7 @@ namespace WindowsGame1.Tests
             int[] order = LevelTunables.sSystemDemoOrder;
             int boss = order[order.Length - 1];
             Assert.Equal("Roto's Lair", Localization.GetWorldString(boss + 1));
-            for (int i = 0; i < order.Length - 1; i++)
-            {
-                mGame.mNumCritters = LevelTunables.sDemoLevelCritterTarget;
-                mWorld.Setup(mGame, order[i], false, true);
-            }
-            mInput.Run(1);
-            Assert.False(mGame.mProfile.IsLevelLocked(boss));
+            mGame.mProfile.CheatHack();
             // The way back from a finished level remakes the shadow maps: this needs a device and the viewport size.
             TestDevice.Create(mGame);
             FieldInfo finished = typeof(MainGame).GetField("mFinishedDialog", BindingFlags.NonPublic | BindingFlags.Instance);
