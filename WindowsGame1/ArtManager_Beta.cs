@@ -1005,13 +1005,16 @@ namespace WindowsGame1
 		/// <summary>
 		/// Casts a ray from the centre of the main level out through pos against the terrain
 		/// triangles, and returns the nearest or the farthest hit with its texture coordinate. With
-		/// no terrain or no hit the point is on the unit sphere, height 0.
+		/// no direction, no terrain or no hit the point is on the unit sphere, height 0.
 		/// </summary>
 		private Vector3 RayCastTerrain(Vector3 pos, bool highest, out Vector2 uv)
 		{
+			uv = Vector2.Zero;
+			if (pos == Vector3.Zero)
+				return Vector3.Up;
+
 			Vector3 dir = Vector3.Normalize(pos);
 			Vector3 hit = dir;
-			uv = Vector2.Zero;
 
 			List<Object> data = mLevelData[0];
 			if (data == null || data.Count < 3)

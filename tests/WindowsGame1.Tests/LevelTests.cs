@@ -114,7 +114,40 @@ namespace WindowsGame1.Tests
 
                 Assert.True(board.mLargeBallSpawn[0]);
                 // A roller more than twice the ball's size squashes it, which costs two hearts.
+                // An enemy hit costs two hearts, and a fireball leaves the ball burning.
                 Assert.Equal(hearts - 2, mGame.mPlayerHearts[0]);
+            }
+        }
+
+        [Fact]
+        public void AShootersFireballThatReachesTheBallHurtsIt()
+        {
+            // A level file with a start, a shooter ahead of it and a target area round both.
+            List<byte> data = new List<byte>();
+            Action<int> i32 = v => data.AddRange(BitConverter.GetBytes(v));
+            Action<Vector3> v3 = v => { data.AddRange(BitConverter.GetBytes(v.X)); data.AddRange(BitConverter.GetBytes(v.Y)); data.AddRange(BitConverter.GetBytes(v.Z)); };
+            List<CurvedSpheres.CurvedLine> area = Loop(PT.Enemy_Target_Area, P(-0.2f, -0.2f), P(0.5f, -0.2f), P(0.5f, 0.2f), P(-0.2f, 0.2f));
+            i32(area.Count);
+            foreach (CurvedSpheres.CurvedLine line in area)
+            {
+                v3(line.mFrom); v3(line.mTo); data.Add(0); data.Add(0); i32((int)line.mPieceType);
+            }
+            i32(2);
+            i32((int)PT.PlayerStartPoint); v3(P(0, 0)); v3(Vector3.UnitX);
+            i32((int)PT.Enemy_Shooter); v3(P(0.3f, 0)); v3(Vector3.UnitX);
+            i32(0); i32(0); i32(0); i32(0);
+            using (TempContent content = new TempContent(mGame))
+            using (TestLevel level = new TestLevel(mGame))
+            {
+                File.WriteAllBytes(content.LevelFile(1), data.ToArray());
+                GameBoard board = level.Start(1);
+                int hearts = mGame.mPlayerHearts[0];
+
+                level.Run(400, () => mGame.mPlayerHearts[0] < hearts);
+
+                // An enemy hit costs two hearts, and a fireball leaves the ball burning.
+                Assert.Equal(hearts - 2, mGame.mPlayerHearts[0]);
+                Assert.True(board.GetFirstBall().mBurnValue > 0);
             }
         }
 
