@@ -1300,7 +1300,7 @@ namespace WindowsGame1
             new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1),
                 Color.White, ref lastIdx, ref idx, ref verts, board);
 
-            // These two faces pass null instead of board, so their positions are not scaled or
+            // These two faces pass board like the others, so their positions are scaled and
             // offset by the board.
             AddProceduralPoly(
                       new Vector3(len, height, -len),
@@ -1310,7 +1310,7 @@ namespace WindowsGame1
                       new Vector3(0, 0, -1), new Vector3(0, 0, -1),
 
                       new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1),
-                Color.White, ref lastIdx, ref idx, ref verts, null);
+                Color.White, ref lastIdx, ref idx, ref verts, board);
 
             AddProceduralPoly(
                       new Vector3(len, height, len),
@@ -1320,7 +1320,7 @@ namespace WindowsGame1
                       new Vector3(0, 0, 1), new Vector3(0, 0, 1),
 
                       new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1),
-                Color.White, ref lastIdx, ref idx, ref verts, null);
+                Color.White, ref lastIdx, ref idx, ref verts, board);
 
             // All four side faces share one object and the side texture.
             CustomGenerateObject obj = ConvertToArray(idx, verts, side);
