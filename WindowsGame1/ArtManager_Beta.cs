@@ -944,6 +944,8 @@ namespace WindowsGame1
 				{
 					indexData2[i] = indexData[i];
 				}
+
+				indexGene.AddRange(indexData2);
 			}
 
 			return indexGene;
