@@ -1502,8 +1502,8 @@ namespace WindowsGame1
             }
 
             instance.mPosition = pos;
-            instance.mForward = audioDirection;
-            instance.mUp = side;
+            instance.mUp = audioDirection;
+            instance.mForward = side;
 
             //Is a Ducker
             for (int i = 0; i < mLoopingDuckers.Length; i++)
