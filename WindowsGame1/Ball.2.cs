@@ -721,6 +721,7 @@ namespace WindowsGame1
                                             diff *= myBallRadius * myMaxDiff;
                                         }
 
+                                        mPlayerPosition += diff;
                                         NaNCheck(22);
 
                                         if (mMovingWallCollision == true)
