@@ -244,7 +244,7 @@ namespace WindowsGame1
 
         public AudioManager.SoundInstance PlaySound(AudioManager.SoundName name, Vector3 pos)
         {
-            AudioManager.SoundInstance soundInstance = this.mBoard.mGame.mAudioManager.SetupSound(name, this.mPlayerPosition, this.mPlayerRotation, this.mFloorPosition, 0f, this.mBoard);
+            AudioManager.SoundInstance soundInstance = this.mBoard.mGame.mAudioManager.SetupSound(name, pos, this.mPlayerRotation, this.mFloorPosition, 0f, this.mBoard);
             this.mBoard.mGame.mAudioManager.Play(soundInstance);
             return soundInstance;
         }
