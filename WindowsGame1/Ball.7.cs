@@ -133,7 +133,7 @@ namespace WindowsGame1
                     // the ball. The blend weight is time * 65, so at 60 fps it is about 1.08,
                     // which overshoots a little. At lower frame rates it grows past 1 and the
                     // shadows oscillate.
-                    lastPosition = mNumPlayerShadows[i] = lastPosition * (1.0f - time * 65.0f) + mNumPlayerShadows[i] * time * 65.0f;
+                    lastPosition = mNumPlayerShadows[i] = mNumPlayerShadows[i] * (1.0f - time * 65.0f) + lastPosition * time * 65.0f;
                 }
             }
             else
