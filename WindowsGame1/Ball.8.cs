@@ -300,7 +300,7 @@ namespace WindowsGame1
                 // Returns when the relative velocity points away from the contact direction,
                 // meaning the balls are already separating. Without this, a pair that is still
                 // overlapping would bounce again every frame and gain speed.
-                if (Vector3.Dot(worldCollisionDir, worldCollisionDir2) < 0)
+                if (Vector3.Dot(worldCollisionDir, worldCollisionDir2) > 0)
                 {
                     return;
                 }

@@ -240,6 +240,22 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
+        public void TwoBallsRollingIntoEachOtherBounceApart()
+        {
+            GameBoard board = NewBoard(2);
+            Ball first = board.GetBallAtIndex(0);
+            Ball second = board.GetBallAtIndex(1);
+            first.mPlayerPosition = Vector3.Normalize(new Vector3(0, 1, -first.mBallRadius * 0.9f));
+            second.mPlayerPosition = Vector3.Normalize(new Vector3(0, 1, second.mBallRadius * 0.9f));
+            first.mBallVX = 5;
+            second.mBallVX = -5;
+
+            first.UpdateBallToBallCollision(0.02f, second);
+
+            Assert.True(first.mBallVX < 0 && second.mBallVX > 0);
+        }
+
+        [Fact]
         public void ARaceEndsOnlyOnAFinishLineCrossedAfterThePreLine()
         {
             GameBoard board = NewBoard(2);
