@@ -166,9 +166,8 @@ namespace WindowsGame1
 
                                     if (name == sound.mSoundEnum.ToString())
                                     {
-                                        // This sets the flag on the local sound and never stores
-                                        // it back into mSoundDef[i], unlike the toggle handler in
-                                        // the audio page.
+                                        // SoundDefinitions is a class, so this sets the flag on
+                                        // the entry in mSoundDef[i] itself.
                                         sound.mDebugToggle = true;
                                     }
                                 }
@@ -1049,6 +1048,11 @@ namespace WindowsGame1
 
                 // Column movement runs after the rows are rebuilt so it uses this frame's row
                 // lengths. The index mDebugMenuItem must be below the row count.
+                if (mDebugMenuOn == 0)
+                {
+                    mDebugMenuItem = Math.Min(mDebugMenuItem, mStringList.Count - 1);
+                }
+
                 if (left)
                 {
                     if (mSubStringList[mDebugMenuItem] != null)
@@ -1073,7 +1077,7 @@ namespace WindowsGame1
 
                 // Row movement also passes through KeyCheck. Up and down clamp at the first and
                 // last row and reset the column.
-                if (KeyCheck(upPressed))
+                if (mDebugMenuOn == 0 && KeyCheck(upPressed))
                 {
                     if (mDebugMenuItem > 0)
                     {
@@ -1082,7 +1086,7 @@ namespace WindowsGame1
                     }
                 }
 
-                if (KeyCheck(downPressed))
+                if (mDebugMenuOn == 0 && KeyCheck(downPressed))
                 {
                     if (mDebugMenuItem < mStringList.Count - 1)
                     {
@@ -1093,13 +1097,13 @@ namespace WindowsGame1
 
                 // Insert and Delete jump 10 rows, clamped to the list bounds. For example, from
                 // row 4, Insert goes to 0, and from row 30 of 35, Delete goes to 34.
-                if (KeyCheck(insertPressed))
+                if (mDebugMenuOn == 0 && KeyCheck(insertPressed))
                 {
                     mDebugMenuItem = Math.Max(0, mDebugMenuItem - 10);
                     mDebugMenuSubItem = 0;
                 }
 
-                if (KeyCheck(deletePressed))
+                if (mDebugMenuOn == 0 && KeyCheck(deletePressed))
                 {
                     mDebugMenuItem = Math.Min(mStringList.Count - 1, mDebugMenuItem + 10);
                     mDebugMenuSubItem = 0;
