@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
@@ -31,8 +32,8 @@ namespace WindowsGame1
                 // The second vertex is the point pulled 1% toward the origin, giving each stroke
                 // point a thin ribbon edge for the face.
                 Vector3 bottom = ((Vector3)curveList[i])*0.99f;
-                file.WriteLine("v " + top.X + " " + top.Y + " " + top.Z);
-                file.WriteLine("v " + bottom.X + " " + bottom.Y + " " + bottom.Z);
+                file.WriteLine("v " + top.X.ToString(CultureInfo.InvariantCulture) + " " + top.Y.ToString(CultureInfo.InvariantCulture) + " " + top.Z.ToString(CultureInfo.InvariantCulture));
+                file.WriteLine("v " + bottom.X.ToString(CultureInfo.InvariantCulture) + " " + bottom.Y.ToString(CultureInfo.InvariantCulture) + " " + bottom.Z.ToString(CultureInfo.InvariantCulture));
                 // OBJ indices are 1-based and shared across all strokes, so mPolyIdx keeps
                 // counting from one curve to the next.
                 idxList = idxList + " " + mPolyIdx + " " + (mPolyIdx+1);                
@@ -112,6 +113,7 @@ namespace WindowsGame1
             frameFile = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
             meshMap.SaveAsPng(frameFile, 4096, 2048);
             frameFile.Close();
+            meshMap.Dispose();
         }
 
         public static void ExportModelData(Render.TextureVertexColorSwayFormat[] verts, int[] indices)
@@ -147,11 +149,11 @@ namespace WindowsGame1
 
             for (int i = 0; i < vertData.Count; i++)
             {                
-                file.WriteLine("v " + vertData[i].pos.X + " " + vertData[i].pos.Y + " " + vertData[i].pos.Z );
+                file.WriteLine("v " + vertData[i].pos.X.ToString(CultureInfo.InvariantCulture) + " " + vertData[i].pos.Y.ToString(CultureInfo.InvariantCulture) + " " + vertData[i].pos.Z.ToString(CultureInfo.InvariantCulture) );
             }
             for (int i = 0; i < vertData.Count; i++)
             {
-                file.WriteLine("vt " + vertData[i].uv.X + " " + vertData[i].uv.Y );
+                file.WriteLine("vt " + vertData[i].uv.X.ToString(CultureInfo.InvariantCulture) + " " + vertData[i].uv.Y.ToString(CultureInfo.InvariantCulture) );
             }
 
 
