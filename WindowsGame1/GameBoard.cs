@@ -464,7 +464,7 @@ namespace WindowsGame1
                         {
                             mBossNISLookFrom[i] = GetLookFromPosition(i);
                             mBossNISLookAt[i] = GetLookAtPosition(i);
-                            mBossNISLookUp[i] = GetLookAtPosition(i);
+                            mBossNISLookUp[i] = GetUpVector(i);
 
                             mBossNISLookFromTarget[i] = mBossNISLookFrom[i];
                             mBossNISLookAtTarget[i] = mBossNISLookAt[i];

@@ -67,8 +67,11 @@ namespace WindowsGame1.Tests
             Assert.Equal(Boss1Piece.Boss1State.WaitNIS, boss.mEnemyBoss1Info.mState);
 
             // The Boss_TriggerNIS line starts the introduction; the boss swings every camera onto
-            // itself and hands back, with the board running its frames as in the game.
+            // itself and hands back, with the board running its frames as in the game. It starts
+            // from the camera as it stands, up vector included.
+            Vector3 up = mBoard.GetUpVector(0);
             mBoard.ActivateBossTrigger(Pieces.PieceType.Boss_TriggerNIS, 0);
+            Assert.Equal(up, mBoard.mBossNISLookUp[0]);
             boss.Update(0.1f);
             Assert.Equal(boss.GetAbsolutePosition(), mBoard.mBossNISLookAtTarget[0]);
             mBoard.mInitialized = true;
