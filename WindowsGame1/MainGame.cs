@@ -908,7 +908,7 @@ namespace WindowsGame1
             // load of 7. A load is only started when the base level differs.
             if (levelNo % 100 != mLoadLevelNo)
             {
-                StartLoadingLevel(levelNo);
+                StartLoadingLevel(levelNo % 100);
             }
             // Blocks the main thread while still pumping XACT so that audio keeps playing during
             // the wait.
@@ -1053,14 +1053,15 @@ namespace WindowsGame1
                 graphics.PreferredBackBufferWidth,
                 graphics.PreferredBackBufferHeight);
 
+            // Create a new SpriteBatch, which can be used to draw textures.
+            spriteBatch = new SpriteBatch(GraphicsDevice);
+
             SceneEditor.RenderSys.Initialize(spriteBatch);
 
             SceneEditor.RenderSys.ResetViewport();
             SceneEditor.RenderSys.Load();
 
             LevelCache.ClearCache();
-            // Create a new SpriteBatch, which can be used to draw textures.
-            spriteBatch = new SpriteBatch(GraphicsDevice);
 
             mLogo = Content.Load<Texture2D>("Art/textures/logo");
             mTitle = Content.Load<Texture2D>("Art/textures/title");
