@@ -512,9 +512,9 @@ namespace WindowsGame1
                 return false;
             }
 
-            // Every level number that is zero or above returns here, so the medal and orb rules
-            // below are reached only for negative numbers.
-            if (levelNo >= 0)
+            // Every level but the first four of the fourth system returns here, so the medal and
+            // orb rules below are reached only for those four.
+            if (Array.IndexOf(LevelTunables.sSystemRetailOrder4, levelNo, 0, 4) < 0)
             {
                 return false;
             }
