@@ -1248,7 +1248,7 @@ namespace WindowsGame1
                                 // skipped. Both means they draw in either pass.
                                 if (info.mDrawState != DeferredRender.DrawState.Both &&
                                     info.mDrawState != DeferredRender.mDrawStateRender)
-                                    continue;
+                                    break;
                             }
 
                             // Glow quads write to the stencil, so later passes can tell where glow
@@ -1300,9 +1300,8 @@ namespace WindowsGame1
                                 // later TextureInstanced entry for this player and draw state that
                                 // uses the same texture, up to kMaxRenderInst. Each gathered entry
                                 // gets mFlag set, so when the outer loop reaches it, it is skipped
-                                // rather than drawn twice. The scan does not check mType, so any
-                                // entry with a matching texture and a clear mFlag is packed as an
-                                // instance.
+                                // rather than drawn twice. Only TextureInstanced entries with a
+                                // matching texture and a clear mFlag are packed as instances.
                                 for (int x2 = x; x2 < num; x2++)
                                 {
                                     // Batch objects that use the same texture
@@ -1312,7 +1311,7 @@ namespace WindowsGame1
                                         continue;
                                     if (curInfo.mPlayerNo == -1 || playerNo == curInfo.mPlayerNo)
                                     {
-                                        if (!curInfo.mFlag && num2 < kMaxRenderInst && curInfo.mTexture == info.mTexture)
+                                        if (!curInfo.mFlag && num2 < kMaxRenderInst && curInfo.mTexture == info.mTexture && curInfo.mType == RenderType.TextureInstanced)
                                         {
                                             // One instance is packed into a Matrix. The rows 1 to
                                             // 4 carry the four corner positions in M?1 to M?3. The
@@ -2599,7 +2598,7 @@ namespace WindowsGame1
 
             float yScale = 0.0020833334f; // 1 / 480f
 
-            float xOfs = 30 / graphics.PreferredBackBufferWidth;
+            float xOfs = 30f / graphics.PreferredBackBufferWidth;
 
             // UI y grows downward and clip y grows upward, hence the flip about 480.
             textPos.Y = 480 - textPos.Y;
