@@ -108,7 +108,7 @@ namespace WindowsGame1.Screens
             if (pressType == PressType.B_Pressed)
             {
                 SetClosing();
-                mCancelled = false;
+                mCancelled = true;
             }
             if (pressType == PressType.Start_Pressed)
             {

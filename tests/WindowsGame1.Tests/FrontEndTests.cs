@@ -377,7 +377,7 @@ namespace WindowsGame1.Tests
         }
 
         [Fact]
-        public void OptionsChangesAreSaved()
+        public void OptionsChangesAreSavedAndBackingOutUndoesThem()
         {
             LevelList();
             Press(Keys.RightShift);
@@ -387,6 +387,16 @@ namespace WindowsGame1.Tests
             mInput.Run(5);
 
             Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
+            Assert.Equal(90, Reload().mSoundEffectsVolume);
+
+            Press(Keys.RightShift);
+            mInput.Run(5);
+            Press(Keys.Left);
+            Press(Keys.Escape);
+            mInput.Run(5);
+
+            Assert.Equal(WorldSelect.State.PlanetSelect, mWorld.mState);
+            Assert.Equal(90, mGame.mProfile.GetData().mSoundEffectsVolume);
             Assert.Equal(90, Reload().mSoundEffectsVolume);
         }
 
