@@ -531,12 +531,12 @@ namespace WindowsGame1
             from = Vector3.Normalize(from);
             to = Vector3.Normalize(to);
             float angle = (float)Math.Acos(MathHelper.Clamp(Vector3.Dot(from, to), -1.0f, 1.0f));
-            int num = Math.Max(1, (int)Math.Ceiling(angle / mSplineStep));
+            int numSteps = Math.Max(1, (int)Math.Ceiling(angle / mSplineStep));
 
-            List<Vector3> points = new List<Vector3>(num + 1);
-            for (int i = 0; i <= num; i++)
+            List<Vector3> points = new List<Vector3>(numSteps + 1);
+            for (int i = 0; i <= numSteps; i++)
             {
-                float t = i / (float)num;
+                float t = i / (float)numSteps;
                 points.Add(Vector3.Normalize(Vector3.Lerp(from, to, t)) * (1 + MathHelper.Lerp(heightFrom, heightTo, t)));
             }
             return points;

@@ -766,24 +766,24 @@ namespace WindowsGame1
         /// </summary>
         public void FlyCritterAway(int maxSpawn, bool surprised)
         {
-            int num = 0;
+            int numActive = 0;
             int idx = -1;
             for (int i = 0; i < mPlayerSpawns.Count; i++)
             {
                 if (IsCritterActive(mPlayerSpawns[i]))
                 {
                     idx = i;
-                    num++;
+                    numActive++;
                 }         
             }
 
 
 
-            if (num > maxSpawn)
+            if (numActive > maxSpawn)
             {                
                 mCreatureDisplayTimer = 2.0f;              
-                // idx is valid whenever num > maxSpawn. maxSpawn must be at least -1, otherwise
-                // num = 0 would pass with idx = -1.
+                // idx is valid whenever numActive > maxSpawn. maxSpawn must be at least -1,
+                // otherwise numActive = 0 would pass with idx = -1.
                 mPlayerSpawns[idx].mSpawnMode = PlayerSpawnMode.FlyingAway;
                 if (surprised)
                 {
@@ -924,16 +924,16 @@ namespace WindowsGame1
 
         public int GetNumCritters()
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerSpawn spawn in mPlayerSpawns)
             {
                 if (spawn.mSpawnMode != PlayerSpawnMode.SuckedIn)
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -941,7 +941,7 @@ namespace WindowsGame1
         /// </summary>
         public int GetNumCrittersSpawned()
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerSpawn spawn in mPlayerSpawns)
             {
                 if (spawn.mSpawnMode != PlayerSpawnMode.SuckedIn)
@@ -949,28 +949,28 @@ namespace WindowsGame1
                     if (spawn.mSpawnMode != PlayerSpawnMode.InitialSpawn ||
                         spawn.mInterpolate > 1.0f)
                     {
-                        num++;
+                        count++;
                     }
                 }
             }
 
-            return num;
+            return count;
         }
 
         public int GetNumNonDoorOpenCritters()
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerSpawn spawn in mPlayerSpawns)
             {
                 if (spawn.mSpawnMode != PlayerSpawnMode.SuckedIn && 
                     spawn.mSpawnMode != PlayerSpawnMode.AttachToDoor && 
                     spawn.mSpawnMode != PlayerSpawnMode.AttachToDoorInActive)
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -978,7 +978,7 @@ namespace WindowsGame1
         /// </summary>
         public int GetNumActiveCritters()
         {
-            int num = 0;
+            int count = 0;
             foreach (PlayerSpawn spawn in mPlayerSpawns)
             {
                 if (spawn.mSpawnMode == PlayerSpawnMode.None ||
@@ -993,11 +993,11 @@ namespace WindowsGame1
                 }
                 else
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         public bool IsCritterActive(PlayerSpawn spawn)

@@ -15,13 +15,13 @@ namespace WindowsGame1
             float x = vt.X;
             float y = vt.Y;
             float z = vt.Z;
-            float num = (float)Math.Cos(a);
-            float num2 = (float)Math.Sin(a);
+            float cosA = (float)Math.Cos(a);
+            float sinA = (float)Math.Sin(a);
             // The first term is the component along the axis, the cosine term is the perpendicular
             // part, and the sine term is the cross product of the axis with p.
-            result.X = x * (x * p.X + y * p.Y + z * p.Z) + (p.X * (y * y + z * z) - x * (y * p.Y + z * p.Z)) * num + (float)Math.Sqrt(x * x + y * y + z * z) * (-z * p.Y + y * p.Z) * num2;
-            result.Y = y * (x * p.X + y * p.Y + z * p.Z) + (p.Y * (x * x + z * z) - y * (x * p.X + z * p.Z)) * num + (float)Math.Sqrt(x * x + y * y + z * z) * (z * p.X - x * p.Z) * num2;
-            result.Z = z * (x * p.X + y * p.Y + z * p.Z) + (p.Z * (x * x + y * y) - z * (x * p.X + y * p.Y)) * num + (float)Math.Sqrt(x * x + y * y + z * z) * (-y * p.X + x * p.Y) * num2;
+            result.X = x * (x * p.X + y * p.Y + z * p.Z) + (p.X * (y * y + z * z) - x * (y * p.Y + z * p.Z)) * cosA + (float)Math.Sqrt(x * x + y * y + z * z) * (-z * p.Y + y * p.Z) * sinA;
+            result.Y = y * (x * p.X + y * p.Y + z * p.Z) + (p.Y * (x * x + z * z) - y * (x * p.X + z * p.Z)) * cosA + (float)Math.Sqrt(x * x + y * y + z * z) * (z * p.X - x * p.Z) * sinA;
+            result.Z = z * (x * p.X + y * p.Y + z * p.Z) + (p.Z * (x * x + y * y) - z * (x * p.X + y * p.Y)) * cosA + (float)Math.Sqrt(x * x + y * y + z * z) * (-y * p.X + x * p.Y) * sinA;
             return result;
         }
 
@@ -58,24 +58,24 @@ namespace WindowsGame1
         /// </summary>
         private void CorrectRotationVector()
         {
-            Vector3 vector = new Vector3(0f, 0f, 0f);
+            Vector3 tangent = new Vector3(0f, 0f, 0f);
             // When the position lies within about 25 degrees of the X axis (|dot| >= 0.9),
             // crossing with X gives a vector close to zero. The Y axis is used instead there.
             if (Vector3.Dot(new Vector3(1f, 0f, 0f), this.mPlayerPosition) < 0.9f && Vector3.Dot(new Vector3(1f, 0f, 0f), this.mPlayerPosition) > -0.9f)
             {
-                vector = Vector3.Cross(this.mPlayerPosition, new Vector3(1f, 0f, 0f));
+                tangent = Vector3.Cross(this.mPlayerPosition, new Vector3(1f, 0f, 0f));
             }
             else
             {
-                vector = Vector3.Cross(this.mPlayerPosition, new Vector3(0f, 1f, 0f));
+                tangent = Vector3.Cross(this.mPlayerPosition, new Vector3(0f, 1f, 0f));
             }
-            // When mPlayerPosition has unit length, vector2 is perpendicular to both vectors and
-            // has the same length as vector. The projection below is then only scaled uniformly,
+            // When mPlayerPosition has unit length, bitangent is perpendicular to both vectors and
+            // has the same length as tangent. The projection below is then only scaled uniformly,
             // and the normalize step afterwards undoes that scaling.
-            Vector3 vector2 = Vector3.Cross(this.mPlayerPosition, vector);
+            Vector3 bitangent = Vector3.Cross(this.mPlayerPosition, tangent);
             // If mPlayerRotation is parallel to the position, this projection is zero and the
             // normalize step on it is not meaningful. The checks around it cover that case.
-            this.mPlayerRotation = Vector3.Dot(this.mPlayerRotation, vector) * vector + Vector3.Dot(this.mPlayerRotation, vector2) * vector2;
+            this.mPlayerRotation = Vector3.Dot(this.mPlayerRotation, tangent) * tangent + Vector3.Dot(this.mPlayerRotation, bitangent) * bitangent;
             this.NaNCheck(0);
             this.mPlayerRotation.Normalize();
             this.NaNCheck(1);
@@ -90,7 +90,7 @@ namespace WindowsGame1
 
         private void AutoCameraUpdate(float time, float spinRadius)
         {
-            float num = 0f;
+            float panOffset = 0f;
             // mCameraPan counts down from above zero to 0, and while it is above zero the camera
             // eases toward mBallRotate + mCameraDestination.
             if (this.mCameraPan > 0f)
@@ -112,17 +112,17 @@ namespace WindowsGame1
                 // Larger turns pan more slowly. For example, with a destination of 2 the pan drops
                 // by 1.5/3 = 0.5 per unit of time, so a full pan takes 2 units.
                 this.mCameraPan = Math.Max(this.mCameraPan - 1.5f * time / (Math.Abs(this.mCameraDestination) / 1f + 1f), 0f);
-                float num2 = 1f - this.mCameraPan;
-                num = this.mCameraDestination * this.mBoard.mGame.GetSmoothTransition(num2);
+                float panProgress = 1f - this.mCameraPan;
+                panOffset = this.mCameraDestination * this.mBoard.mGame.GetSmoothTransition(panProgress);
                 // When the pan finishes, or when the ball is spinning, the eased offset is folded
                 // into mBallRotate at once. This keeps the camera and the ball in agreement.
                 if (this.mCameraPan == 0f || spinRadius != 0f)
                 {
                     this.mCameraPan = 0f;
-                    this.mBallRotate += num;
-                    num = 0f;
+                    this.mBallRotate += panOffset;
+                    panOffset = 0f;
                 }
-                this.mCameraRotate = this.mBallRotate + num;
+                this.mCameraRotate = this.mBallRotate + panOffset;
                 this.mPlayerCameraRotation = Ball.RotateAroundVector(this.mPlayerRotation, this.mPlayerPosition, this.mCameraRotate);
                 this.NaNCheck(20);
                 this.mPlayerCameraRotation.Normalize();
@@ -199,22 +199,22 @@ namespace WindowsGame1
         {
             // Intensity is 25 times the impact speed, clamped to the range 0 to 1000. For example,
             // a speed of 10 gives 250, and any speed of 40 or more gives 1000.
-            float num = Math.Abs(vel) * 25f;
-            num = Math.Min(1000f, num);
-            num = Math.Max(0f, num);
+            float intensity = Math.Abs(vel) * 25f;
+            intensity = Math.Min(1000f, intensity);
+            intensity = Math.Max(0f, intensity);
             AudioManager.SoundInstance soundInstance = this.mBoard.mGame.mAudioManager.SetupSound(name, this.mPlayerPosition, this.mPlayerRotation, this.mFloorPosition, 0f, this.mBoard);
-            this.mBoard.mGame.mAudioManager.SetIntensity(soundInstance, num);
+            this.mBoard.mGame.mAudioManager.SetIntensity(soundInstance, intensity);
             this.mBoard.mGame.mAudioManager.Play(soundInstance);
             return soundInstance;
         }
 
         public AudioManager.SoundInstance PlaySoundImpactNoPan(AudioManager.SoundName name, float vel)
         {
-            float num = Math.Abs(vel) * 25f;
-            num = Math.Min(1000f, num);
-            num = Math.Max(0f, num);
+            float intensity = Math.Abs(vel) * 25f;
+            intensity = Math.Min(1000f, intensity);
+            intensity = Math.Max(0f, intensity);
             AudioManager.SoundInstance soundInstance = this.mBoard.mGame.mAudioManager.SetupSound(name, mPlayerPosition, mPlayerRotation, mFloorPosition, 0f, this.mBoard, AudioManager.SoundDirection.NoDirection);
-            this.mBoard.mGame.mAudioManager.SetIntensity(soundInstance, num);
+            this.mBoard.mGame.mAudioManager.SetIntensity(soundInstance, intensity);
             this.mBoard.mGame.mAudioManager.Play(soundInstance);
             return soundInstance;
         }

@@ -409,18 +409,18 @@ namespace WindowsGame1
             this.mReturnAreaProcessed = true;
             // The starting best distance is a large squared distance, so the first return line
             // found always replaces it.
-            float num = 1000000f;
-            float num2 = 0f;
+            float bestDistSq = 1000000f;
+            float offset = 0f;
             CurvedSpheres.CurvedLine curvedLine = null;
             foreach (CurvedSpheres.CurvedLine current in this.mBoard.mCurvedSpheres.mCurvedLines)
             {
                 if (current.mPieceType == Pieces.PieceType.FallReturnLine)
                 {
-                    Vector3 closestPoint = CurvedSpheres.GetClosestPoint(current.mFrom, current.mTo, this.mPlayerPosition, ref num2);
-                    float num3 = (closestPoint - this.mPlayerPosition).LengthSquared();
-                    if (num3 < num)
+                    Vector3 closestPoint = CurvedSpheres.GetClosestPoint(current.mFrom, current.mTo, this.mPlayerPosition, ref offset);
+                    float distSq = (closestPoint - this.mPlayerPosition).LengthSquared();
+                    if (distSq < bestDistSq)
                     {
-                        num = num3;
+                        bestDistSq = distSq;
                         curvedLine = current;
                     }
                 }

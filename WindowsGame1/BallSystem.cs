@@ -133,11 +133,11 @@ namespace WindowsGame1
                     }
                     // Every ordered pair is tested, so each pair gets collision handling twice per
                     // step, once from each side.
-                    foreach (Ball mBall in mBallList)
+                    foreach (Ball other in mBallList)
                     {
-                        if (ball != mBall)
+                        if (ball != other)
                         {
-                            ball.UpdateBallToBallCollision(elapsedTime, mBall);
+                            ball.UpdateBallToBallCollision(elapsedTime, other);
                         }
                     }
                 }
@@ -170,8 +170,8 @@ namespace WindowsGame1
         /// </summary>
         public Vector3 GetClosestPlayerPosition(Vector3 pos)
         {
-            Vector3 vector = Vector3.Zero;
-            float num = 1E+07f;
+            Vector3 closest = Vector3.Zero;
+            float bestDistSq = 1E+07f;
             for (int i = 0; i < mBallList.Count; i++)
             {
                 Ball ball = mBallList[i];
@@ -179,15 +179,14 @@ namespace WindowsGame1
                 {
                     continue;
                 }
-                Vector3 vector2 = ball.mPlayerPosition - pos;
-                if (!(vector2.LengthSquared() >= num))
+                Vector3 toBall = ball.mPlayerPosition - pos;
+                if (!(toBall.LengthSquared() >= bestDistSq))
                 {
-                    float num2 = (ball.mPlayerPosition - pos).LengthSquared();
-                    num = num2;
-                    vector = ball.mPlayerPosition;
+                    bestDistSq = toBall.LengthSquared();
+                    closest = ball.mPlayerPosition;
                 }
             }
-            return vector;
+            return closest;
         }
 
         public int GetNumBalls()
@@ -234,11 +233,11 @@ namespace WindowsGame1
             {
                 // The running index passed to DrawBall is the ball's list position, enemies
                 // included.
-                int num = 0;
-                foreach (Ball mBall in this.mBallList)
+                int index = 0;
+                foreach (Ball ball in this.mBallList)
                 {
-                    mBall.DrawBall(playerNo, render, num);
-                    num++;
+                    ball.DrawBall(playerNo, render, index);
+                    index++;
                 }
             }
         }
@@ -249,11 +248,11 @@ namespace WindowsGame1
             {
                 return;
             }
-            foreach (Ball mBall in this.mBallList)
+            foreach (Ball ball in this.mBallList)
             {
-                if (mBall.mIsPlayer)
+                if (ball.mIsPlayer)
                 {
-                    mBall.DrawCritters();
+                    ball.DrawCritters();
                 }
             }
         }
@@ -264,16 +263,16 @@ namespace WindowsGame1
             {
                 return;
             }
-            int num = 0;
-            foreach (Ball mBall in this.mBallList)
+            int index = 0;
+            foreach (Ball ball in this.mBallList)
             {
                 // Only the ball whose list index equals playerNo draws its HUD, and only if that
                 // index is a player slot on the board.
-                if (num < mBoard.mNumPlayers && num == playerNo)
+                if (index < mBoard.mNumPlayers && index == playerNo)
                 {
-                    mBall.DrawHUD();
+                    ball.DrawHUD();
                 }
-                num++;
+                index++;
             }
         }
     }

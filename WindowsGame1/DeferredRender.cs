@@ -61,7 +61,7 @@ namespace WindowsGame1
             public bool mCharacter;
             public int mLevelNo;
             public bool mCullingEnabled;
-            public bool mFlag9;
+            public bool mSingleWinding;
             public bool mVisibilityCheck;
             public Vector3 mNormal;
             public DrawState mDrawState;
@@ -200,7 +200,7 @@ namespace WindowsGame1
         }
 
         public static void AddProceduralObject(ArtManager.CustomGenerateObject obj, float alpha, bool castShadow, bool glow, int floorFadeSet, bool character, int levelNo,
-                                               bool cullingEnabled, bool flag9, bool visibilityCheck, Vector3 normal)
+                                               bool cullingEnabled, bool singleWinding, bool visibilityCheck, Vector3 normal)
         {
             if (obj == null)
                 return;
@@ -219,7 +219,7 @@ namespace WindowsGame1
             info.mCharacter = character;
             info.mLevelNo = levelNo;
             info.mCullingEnabled = cullingEnabled;
-            info.mFlag9 = flag9;
+            info.mSingleWinding = singleWinding;
             info.mVisibilityCheck = visibilityCheck;
             info.mNormal = normal;
             info.mDrawState = mDrawState;
@@ -419,8 +419,8 @@ namespace WindowsGame1
                 {
                     sDevice.DepthStencilState = info.mGlow ? sGame.mStencilStateWrite : sGame.mStencilState;
                 }
-                // Only doors clear the 9th flag; their panels (AddDoorPoly) mix both windings.
-                sDevice.RasterizerState = info.mCullingEnabled && info.mFlag9 ? RasterizerState.CullCounterClockwise : RasterizerState.CullNone;
+                // Only doors clear mSingleWinding; their panels (AddDoorPoly) mix both windings.
+                sDevice.RasterizerState = info.mCullingEnabled && info.mSingleWinding ? RasterizerState.CullCounterClockwise : RasterizerState.CullNone;
                 art.SetRenderState(info.mWorld, info.mAlpha * GetFloorFade(info.mLevelNo, info.mFloorFadeSet, view), Vector3.One);
                 art.DrawProceduralModel(info.mObject, pass, info.mGlow, false);
             }

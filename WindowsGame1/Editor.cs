@@ -278,8 +278,8 @@ namespace WindowsGame1
             // Four piece lists and the render pieces, each a count and then 28-byte records.
             for (int i = 0; i < 5 && ofs < data.Length; i++)
             {
-                int num = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
-                ofs += num * 28;
+                int numRecords = SceneEditor.ObjectManager.ReadIntFromArray(data, ref ofs);
+                ofs += numRecords * 28;
             }
 
             using (BinaryWriter writer = new BinaryWriter(new FileStream(fileName, FileMode.Create, FileAccess.Write)))

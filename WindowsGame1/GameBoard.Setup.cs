@@ -941,12 +941,12 @@ namespace WindowsGame1
 
         public int GetNumCritters()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.mNumPlayers; i++)
             {
-                num += this.mBallSystem.GetBallAtIndex(i).GetNumCritters();
+                count += this.mBallSystem.GetBallAtIndex(i).GetNumCritters();
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -958,12 +958,12 @@ namespace WindowsGame1
             {
                 return 0;
             }
-            int num = this.mGame.mMainGameBoard.GetNumCritters();
+            int count = this.mGame.mMainGameBoard.GetNumCritters();
             for (int i = 0; i < this.mGame.mNumMoons; i++)
             {
-                num += this.mGame.mMoonGameBoards[i].GetNumCritters();
+                count += this.mGame.mMoonGameBoards[i].GetNumCritters();
             }
-            return num;
+            return count;
         }
 
         /// <summary>

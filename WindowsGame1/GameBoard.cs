@@ -2136,12 +2136,12 @@ namespace WindowsGame1
 
         public int GetNumCrystalsCollected()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < mNumPlayers; i++)
             {
-                num += mNumCrystalsCollectedPlayer[i];
+                count += mNumCrystalsCollectedPlayer[i];
             }
-            return num;
+            return count;
         }
 
         public int GetNumCrystalsCollectedPlayer(int playerNo)
@@ -2151,12 +2151,12 @@ namespace WindowsGame1
 
         public int GetTotalCrystals()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < mTotalNumCrystals.Length; i++)
             {
-                num += mTotalNumCrystals[i];
+                count += mTotalNumCrystals[i];
             }
-            return num;
+            return count;
         }
 
         public int GetCurrentMedalNo()

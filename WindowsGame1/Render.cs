@@ -1221,7 +1221,7 @@ namespace WindowsGame1
         /// entries are forced to full Fade while they draw and restored afterwards. Each entry type
         /// sets its own technique.
         /// </summary>
-        public void DrawDeferredRenderObjects(List<DeferredRenderInfo> list, int num, int playerNo, DepthStencilState stencilState, float fade)
+        public void DrawDeferredRenderObjects(List<DeferredRenderInfo> list, int count, int playerNo, DepthStencilState stencilState, float fade)
         {
             graphics.GraphicsDevice.DepthStencilState = stencilState;
 
@@ -1229,7 +1229,7 @@ namespace WindowsGame1
             // entries so their text is not dimmed.
             float oldFade = fade;
 
-            for (int x = 0; x < num; x++)
+            for (int x = 0; x < count; x++)
             {
                 DeferredRenderInfo info = list[x];
                 if (info.mPlayerNo == -1 || info.mPlayerNo == playerNo)
@@ -1295,14 +1295,14 @@ namespace WindowsGame1
                             // mFlag when they queue an entry.
                             if (!info.mFlag)
                             {
-                                int num2 = 0;
+                                int numInstances = 0;
                                 // Batching scans forward from the current entry and gathers every
                                 // later TextureInstanced entry for this player and draw state that
                                 // uses the same texture, up to kMaxRenderInst. Each gathered entry
                                 // gets mFlag set, so when the outer loop reaches it, it is skipped
                                 // rather than drawn twice. Only TextureInstanced entries with a
                                 // matching texture and a clear mFlag are packed as instances.
-                                for (int x2 = x; x2 < num; x2++)
+                                for (int x2 = x; x2 < count; x2++)
                                 {
                                     // Batch objects that use the same texture
                                     DeferredRenderInfo curInfo = list[x2];
@@ -1311,57 +1311,57 @@ namespace WindowsGame1
                                         continue;
                                     if (curInfo.mPlayerNo == -1 || playerNo == curInfo.mPlayerNo)
                                     {
-                                        if (!curInfo.mFlag && num2 < kMaxRenderInst && curInfo.mTexture == info.mTexture && curInfo.mType == RenderType.TextureInstanced)
+                                        if (!curInfo.mFlag && numInstances < kMaxRenderInst && curInfo.mTexture == info.mTexture && curInfo.mType == RenderType.TextureInstanced)
                                         {
                                             // One instance is packed into a Matrix. The rows 1 to
                                             // 4 carry the four corner positions in M?1 to M?3. The
                                             // fourth column carries the packed colour as RGBA
                                             // floats in the 0..1 range. The instanced technique
                                             // must read this same layout.
-                                            mInstancedMatrix[num2].M11 = curInfo.mV0.X;
-                                            mInstancedMatrix[num2].M12 = curInfo.mV0.Y;
-                                            mInstancedMatrix[num2].M13 = curInfo.mV0.Z;
-                                            mInstancedMatrix[num2].M21 = curInfo.mV1.X;
-                                            mInstancedMatrix[num2].M22 = curInfo.mV1.Y;
-                                            mInstancedMatrix[num2].M23 = curInfo.mV1.Z;
-                                            mInstancedMatrix[num2].M31 = curInfo.mV2.X;
-                                            mInstancedMatrix[num2].M32 = curInfo.mV2.Y;
-                                            mInstancedMatrix[num2].M33 = curInfo.mV2.Z;
-                                            mInstancedMatrix[num2].M41 = curInfo.mV3.X;
-                                            mInstancedMatrix[num2].M42 = curInfo.mV3.Y;
-                                            mInstancedMatrix[num2].M43 = curInfo.mV3.Z;
+                                            mInstancedMatrix[numInstances].M11 = curInfo.mV0.X;
+                                            mInstancedMatrix[numInstances].M12 = curInfo.mV0.Y;
+                                            mInstancedMatrix[numInstances].M13 = curInfo.mV0.Z;
+                                            mInstancedMatrix[numInstances].M21 = curInfo.mV1.X;
+                                            mInstancedMatrix[numInstances].M22 = curInfo.mV1.Y;
+                                            mInstancedMatrix[numInstances].M23 = curInfo.mV1.Z;
+                                            mInstancedMatrix[numInstances].M31 = curInfo.mV2.X;
+                                            mInstancedMatrix[numInstances].M32 = curInfo.mV2.Y;
+                                            mInstancedMatrix[numInstances].M33 = curInfo.mV2.Z;
+                                            mInstancedMatrix[numInstances].M41 = curInfo.mV3.X;
+                                            mInstancedMatrix[numInstances].M42 = curInfo.mV3.Y;
+                                            mInstancedMatrix[numInstances].M43 = curInfo.mV3.Z;
 
 
                                             Color col = new Color();
                                             col.PackedValue = curInfo.mCol0;
                                             Vector4 colV4 = col.ToVector4();
 
-                                            mInstancedMatrix[num2].M14 = colV4.X;
-                                            mInstancedMatrix[num2].M24 = colV4.Y;
-                                            mInstancedMatrix[num2].M34 = colV4.Z;
+                                            mInstancedMatrix[numInstances].M14 = colV4.X;
+                                            mInstancedMatrix[numInstances].M24 = colV4.Y;
+                                            mInstancedMatrix[numInstances].M34 = colV4.Z;
 
                                             // Alpha goes in M44, so row 4 holds the last corner
                                             // plus alpha, not a homogeneous 1.
-                                            mInstancedMatrix[num2].M44 = colV4.W;
+                                            mInstancedMatrix[numInstances].M44 = colV4.W;
 
                                             curInfo.mFlag = true;
-                                            num2++;
+                                            numInstances++;
                                         }
                                     }
                                 }
 
                                 // If nothing qualified, for example because the draw state did not
                                 // match, no draw is issued. The entry stays unflagged.
-                                if (num2 > 0)
+                                if (numInstances > 0)
                                 {
                                     // The vertex buffer is unbound before SetData. XNA refuses to
                                     // write to a buffer that is still bound to the device.
                                     mGame.GraphicsDevice.SetVertexBuffer(null);
                                     // Discard lets the driver hand back fresh memory instead of
-                                    // waiting on the previous batch's draw. Only the first num2
-                                    // matrices are uploaded.
+                                    // waiting on the previous batch's draw. Only the first
+                                    // numInstances matrices are uploaded.
                                     mRenderInstancedBuffer.SetData
-                                    (mInstancedMatrix, 0, num2, SetDataOptions.Discard);
+                                    (mInstancedMatrix, 0, numInstances, SetDataOptions.Discard);
 
                                     effect.Parameters["textureSample"].SetValue(info.mTexture);
                                     mGame.GraphicsDevice.Indices = mRenderIndexBuffer;
@@ -1376,10 +1376,10 @@ namespace WindowsGame1
                                     {
                                         pass.Apply();
 
-                                        // Four vertices and two triangles per instance, drawn num2
-                                        // times. Each corner picks its row of the instance matrix
-                                        // through mParticleIndex.
-                                        mGame.GraphicsDevice.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, 4, 0, 2, num2);
+                                        // Four vertices and two triangles per instance, drawn
+                                        // numInstances times. Each corner picks its row of the
+                                        // instance matrix through mParticleIndex.
+                                        mGame.GraphicsDevice.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, 4, 0, 2, numInstances);
                                     }
                                 }
                             }
@@ -1800,10 +1800,10 @@ namespace WindowsGame1
         /// This pass draws only VertsSway entries, before particles. All other types are left for
         /// DrawDeferredRenderObjects. In lite mode sway meshes are skipped entirely.
         /// </summary>
-        public void DrawDeferredRenderObjectsPreParticles(List<DeferredRenderInfo> list, int num, int playerNo, DepthStencilState stencilState, float fade)
+        public void DrawDeferredRenderObjectsPreParticles(List<DeferredRenderInfo> list, int count, int playerNo, DepthStencilState stencilState, float fade)
         {
             graphics.GraphicsDevice.DepthStencilState = stencilState;
-            for (int x = 0; x < num; x++)
+            for (int x = 0; x < count; x++)
             {
                 DeferredRenderInfo info = list[x];
                 if (info.mPlayerNo == -1 || info.mPlayerNo == playerNo)

@@ -67,15 +67,15 @@ namespace WindowsGame1.Screens
         /// </summary>
         public virtual void Draw(Render render)
         {
-            float num = (mX + mX2) / 2f;
-            float num2 = (mY + mY2) / 2f;
-            float num3 = (mX2 - mX) / 2f;
-            float num4 = (mY2 - mY) / 2f;
-            float num5 = num - num3 * mTransition;
-            float num6 = num2 - num4 * mTransition;
-            float num7 = num + num3 * mTransition;
-            float num8 = num2 + num4 * mTransition;
-            render.DrawTextureDialog(render.mGame.mDialogLarge, num5 - 0.5f, num6 - 1f, num7 + 1f, num8 + 0.5f, 0f, mTransition * 0.6f, 3.5f);
+            float centerX = (mX + mX2) / 2f;
+            float centerY = (mY + mY2) / 2f;
+            float halfWidth = (mX2 - mX) / 2f;
+            float halfHeight = (mY2 - mY) / 2f;
+            float x = centerX - halfWidth * mTransition;
+            float y = centerY - halfHeight * mTransition;
+            float x2 = centerX + halfWidth * mTransition;
+            float y2 = centerY + halfHeight * mTransition;
+            render.DrawTextureDialog(render.mGame.mDialogLarge, x - 0.5f, y - 1f, x2 + 1f, y2 + 0.5f, 0f, mTransition * 0.6f, 3.5f);
         }
 
         public void SetClosing()

@@ -243,28 +243,28 @@ namespace WindowsGame1.Screens
             if (IsReady())
             {
                 // Highlight bar moves down 1.25 units per row.
-                float num = (float)mIndex * 1.25f;
-                render.DrawRectangle(-7.5f, 1.5f - num, 7.5f, 2.5f - num, 0f, 2147483776u);
+                float highlightOffset = mIndex * 1.25f;
+                render.DrawRectangle(-7.5f, 1.5f - highlightOffset, 7.5f, 2.5f - highlightOffset, 0f, 2147483776u);
                 render.DrawHeadingString("Options", new Vector2(220f, 130f), 4286644223u, 1f, 0f);
                 render.DrawGameString("SFX Volume", new Vector2(240f, 183f), 4292927712u);
                 render.DrawGameString("Music Volume", new Vector2(240f, 213f), 4292927712u);
                 render.DrawGameString("Ambience Volume", new Vector2(240f, 243f), 4292927712u);
                 render.DrawGameString("Controller Vibration", new Vector2(240f, 273f), 4292927712u);
-                float num2 = 0.35f;
-                float num3 = 0.5f;
-                float num4 = 2.0833333f + num2;
-                float num5 = (float)mNewSFXVol / 100f;
-                float num6 = -2f;
+                float yOffset = 0.35f;
+                float barX = 0.5f;
+                float barY = 2.0833333f + yOffset;
+                float volume = mNewSFXVol / 100f;
+                float xOffset = -2f;
                 // Bar length is 5 units at full volume, e.g. volume 60 gives 3 units.
-                render.DrawTexture(render.mGame.mBoost2Texture, num3 + 0.4f + num6, num4 - 0.8f, num3 + 0.4f + 5f * num5 + num6, num4, 0f, 1f, num5);
-                num3 = 1f;
-                num4 = 0.8f + num2;
-                num5 = (float)mNewMusicVol / 100f;
-                render.DrawTexture(render.mGame.mBoost2Texture, num3 + 0.4f + num6, num4 - 0.8f, num3 + 0.4f + 5f * num5 + num6, num4, 0f, 1f, num5);
-                num3 = 1.5f;
-                num4 = -0.4f + num2;
-                num5 = (float)mNewAmbientVol / 100f;
-                render.DrawTexture(render.mGame.mBoost2Texture, num3 + 0.4f + num6, num4 - 0.8f, num3 + 0.4f + 5f * num5 + num6, num4, 0f, 1f, num5);
+                render.DrawTexture(render.mGame.mBoost2Texture, barX + 0.4f + xOffset, barY - 0.8f, barX + 0.4f + 5f * volume + xOffset, barY, 0f, 1f, volume);
+                barX = 1f;
+                barY = 0.8f + yOffset;
+                volume = mNewMusicVol / 100f;
+                render.DrawTexture(render.mGame.mBoost2Texture, barX + 0.4f + xOffset, barY - 0.8f, barX + 0.4f + 5f * volume + xOffset, barY, 0f, 1f, volume);
+                barX = 1.5f;
+                barY = -0.4f + yOffset;
+                volume = mNewAmbientVol / 100f;
+                render.DrawTexture(render.mGame.mBoost2Texture, barX + 0.4f + xOffset, barY - 0.8f, barX + 0.4f + 5f * volume + xOffset, barY, 0f, 1f, volume);
                 // The option currently selected is drawn in one colour, the other in a second
                 // colour.
                 if (mNewVibrationOn == 0)
