@@ -778,7 +778,7 @@ namespace WindowsGame1
 			// Fixed seed, so every call gives the same tints in the same order and platforms keep
 			// their colour from frame to frame. Red and blue fall in 0.7..1.0 and green in
 			// 0.7..0.85.
-			Random critRandom = new Random ( (int)38209 );
+			Random critRandom = new Random ( 38209 );
 
 
 			for ( int i = 0; i < c; i++ )

@@ -1987,7 +1987,7 @@ namespace WindowsGame1
                         mPlayerFaceCaution[n] = false;
                         // 5 makes the lives banner appear three seconds after landing and show for
                         // two seconds.
-                        mPlayerLivesDisplay[n] = (float)5;
+                        mPlayerLivesDisplay[n] = 5;
                     }
 
                     break;
@@ -3628,7 +3628,7 @@ namespace WindowsGame1
                                 // The fade reaches 1 after one second, and the respawn runs at
                                 // that point.
                                 mPlayerFade[n] = Math.Min(1.0f, mPlayerFade[n] + timeElapsed);
-                                mPlayerLivesDisplay[n] = (float)2;
+                                mPlayerLivesDisplay[n] = 2;
                                 if (mPlayerFade[n] == 1.0f)
                                 {
                                     // Single player rebuilds the main board and every moon, and

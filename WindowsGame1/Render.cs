@@ -180,7 +180,7 @@ namespace WindowsGame1
             // numVertices / 32 is integer division, so the animation covers whole turns only. 40
             // points give one turn (2π), 70 points give two, and fewer than 32 give zero, which
             // leaves mTextCoord.Y at 0 everywhere.
-            float fractionToAnimate = 3.1415927f * 2f * (numVertices / 32); // animate around whole circle
+            float fractionToAnimate = MathHelper.TwoPi * (numVertices / 32); // animate around whole circle
             float b = fractionToAnimate / (numVertices - 1);
 
             // Also integer division in the numerator. 40 points give 2/39 per point, so
@@ -196,7 +196,7 @@ namespace WindowsGame1
                 if (!looping)
                 {
                     if (i < 2)
-                        fadeOut = ((float)i / 2f);
+                        fadeOut = (i / 2f);
                     if (i > numVertices - 3)
                         fadeOut = (numVertices - 1 - i) / 2f;
                 }
@@ -296,7 +296,7 @@ namespace WindowsGame1
             // length.
             float heightVal = Math.Max(rayPos.Length(), rayPos2.Length());
 
-            float fractionToAnimate = 3.1415927f * 2 * (numVertices / 32); // animate around whole circle
+            float fractionToAnimate = MathHelper.TwoPi * (numVertices / 32); // animate around whole circle
             float b = fractionToAnimate / (numVertices - 1);
 
             float distance = 0;
@@ -309,7 +309,7 @@ namespace WindowsGame1
                 if (!looping)
                 {
                     if (i < 1)
-                        fadeOut = ((float)i / 2f);
+                        fadeOut = (i / 2f);
                     if (i > numVertices - 2)
                         fadeOut = (numVertices - 1 - i) / 2f;
                 }
@@ -387,7 +387,7 @@ namespace WindowsGame1
 
             // Unlike the borders, float division is used here, so any point count gives a
             // fractional scroll. 32 points give 5·2π·1/31 ≈ 1.013 per point.
-            float b = 5 * (3.1415927f* 2.0f * ((float)numVertices / 32.0f)) / (numVertices - 1);
+            float b = 5 * (MathHelper.TwoPi * (numVertices / 32.0f)) / (numVertices - 1);
 
             for (int i = 0; i < numVertices; i++)
             {
@@ -395,7 +395,7 @@ namespace WindowsGame1
                 if (!looping)
                 {
                     if (i < 1)
-                        fadeOut = ((float)i / 2f);
+                        fadeOut = (i / 2f);
                     if (i > numVertices - 2)
                         fadeOut = (numVertices - 1 - i) / 2f;
                 }
@@ -1532,7 +1532,7 @@ namespace WindowsGame1
                             {
                                 for (int i = 0; i < numComponentsSphere+1; i++)
                                 {
-                                    float frameVal = 6.28318530718f * (float)i /(float) numComponentsSphere;
+                                    float frameVal = MathHelper.TwoPi * i / numComponentsSphere;
 
                                     mVertexPositionColor50[i * 2].Position = posSphere + xdirSphere * (float)Math.Sin(frameVal) * minRad + ydirSphere * (float)Math.Cos(frameVal) * minRad;
                                     mVertexPositionColor50[i * 2].Color.PackedValue = colSphere;
@@ -2798,8 +2798,8 @@ namespace WindowsGame1
 
             for (int i = 0; i < numComponents; i++)
             {
-                float startPos = (i / (float)(numComponents)) * (3.1415927f * 2f);
-                float endPos = ((i + 1) / (float)(numComponents)) * (3.1415927f * 2f);
+                float startPos = (i / (float)(numComponents)) * MathHelper.TwoPi;
+                float endPos = ((i + 1) / (float)(numComponents)) * MathHelper.TwoPi;
 
                 float xx1 = (float)Math.Sin(startPos) * r + x;
                 float yy1 = (float)Math.Cos(startPos) * r + y;
