@@ -1481,8 +1481,8 @@ namespace WindowsGame1
 
             // Apply3D runs only when the forward dot changes by more than .025. mLastVectorScalar
             // starts at 100 in SetupSound, so the first call always applies.
-            const float panningUpadeThreshold = .025f;
-            if (Math.Abs(dotWithForward - instance.mLastVectorScalar) > panningUpadeThreshold)
+            const float panningUpdateThreshold = .025f;
+            if (Math.Abs(dotWithForward - instance.mLastVectorScalar) > panningUpdateThreshold)
             {
                 instance.mLastVectorScalar = dotWithForward;
                 instance.mCue.Apply3D(listenerA, emitter);
@@ -2171,9 +2171,9 @@ namespace WindowsGame1
             // by 1.4; at 50% music, by 1.2; at full music, by 1.0.
             float ambientVol = game.mProfile.GetData().mAmbienceVolume * (1f * musicScale + kMaxAmbienceToMusicVolumeScale * (1f - musicScale));
 
-            const float kAmbientaUpdateThreshold = float.Epsilon;
+            const float kAmbientUpdateThreshold = float.Epsilon;
 
-            if (Math.Abs(mLastAmbienceVolume - ambientVol) > kAmbientaUpdateThreshold)
+            if (Math.Abs(mLastAmbienceVolume - ambientVol) > kAmbientUpdateThreshold)
             {
                 AudioCategory category = mAudioEngine.GetCategory(kCategoryAmbience);
                 category.SetVolume(((float)ambientVol) / 100);

@@ -600,7 +600,7 @@ namespace WindowsGame1
             // In the editor, an outline circle is drawn slightly above the player ball.
             if (mIsPlayer && mBoard.IsInEditor())
             {
-                render.DrawCircleOnSphere(centerPos + mBoard.mScale * mPlayerPosition * (1.0f + Math.Min(-mBallRadius,mBallZ) + mBallRadius * 1.1f + mFloorPosition), GetRotateVector(), GetUpVector(), 0, mBallDisplayRadius * mBoard.mScale, kNumCollsionStores, 0xFF000000);
+                render.DrawCircleOnSphere(centerPos + mBoard.mScale * mPlayerPosition * (1.0f + Math.Min(-mBallRadius,mBallZ) + mBallRadius * 1.1f + mFloorPosition), GetRotateVector(), GetUpVector(), 0, mBallDisplayRadius * mBoard.mScale, kNumCollisionStores, 0xFF000000);
             }
             
             // Restoring here undoes any overbright alpha set earlier in the method.

@@ -200,7 +200,7 @@ namespace WindowsGame1
                                         if (mEdgeDetectFound == true && mNonEdgeDetectFound == false)
                                         {
                                             mPlayerPosition = mPlayerPosBack;
-                                            NaNCheck(kNumCollsionStores);
+                                            NaNCheck(kNumCollisionStores);
                                             mBallVX = mXVelBack;
                                             mBallVY = mYVelBack;
                                         }
@@ -906,10 +906,10 @@ namespace WindowsGame1
                                             mBallVY = mBallVY/len3 * maxSpeed;
                                         }
 
-                                        // Only the first kNumCollsionStores contacts are recorded
+                                        // Only the first kNumCollisionStores contacts are recorded
                                         // each frame. Any later ones still bounce but are not
                                         // stored.
-                                        if (mNumCollisions < kNumCollsionStores)
+                                        if (mNumCollisions < kNumCollisionStores)
                                         {
                                             mNumCollsionStores[mNumCollisions].mCollisionPos = worldIntersection;
 

@@ -1739,10 +1739,10 @@ namespace WindowsGame1
 
                 if(mIsPlayer == true && mAnimIdleTimer >= 7.0f && mState == BallState.Normal)
                 {
-                    // The random index is drawn from the range 0..kNumCollsionStores-1. Values 0
+                    // The random index is drawn from the range 0..kNumCollisionStores-1. Values 0
                     // to 2 wiggle the ears, 3 rotates them with a longer cooldown, and any other
                     // value retries half a second later.
-                    int idleRandom = mBoard.mParticleRandom.Next(kNumCollsionStores);
+                    int idleRandom = mBoard.mParticleRandom.Next(kNumCollisionStores);
                     switch (idleRandom)
                     {
                         case 0:

@@ -12,7 +12,7 @@ namespace WindowsGame1
     public partial class Ball
     {
         public const float kPlayerHurtTime = 1.5f;
-        const int kNumCollsionStores = 20;
+        const int kNumCollisionStores = 20;
         private const float maxPlayerVel = 30f;
         private const float maxPlayerIceVel = 20f;
         private const float maxEnemyVel = 25f;
