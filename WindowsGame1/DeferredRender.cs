@@ -164,7 +164,7 @@ namespace WindowsGame1
                 info.mAlphaFade = sGame.mRender.mAlphaFade;
             }
             info.mDrawState = (mDrawState == DrawState.Normal) ? DrawState.Both : mDrawState;
-            info.mFlag = true;
+            info.mBatched = true;
             info.mGlow = false;
             info.mDialog = false;
             info.mString = null;
@@ -431,7 +431,7 @@ namespace WindowsGame1
             foreach (Render.DeferredRenderInfo info in list)
             {
                 if (info.mType == WindowsGame1.Render.RenderType.TextureInstanced)
-                    info.mFlag = false;
+                    info.mBatched = false;
             }
         }
 

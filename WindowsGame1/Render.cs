@@ -1290,18 +1290,19 @@ namespace WindowsGame1
                             break;
                         case RenderType.TextureInstanced:
 
-                            // An entry already folded into an earlier instanced batch has mFlag
-                            // set and draws nothing here. DrawTexture and DrawTextureGlow clear
-                            // mFlag when they queue an entry.
-                            if (!info.mFlag)
+                            // An entry already folded into an earlier instanced batch has
+                            // mBatched set and draws nothing here. DrawTexture and DrawTextureGlow
+                            // clear mBatched when they queue an entry.
+                            if (!info.mBatched)
                             {
                                 int numInstances = 0;
                                 // Batching scans forward from the current entry and gathers every
                                 // later TextureInstanced entry for this player and draw state that
                                 // uses the same texture, up to kMaxRenderInst. Each gathered entry
-                                // gets mFlag set, so when the outer loop reaches it, it is skipped
-                                // rather than drawn twice. Only TextureInstanced entries with a
-                                // matching texture and a clear mFlag are packed as instances.
+                                // gets mBatched set, so when the outer loop reaches it, it is
+                                // skipped rather than drawn twice. Only TextureInstanced entries
+                                // with a matching texture and a clear mBatched are packed as
+                                // instances.
                                 for (int x2 = x; x2 < count; x2++)
                                 {
                                     // Batch objects that use the same texture
@@ -1311,7 +1312,7 @@ namespace WindowsGame1
                                         continue;
                                     if (curInfo.mPlayerNo == -1 || playerNo == curInfo.mPlayerNo)
                                     {
-                                        if (!curInfo.mFlag && numInstances < kMaxRenderInst && curInfo.mTexture == info.mTexture && curInfo.mType == RenderType.TextureInstanced)
+                                        if (!curInfo.mBatched && numInstances < kMaxRenderInst && curInfo.mTexture == info.mTexture && curInfo.mType == RenderType.TextureInstanced)
                                         {
                                             // One instance is packed into a Matrix. The rows 1 to
                                             // 4 carry the four corner positions in M?1 to M?3. The
@@ -1344,7 +1345,7 @@ namespace WindowsGame1
                                             // plus alpha, not a homogeneous 1.
                                             mInstancedMatrix[numInstances].M44 = colV4.W;
 
-                                            curInfo.mFlag = true;
+                                            curInfo.mBatched = true;
                                             numInstances++;
                                         }
                                     }
@@ -1865,7 +1866,7 @@ namespace WindowsGame1
             DeferredRenderInfo newInfo =
                 DeferredRender.GetRenderObject();
             newInfo.mType = RenderType.TextureInstanced;
-            newInfo.mFlag = false;
+            newInfo.mBatched = false;
             newInfo.mCol0 = col;
             newInfo.mCol1 = col;
             newInfo.mCol2 = col;
@@ -1963,7 +1964,7 @@ namespace WindowsGame1
             DeferredRenderInfo newInfo =
                 DeferredRender.GetRenderObject();
             newInfo.mType = RenderType.TextureInstanced;
-            newInfo.mFlag = false;
+            newInfo.mBatched = false;
             newInfo.mCol0 = col;
             newInfo.mCol1 = col;
             newInfo.mCol2 = col;
@@ -3181,7 +3182,7 @@ namespace WindowsGame1
             /// Set once an instanced entry has been drawn as part of a batch. It must be cleared
             /// when the entry is queued.
             /// </summary>
-            public bool mFlag;
+            public bool mBatched;
             public DeferredRender.DrawState mDrawState;
         }
 
