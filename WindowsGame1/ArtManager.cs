@@ -1300,8 +1300,6 @@ namespace WindowsGame1
             new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1),
                 Color.White, ref lastIdx, ref idx, ref verts, board);
 
-            // These two faces pass board like the others, so their positions are scaled and
-            // offset by the board.
             AddProceduralPoly(
                       new Vector3(len, height, -len),
                       new Vector3(len, 0, -len),

@@ -940,8 +940,6 @@ namespace WindowsGame1
                                     if (toggle)
                                     {
                                         sound.mDebugToggle = !sound.mDebugToggle;
-                                        // The changed copy is stored back into the table before
-                                        // saving, so SaveDebugAssets sees the new flag.
                                         AudioManager.mSoundDef[j] = sound;
                                         SaveDebugAssets();
                                     }
@@ -974,9 +972,6 @@ namespace WindowsGame1
                                                 if (toggle)
                                                 {
                                                     sound.mDebugToggle = !sound.mDebugToggle;
-                                                    // This stores inst, not sound, and the flipped
-                                                    // sound.mDebugToggle is not stored back into
-                                                    // mSoundDef.
                                                     sound.mInstanceList[i] = inst;
                                                 }
                                             }
